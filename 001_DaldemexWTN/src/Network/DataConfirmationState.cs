@@ -1,0 +1,110 @@
+using System;
+
+namespace Daldemex.WTN.Network
+{
+    /// <summary>
+    /// Decodes the data-confirmation item of an alive message. Most status pairs share one byte,
+    /// read through two getters.
+    /// </summary>
+    [Serializable]
+    public class DataConfirmationState : AliveMessageItemType
+    {
+        #region Computed Properties
+
+        /// <summary>
+        /// Byte offsets into the item. MacSuccess spans two bytes (1 and 2), so the next field
+        /// starts at 3.
+        /// </summary>
+        public enum Index
+        {
+            MacSuccess = 1,
+            MacChannelAccessFailure_MacNoAck = 3,
+            MacTransactionExpired_MacTxAborted = 4,
+            MacTransactionOverflow_MacFramTooLong = 5,
+            MacInvalidParameter_Default = 6,
+            DeleteOutOfOrder_PurgeEmpty = 7,
+            PurgeCnfLostFrameDone_PurgeConfirmPacketStuck = 8
+        }
+
+        #endregion
+
+        #region Public methods
+
+        public DataConfirmationState(byte [] data)
+            : base(data)
+        {
+        }
+
+        public ushort MacSuccess
+        {
+            // Little-endian on the usual x86/x64 hosts, because BitConverter follows the machine
+            // byte order.
+            get { return BitConverter.ToUInt16(_data, (int) Index.MacSuccess); }
+        }
+
+        public byte MacChannelAccessFailure
+        {
+            // Keeps the high four bits in place, so the result is a multiple of 16 in the range 0
+            // to 240.
+            get { return (byte) (_data[(int) Index.MacChannelAccessFailure_MacNoAck] & 0xF0); }
+        }
+
+        public byte MacNoAck
+        {
+            // The shift moves the high four bits down to the low four bits and then masks with
+            // 0xF0, e.g. 0xAB >> 4 = 0x0A, and 0x0A & 0xF0 = 0.
+            get { return (byte) ((_data[(int) Index.MacChannelAccessFailure_MacNoAck] >> 4) & 0xF0); }
+        }
+
+        public byte MacTransactionExpired
+        {
+            get { return (byte) (_data[(int) Index.MacTransactionExpired_MacTxAborted] & 0xF0); }
+        }
+
+        public byte MacTxAborted
+        {
+            get { return (byte) ((_data[(int) Index.MacTransactionExpired_MacTxAborted] >> 4) & 0xF0); }
+        }
+
+        public byte MacTransactionOverflow
+        {
+            get { return (byte) (_data[(int) Index.MacTransactionOverflow_MacFramTooLong] & 0xF0); }
+        }
+
+        public byte MacFrameTooLong
+        {
+            get { return (byte) ((_data[(int) Index.MacTransactionOverflow_MacFramTooLong] >> 4) & 0xF0); }
+        }
+
+        public byte MacInvalidParameter
+        {
+            get { return (byte) (_data[(int) Index.MacInvalidParameter_Default] & 0xF0); }
+        }
+
+        public byte Default
+        {
+            get { return (byte) ((_data[(int) Index.MacInvalidParameter_Default] >> 4) & 0xF0); }
+        }
+
+        public byte DeleteOutOfOrder
+        {
+            get { return (byte) (_data[(int) Index.DeleteOutOfOrder_PurgeEmpty] & 0xF0); }
+        }
+
+        public byte PurgeEmpty
+        {
+            get { return (byte) ((_data[(int) Index.DeleteOutOfOrder_PurgeEmpty] >> 4) & 0xF0); }
+        }
+
+        public byte PurgeCnfLostFrameDone
+        {
+            get { return (byte) (_data[(int) Index.PurgeCnfLostFrameDone_PurgeConfirmPacketStuck] & 0xF0); }
+        }
+
+        public byte PurgeConfirmPacketStuck
+        {
+            get { return (byte) ((_data[(int) Index.PurgeCnfLostFrameDone_PurgeConfirmPacketStuck] >> 4) & 0xF0); }
+        }
+        #endregion
+    }
+}

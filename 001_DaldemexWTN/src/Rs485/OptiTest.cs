@@ -1,0 +1,212 @@
+using Microsoft.VisualStudio.TestTools.UnitTesting;
+using System.Net.Sockets;
+using System.IO;
+using System.Text;
+using System.Threading;
+using Daldemex.WTN.Slip;
+
+namespace Daldemex.WTN.Rs485
+{
+    /// <summary>
+    /// Hardware test against a live receiver over TCP; it needs the device on the network and
+    /// passes only if no exception is thrown.
+    /// </summary>
+    [TestClass]
+    public class OptiTest
+    {
+		/// <summary>
+		/// Pause in milliseconds after switching to RS-485 mode and after each command, before the
+		/// next write.
+		/// </summary>
+		private int rs485_wait_time = 20;
+        private int cmd_wait_time = 100;
+
+		/// <summary>
+		/// The checksum has to be computed after all fields are set and before framing, otherwise
+		/// the frame carries a stale value.
+		/// </summary>
+		private void SendCmd(Rs485Command command, Stream stream)
+		{
+			command.CalculateChecksum();
+			byte[] toSend = DaldemexSLIPer.Slip(command.GetBytes());
+			stream.Write(toSend, 0, toSend.Length);
+			stream.Flush();
+		}
+
+		[TestMethod]
+		public void runOptiTest()
+		{
+			TcpClient client = new TcpClient();
+			client.Connect("192.168.1.170", 9999);
+
+			Stream mystream = client.GetStream();
+
+			// Plain ASCII line that switches the receiver into RS-485 mode; each setting is sent
+			// between this and the leave command.
+			byte[] b1 = Encoding.ASCII.GetBytes ("RS485MODE" + "\r");
+			byte[] b2 = Encoding.ASCII.GetBytes ("WTN1" + "\r");
+
+			OptiLeaveRs485ModeCommand exitCmd = new OptiLeaveRs485ModeCommand();
+
+			// The identifier line goes first, followed by a full second of waiting before the
+			// first mode switch.
+			mystream.Write(b2, 0, b2.Length);
+			mystream.Flush();
+			Thread.Sleep(1000);
+
+			// SetTeam Team.Team9
+
+			SetTeamCommand teamCmd = new SetTeamCommand();
+			teamCmd.Team = Team.Team9;
+
+			mystream.Write(b1, 0, b1.Length);
+			mystream.Flush();
+			Thread.Sleep(this.rs485_wait_time);
+
+			this.SendCmd(teamCmd, mystream);
+
+			Thread.Sleep(this.rs485_wait_time);
+			this.SendCmd(exitCmd, mystream);
+			Thread.Sleep(1000);
+
+			// RFPower Power50mW
+
+			RFPowerCommand rfPowerCmd = new RFPowerCommand();
+			rfPowerCmd.Power = RFPower.Power50mW;
+
+			// From here on the mode line is written without Flush; the flush inside SendCmd pushes
+			// it out together with the command.
+			mystream.Write(b1, 0, b1.Length);
+			Thread.Sleep(this.rs485_wait_time);
+
+			this.SendCmd(rfPowerCmd, mystream);
+
+			Thread.Sleep(this.rs485_wait_time);
+			this.SendCmd(exitCmd, mystream);
+			Thread.Sleep(this.cmd_wait_time);
+
+			// TwoEdgesMode
+
+			EdgeModeCommand edgeModeCmd = new EdgeModeCommand();
+			edgeModeCmd.EdgeMode = EdgeMode.TwoEdgesMode;
+
+			mystream.Write(b1, 0, b1.Length);
+			Thread.Sleep(this.rs485_wait_time);
+
+			this.SendCmd(edgeModeCmd, mystream);
+
+			Thread.Sleep(this.rs485_wait_time);
+			this.SendCmd(exitCmd, mystream);
+			Thread.Sleep(this.cmd_wait_time);
+
+			// SetDelay
+
+			/*
+			 *  Channel A / Falling Edge 100ns
+			 *  Channel A / Rising Edge 100ns
+			 *  Channel B / Falling Edge 200ns
+			 *  Channel B / Rising Edge 200ns
+			 *  Channel C / Falling Edge 300ns
+			 *  Channel C / Rising Edge 300ns
+			 */
+
+			ChannelDelayTimeCommand cdtCmd = new ChannelDelayTimeCommand(0, 0, EdgeType.Falling, 0, 100);
+
+			mystream.Write(b1, 0, b1.Length);
+			Thread.Sleep(this.rs485_wait_time);
+
+			this.SendCmd(cdtCmd, mystream);
+
+			Thread.Sleep(this.rs485_wait_time);
+			this.SendCmd(exitCmd, mystream);
+			Thread.Sleep(this.cmd_wait_time);
+
+			cdtCmd = new ChannelDelayTimeCommand(0, 0, EdgeType.Rising, 0, 100);
+
+			mystream.Write(b1, 0, b1.Length);
+			Thread.Sleep(this.rs485_wait_time);
+
+			this.SendCmd(cdtCmd, mystream);
+
+			Thread.Sleep(this.rs485_wait_time);
+			this.SendCmd(exitCmd, mystream);
+			Thread.Sleep(this.cmd_wait_time);
+
+			cdtCmd = new ChannelDelayTimeCommand(0, 0, EdgeType.Falling, 1, 200);
+
+			mystream.Write(b1, 0, b1.Length);
+			Thread.Sleep(this.rs485_wait_time);
+
+			this.SendCmd(cdtCmd, mystream);
+
+			Thread.Sleep(this.rs485_wait_time);
+			this.SendCmd(exitCmd, mystream);
+			Thread.Sleep(this.cmd_wait_time);
+
+			cdtCmd = new ChannelDelayTimeCommand(0, 0, EdgeType.Rising, 1, 200);
+
+			mystream.Write(b1, 0, b1.Length);
+			Thread.Sleep(this.rs485_wait_time);
+
+			this.SendCmd(cdtCmd, mystream);
+
+			Thread.Sleep(this.rs485_wait_time);
+			this.SendCmd(exitCmd, mystream);
+			Thread.Sleep(this.cmd_wait_time);
+
+			cdtCmd = new ChannelDelayTimeCommand(0, 0, EdgeType.Falling, 2, 300);
+
+			mystream.Write(b1, 0, b1.Length);
+			Thread.Sleep(this.rs485_wait_time);
+
+			this.SendCmd(cdtCmd, mystream);
+
+			Thread.Sleep(this.rs485_wait_time);
+			this.SendCmd(exitCmd, mystream);
+			Thread.Sleep(this.cmd_wait_time);
+
+			cdtCmd = new ChannelDelayTimeCommand(0, 0, EdgeType.Rising, 2, 300);
+
+			mystream.Write(b1, 0, b1.Length);
+			Thread.Sleep(this.rs485_wait_time);
+
+			this.SendCmd(cdtCmd, mystream);
+
+			Thread.Sleep(this.rs485_wait_time);
+			this.SendCmd(exitCmd, mystream);
+			Thread.Sleep(this.cmd_wait_time);
+
+			// PrintTriggersOnChannelData 31
+
+			PrintTriggersOnChannelDataCommand ptocCmd = new PrintTriggersOnChannelDataCommand();
+			// Five channel bits, the most the setter keeps; 31 selects all of them.
+			ptocCmd.ChannelMask = 31;
+
+			mystream.Write(b1, 0, b1.Length);
+			Thread.Sleep(this.rs485_wait_time);
+
+			this.SendCmd(ptocCmd, mystream);
+
+			Thread.Sleep(this.rs485_wait_time);
+			this.SendCmd(exitCmd, mystream);
+			Thread.Sleep(this.cmd_wait_time);
+
+			// PropagateSettings
+
+			PropagateSettingsCommand setingsCmd = new PropagateSettingsCommand ();
+
+			mystream.Write(b1, 0, b1.Length);
+			Thread.Sleep(this.rs485_wait_time);
+
+			this.SendCmd(setingsCmd, mystream);
+
+			Thread.Sleep(this.rs485_wait_time);
+			this.SendCmd(exitCmd, mystream);
+			Thread.Sleep(this.cmd_wait_time);
+
+			// END
+
+			client.Close();
+		}
+    }
+}

@@ -1,0 +1,28 @@
+using System;
+
+namespace Daldemex.WTN.Rs485
+{
+    [Serializable]
+    public class RfPower
+    {
+        /// <summary>
+        /// Names an RF power byte; unlisted values fall back to the low-power label.
+        /// </summary>
+        public static string ToString(byte data)
+        {
+            switch ((RFPower)data)
+            {
+                case RFPower.Power10mW:
+                    return "Power10mW";
+                case RFPower.Power25mW:
+                    return "Power25mW";
+                case RFPower.Power50mW:
+                    return "Power50mW";
+                case RFPower.Power100mW:
+                    return "Power100mW";
+                default:
+                    return "PowerLow";
+            }
+        }
+    }
+}

@@ -1,0 +1,3 @@
+namespace evdaro.Communication.Serial
+{
+}
