@@ -44,66 +44,62 @@ namespace Daldemex.WTN.Network
 
         public byte MacChannelAccessFailure
         {
-            // Keeps the high four bits in place, so the result is a multiple of 16 in the range 0
-            // to 240.
-            get { return (byte) (_data[(int) Index.MacChannelAccessFailure_MacNoAck] & 0xF0); }
+            get { return (byte) (_data[(int) Index.MacChannelAccessFailure_MacNoAck] & 0x0F); }
         }
 
         public byte MacNoAck
         {
-            // The shift moves the high four bits down to the low four bits and then masks with
-            // 0xF0, e.g. 0xAB >> 4 = 0x0A, and 0x0A & 0xF0 = 0.
-            get { return (byte) ((_data[(int) Index.MacChannelAccessFailure_MacNoAck] >> 4) & 0xF0); }
+            get { return (byte) ((_data[(int) Index.MacChannelAccessFailure_MacNoAck] >> 4) & 0x0F); }
         }
 
         public byte MacTransactionExpired
         {
-            get { return (byte) (_data[(int) Index.MacTransactionExpired_MacTxAborted] & 0xF0); }
+            get { return (byte) (_data[(int) Index.MacTransactionExpired_MacTxAborted] & 0x0F); }
         }
 
         public byte MacTxAborted
         {
-            get { return (byte) ((_data[(int) Index.MacTransactionExpired_MacTxAborted] >> 4) & 0xF0); }
+            get { return (byte) ((_data[(int) Index.MacTransactionExpired_MacTxAborted] >> 4) & 0x0F); }
         }
 
         public byte MacTransactionOverflow
         {
-            get { return (byte) (_data[(int) Index.MacTransactionOverflow_MacFramTooLong] & 0xF0); }
+            get { return (byte) (_data[(int) Index.MacTransactionOverflow_MacFramTooLong] & 0x0F); }
         }
 
         public byte MacFrameTooLong
         {
-            get { return (byte) ((_data[(int) Index.MacTransactionOverflow_MacFramTooLong] >> 4) & 0xF0); }
+            get { return (byte) ((_data[(int) Index.MacTransactionOverflow_MacFramTooLong] >> 4) & 0x0F); }
         }
 
         public byte MacInvalidParameter
         {
-            get { return (byte) (_data[(int) Index.MacInvalidParameter_Default] & 0xF0); }
+            get { return (byte) (_data[(int) Index.MacInvalidParameter_Default] & 0x0F); }
         }
 
         public byte Default
         {
-            get { return (byte) ((_data[(int) Index.MacInvalidParameter_Default] >> 4) & 0xF0); }
+            get { return (byte) ((_data[(int) Index.MacInvalidParameter_Default] >> 4) & 0x0F); }
         }
 
         public byte DeleteOutOfOrder
         {
-            get { return (byte) (_data[(int) Index.DeleteOutOfOrder_PurgeEmpty] & 0xF0); }
+            get { return (byte) (_data[(int) Index.DeleteOutOfOrder_PurgeEmpty] & 0x0F); }
         }
 
         public byte PurgeEmpty
         {
-            get { return (byte) ((_data[(int) Index.DeleteOutOfOrder_PurgeEmpty] >> 4) & 0xF0); }
+            get { return (byte) ((_data[(int) Index.DeleteOutOfOrder_PurgeEmpty] >> 4) & 0x0F); }
         }
 
         public byte PurgeCnfLostFrameDone
         {
-            get { return (byte) (_data[(int) Index.PurgeCnfLostFrameDone_PurgeConfirmPacketStuck] & 0xF0); }
+            get { return (byte) (_data[(int) Index.PurgeCnfLostFrameDone_PurgeConfirmPacketStuck] & 0x0F); }
         }
 
         public byte PurgeConfirmPacketStuck
         {
-            get { return (byte) ((_data[(int) Index.PurgeCnfLostFrameDone_PurgeConfirmPacketStuck] >> 4) & 0xF0); }
+            get { return (byte) ((_data[(int) Index.PurgeCnfLostFrameDone_PurgeConfirmPacketStuck] >> 4) & 0x0F); }
         }
         #endregion
     }

@@ -9,13 +9,12 @@ namespace Daldemex.WTN.Network {
     public class RFState : AliveMessageItemType {
 
         /// <summary>
-        /// Index 2 is skipped, so RSSI is read as a single byte at 1 and the byte at 2 is not
-        /// exposed.
+        /// After the type byte: one byte each for RSSI, LQI and the transmit power mode.
         /// </summary>
         public enum Index {
             Rssi = 1,
-            Lqi = 3,
-            TransmitPowerMode  = 4
+            Lqi = 2,
+            TransmitPowerMode  = 3
         }
         public RFState(byte[] data) : base(data) {
             

@@ -27,14 +27,12 @@ namespace Daldemex.WTN.Network
 
         public byte ZNwkNoNetworks
         {
-            // Same high-four-bit masking as in DataConfirmationState; the result keeps its bit
-            // position.
-            get { return (byte) (_data[(int) Index.ZNwkNoNetworks_ZMacFrameTooLong] & 0xF0); }
+            get { return (byte) (_data[(int) Index.ZNwkNoNetworks_ZMacFrameTooLong] & 0x0F); }
         }
 
         public byte ZMacFrameTooLong
         {
-            get { return (byte) ((_data[(int) Index.ZNwkNoNetworks_ZMacFrameTooLong] >> 4) & 0xF0); }
+            get { return (byte) ((_data[(int) Index.ZNwkNoNetworks_ZMacFrameTooLong] >> 4) & 0x0F); }
         }
 
         public byte ZMemError

@@ -3,15 +3,6 @@ using System.Text;
 
 namespace Daldemex.WTN.Rs485
 {
-  /// <summary>
-  /// Values map to the flag bit in the command data: falling edge means bit 7 clear.
-  /// </summary>
-  public enum EdgeType
-  {
-    FallingEdge,
-    RisingEdge
-  }
-
   [Serializable]
   public class DelayedTimeCommand : Rs485Command
   {

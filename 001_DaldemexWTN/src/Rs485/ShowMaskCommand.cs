@@ -248,11 +248,9 @@ namespace Daldemex.WTN.Rs485
             get
             {
                 // The additional data runs from after the text to the CRC position.
-                int dataSize = _data.Length - (17 + TextLength);
+                int dataSize = _data.Length - (COMMAND_ENVELOP_SIZE + 17 + TextLength);
                 byte[] temp = new byte[dataSize];
                 int i = DataIndex + 17 + TextLength;
-                // Copies only up to the CRC, so any remaining bytes of the buffer stay zero and
-                // decode as NUL characters.
                 Array.Copy(_data, i, temp, 0, (int)(CrcIndex - i));
                 return Encoding.ASCII.GetString(temp);
             }

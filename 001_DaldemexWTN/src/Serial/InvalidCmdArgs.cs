@@ -6,7 +6,7 @@ namespace Daldemex.WTN.Serial
     /// <summary>
     /// Tells why a received command was rejected. reason normally holds one of the constants below.
     /// </summary>
-    public class InvalidCmdArgs : EventArgs
+    public partial class InvalidCmdArgs : EventArgs
     {
         public const string NO_VALID_CMD_AT_ALL = "No valid cmd at all";
         public const string CRC_NOT_CONFORM = "Crc not conform";

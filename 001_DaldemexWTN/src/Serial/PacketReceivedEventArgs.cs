@@ -10,12 +10,18 @@ namespace Daldemex.WTN.Serial
   {
     public SerialPacket Packet { get; private set; }
     public SerialPort Port { get; private set; }
+    public Rs485.Rs485Command commandData;
 
     public PacketReceivedEventArgs(SerialPacket packet, SerialPort port)
       : base()
     {
       Packet = packet;
       Port = port;
+    }
+
+    public PacketReceivedEventArgs(Rs485.Rs485Command commandData)
+    {
+      this.commandData = commandData;
     }
   }
 }

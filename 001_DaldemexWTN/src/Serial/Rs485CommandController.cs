@@ -3,7 +3,7 @@ using System.Text;
 using System.Threading;
 using Daldemex.WTN.Rs485;
 using System.Diagnostics;
-using Daldemex.WTN.Utility.Log;
+using static Daldemex.WTN.Utility.Log;
 using System;
 using Daldemex.WTN.Slip;
 
@@ -11,7 +11,7 @@ namespace Daldemex.WTN.Serial {
   /// <summary>
   /// Carries the raw bytes of a packet that could not be parsed as a command.
   /// </summary>
-  public class InvalidCmdArgs {
+  public partial class InvalidCmdArgs {
     public byte[] Data { get; set; }
 
     public InvalidCmdArgs(byte[] data)
@@ -61,6 +61,7 @@ namespace Daldemex.WTN.Serial {
         }
         else if (PacketReceivedEvent != null)
         {
+          args.commandData = rs485Cmd;
           PacketReceivedEvent(this, args);
         }
       }

@@ -2,7 +2,7 @@ using System;
 using System.IO.Ports;
 using System.Threading;
 using Daldemex.WTN.Collections;
-using Daldemex.WTN.Utility.Log;
+using static Daldemex.WTN.Utility.Log;
 
 /// <summary>
 /// Namespace for handling serial communication services.

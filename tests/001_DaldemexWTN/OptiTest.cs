@@ -4,12 +4,15 @@ using System.IO;
 using System.Text;
 using System.Threading;
 using Daldemex.WTN.Slip;
+using System;
+using System.Linq;
+using Stubs;
 
 namespace Daldemex.WTN.Rs485
 {
     /// <summary>
-    /// Hardware test against a live receiver over TCP; it needs the device on the network and
-    /// passes only if no exception is thrown.
+    /// Sends the settings to a receiver over TCP. Its address is the test run parameter
+    /// OptiPeerAddress, else OPTI_PEER_ADDRESS, else 127.0.0.1, where a stand-in records them.
     /// </summary>
     [TestClass]
     public class OptiTest
@@ -20,6 +23,8 @@ namespace Daldemex.WTN.Rs485
 		/// </summary>
 		private int rs485_wait_time = 20;
         private int cmd_wait_time = 100;
+
+        public TestContext TestContext { get; set; }
 
 		/// <summary>
 		/// The checksum has to be computed after all fields are set and before framing, otherwise
@@ -36,8 +41,11 @@ namespace Daldemex.WTN.Rs485
 		[TestMethod]
 		public void runOptiTest()
 		{
+			string host = TestContext.Properties["OptiPeerAddress"] as string
+				?? Environment.GetEnvironmentVariable("OPTI_PEER_ADDRESS") ?? "127.0.0.1";
+			CameraTimingPort peer = host == "127.0.0.1" ? new CameraTimingPort() : null;
 			TcpClient client = new TcpClient();
-			client.Connect("192.168.1.170", 9999);
+			client.Connect(host, 9999);
 
 			Stream mystream = client.GetStream();
 
@@ -110,7 +118,7 @@ namespace Daldemex.WTN.Rs485
 			 *  Channel C / Rising Edge 300ns
 			 */
 
-			ChannelDelayTimeCommand cdtCmd = new ChannelDelayTimeCommand(0, 0, EdgeType.Falling, 0, 100);
+			ChannelDelayTimeCommand cdtCmd = new ChannelDelayTimeCommand(0, 0, EdgeType.FallingEdge, 0, 100);
 
 			mystream.Write(b1, 0, b1.Length);
 			Thread.Sleep(this.rs485_wait_time);
@@ -121,7 +129,7 @@ namespace Daldemex.WTN.Rs485
 			this.SendCmd(exitCmd, mystream);
 			Thread.Sleep(this.cmd_wait_time);
 
-			cdtCmd = new ChannelDelayTimeCommand(0, 0, EdgeType.Rising, 0, 100);
+			cdtCmd = new ChannelDelayTimeCommand(0, 0, EdgeType.RisingEdge, 0, 100);
 
 			mystream.Write(b1, 0, b1.Length);
 			Thread.Sleep(this.rs485_wait_time);
@@ -132,7 +140,7 @@ namespace Daldemex.WTN.Rs485
 			this.SendCmd(exitCmd, mystream);
 			Thread.Sleep(this.cmd_wait_time);
 
-			cdtCmd = new ChannelDelayTimeCommand(0, 0, EdgeType.Falling, 1, 200);
+			cdtCmd = new ChannelDelayTimeCommand(0, 0, EdgeType.FallingEdge, 1, 200);
 
 			mystream.Write(b1, 0, b1.Length);
 			Thread.Sleep(this.rs485_wait_time);
@@ -143,7 +151,7 @@ namespace Daldemex.WTN.Rs485
 			this.SendCmd(exitCmd, mystream);
 			Thread.Sleep(this.cmd_wait_time);
 
-			cdtCmd = new ChannelDelayTimeCommand(0, 0, EdgeType.Rising, 1, 200);
+			cdtCmd = new ChannelDelayTimeCommand(0, 0, EdgeType.RisingEdge, 1, 200);
 
 			mystream.Write(b1, 0, b1.Length);
 			Thread.Sleep(this.rs485_wait_time);
@@ -154,7 +162,7 @@ namespace Daldemex.WTN.Rs485
 			this.SendCmd(exitCmd, mystream);
 			Thread.Sleep(this.cmd_wait_time);
 
-			cdtCmd = new ChannelDelayTimeCommand(0, 0, EdgeType.Falling, 2, 300);
+			cdtCmd = new ChannelDelayTimeCommand(0, 0, EdgeType.FallingEdge, 2, 300);
 
 			mystream.Write(b1, 0, b1.Length);
 			Thread.Sleep(this.rs485_wait_time);
@@ -165,7 +173,7 @@ namespace Daldemex.WTN.Rs485
 			this.SendCmd(exitCmd, mystream);
 			Thread.Sleep(this.cmd_wait_time);
 
-			cdtCmd = new ChannelDelayTimeCommand(0, 0, EdgeType.Rising, 2, 300);
+			cdtCmd = new ChannelDelayTimeCommand(0, 0, EdgeType.RisingEdge, 2, 300);
 
 			mystream.Write(b1, 0, b1.Length);
 			Thread.Sleep(this.rs485_wait_time);
@@ -207,6 +215,20 @@ namespace Daldemex.WTN.Rs485
 			// END
 
 			client.Close();
+			if (peer == null) return;
+			Assert.IsTrue(peer.WaitForClose(5000));
+			peer.Dispose();
+			CollectionAssert.AreEqual(new[] { "WTN1" }.Concat(Enumerable.Repeat("RS485MODE", 11)).ToList(), peer.Lines);
+			Assert.AreEqual(292, peer.Received.Length);
+			CollectionAssert.AreEqual(new byte[] { 0x15, 0x11, 0x19, 0x11, 0x1C, 0x11, 0x12, 0x11, 0x12, 0x11, 0x12, 0x11,
+				0x12, 0x11, 0x12, 0x11, 0x12, 0x11, 0x2B, 0x11, 0x22, 0x11 }, peer.Frames.Select(f => f.Cmd).ToArray());
+			var delays = peer.Frames.OfType<ChannelDelayTimeCommand>().ToList();
+			CollectionAssert.AreEqual(new[] { 100, 100, 200, 200, 300, 300 }, delays.Select(d => d.Delay).ToArray());
+			CollectionAssert.AreEqual(new byte[] { 0, 0, 1, 1, 2, 2 }, delays.Select(d => d.TimingChannel).ToArray());
+			Assert.IsFalse(delays[1].IsFallingEdge);
+			CollectionAssert.AreEqual(new byte[] { 31 }, peer.Frames[18].Payload);
+			byte[] leave = { 0x01, 0x02, 0x11, 0x7D, 0x79, 0x04 };
+			CollectionAssert.AreEqual(leave, peer.Received.Skip(peer.Received.Length - 6).ToArray());
 		}
     }
 }
