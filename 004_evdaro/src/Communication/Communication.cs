@@ -9,6 +9,8 @@ using evdaro.Assorted;
 using evdaro.Communication.Serial;
 using evdaro.Communication.Udp;
 using evdaro.Communication.Packets;
+using evdaro.Communication.Broadcast;
+using evdaro.Communication.BroadcastTcp;
 using System.Threading;
 using evdaro.Communication.Tcp;
 using System.Net;
@@ -440,7 +442,7 @@ namespace evdaro.Communication
                     break;
                 case CommunicationSettings.enumLayer.TcpServer:
                     TcpServer = new TcpServer(null, settings, this);
-                    TcpServer.ConnectionStateChanged += SerialPort_ConnectionStateChanged;
+                    TcpServer.PortConnectionStateChanged += SerialPort_ConnectionStateChanged;
                     TcpServer.ClientConnectionStateChanged += SerialPort_ClientConnectionStateChanged;
                     TcpServer.DebugOccured += SerialPort_DebugOccured;
                     TcpServer.LineSent += SerialPort_LineSent;
@@ -451,7 +453,7 @@ namespace evdaro.Communication
                     break;
                 case CommunicationSettings.enumLayer.BroadcastServer:
                     BroadcastServer = new BroadcastServer(null, settings);
-                    BroadcastServer.ConnectionStateChanged += SerialPort_ConnectionStateChanged;
+                    BroadcastServer.PortConnectionStateChanged += SerialPort_ConnectionStateChanged;
                     BroadcastServer.ClientConnectionStateChanged += SerialPort_ClientConnectionStateChanged;
                     BroadcastServer.DebugOccured += SerialPort_DebugOccured;
                     BroadcastServer.LineSent += SerialPort_LineSent;
@@ -522,7 +524,7 @@ namespace evdaro.Communication
             if (this.TcpServer != null)
             {
                 this.TcpServer.Disconnect();
-                this.TcpServer.ConnectionStateChanged -= SerialPort_ConnectionStateChanged;
+                this.TcpServer.PortConnectionStateChanged -= SerialPort_ConnectionStateChanged;
                 this.TcpServer.ClientConnectionStateChanged -= SerialPort_ClientConnectionStateChanged;
                 this.TcpServer.LineSent -= SerialPort_LineSent;
                 this.TcpServer.BytesReceived -= SerialPort_BytesReceived;
@@ -535,7 +537,7 @@ namespace evdaro.Communication
             if (this.BroadcastServer != null)
             {
                 this.BroadcastServer.Disconnect();
-                this.BroadcastServer.ConnectionStateChanged -= SerialPort_ConnectionStateChanged;
+                this.BroadcastServer.PortConnectionStateChanged -= SerialPort_ConnectionStateChanged;
                 this.BroadcastServer.DebugOccured -= SerialPort_DebugOccured;
                 this.BroadcastServer.LineSent -= SerialPort_LineSent;
                 this.BroadcastServer.BytesReceived -= SerialPort_BytesReceived;
@@ -580,7 +582,7 @@ namespace evdaro.Communication
         public void SetSerialPin(SerialPins pin, bool isSet)
         {
             if(this.SerialPort != null)
-                this.SerialPort.SetPin(pin, isSet);            
+                this.SerialPort.Set(pin, isSet);            
         }
 
         /// <summary>
@@ -792,7 +794,7 @@ namespace evdaro.Communication
                         break;
                     case CommunicationSettings.enumLayer.TcpServer:
                         if (this.TcpServer != null)
-                            this.TcpServer.SendAll(objBytes);
+                            this.TcpServer.Send(objBytes);
                         break;
                     case CommunicationSettings.enumLayer.BroadcastClient:
                         if (this.BroadcastClient != null)
@@ -800,7 +802,7 @@ namespace evdaro.Communication
                         break;
                     case CommunicationSettings.enumLayer.BroadcastServer:
                         if (this.BroadcastServer != null)
-                            this.BroadcastServer.SendAll(objBytes);
+                            this.BroadcastServer.Send(objBytes);
                         break;
 
                     default:
@@ -932,7 +934,7 @@ namespace evdaro.Communication
                     break;
                 case CommunicationSettings.enumLayer.TcpServer:
                     if (this.TcpServer != null)
-                        this.TcpServer.SendAll(buffer);
+                        this.TcpServer.Send(buffer);
                     break;
                 default:
                     break;
@@ -970,7 +972,7 @@ namespace evdaro.Communication
                     break;
                 case CommunicationSettings.enumLayer.TcpServer:
                     if (this.TcpServer != null)
-                        this.TcpServer.SendAll(bytes);
+                        this.TcpServer.Send(bytes);
                     break;
                 default:
                     break;
@@ -1007,7 +1009,7 @@ namespace evdaro.Communication
                     break;
                 case CommunicationSettings.enumLayer.TcpServer:
                     if (this.TcpServer != null)
-                        this.TcpServer.SendAll(toSend);
+                        this.TcpServer.Send(toSend);
                     break;
                 default:
                     break;
@@ -1055,10 +1057,10 @@ namespace evdaro.Communication
             switch (settings.Layer)
             {
                 case CommunicationSettings.enumLayer.BroadcastClient:
-                    return this.BroadcastClient.UdpReceiver;
+                    return this.BroadcastClient.broadcast;
                 default:
                     if (settings.Layer == CommunicationSettings.enumLayer.BroadcastServer)
-                        return this.BroadcastServer.udpSender;
+                        return this.BroadcastServer.Communication;
                     else
                         return null;
             }

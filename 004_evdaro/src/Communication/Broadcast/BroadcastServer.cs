@@ -23,7 +23,7 @@ namespace evdaro.Communication.Broadcast
             Communication = new Communication(CommunicationSettings.CreateUdpSender(
                 ASettings.BroadcastServerSettings.BroadcastUdpHost,
                 ASettings.BroadcastServerSettings.BroadcastUdpPort,
-                true,
+                ASettings.BroadcastServerSettings.BroadcastOnAllPortsSeperately,
                 true));
 
             // Copies the advertised port into the TCP settings, so the port clients receive is the

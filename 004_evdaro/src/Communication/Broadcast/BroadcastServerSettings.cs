@@ -42,6 +42,12 @@ namespace evdaro.Communication.Broadcast
             set { this.broadcastUdpIntervalSeconds = value; }
         }
 
+        /// <summary>
+        /// Sends each announcement to the broadcast address of every network interface instead of
+        /// BroadcastUdpHost.
+        /// </summary>
+        public bool BroadcastOnAllPortsSeperately { get; set; } = true;
+
         #endregion
 
         private string description = "";

@@ -49,7 +49,7 @@ namespace evdaro.Communication.BroadcastTcp
             string text = "UDP Received " + remoteHost + ":" + remotePort + (hasChanged ? " CHANGED!" : "");
             RaiseBroadcastReceived(bsi, remoteHost, remotePort);
 
-            if (ConnectionState == ConnectionState.Disconnected)
+            if (ConnectionState == enumConnectionState.Disconnected)
             {
                 if (hasChanged)
                 {

@@ -21,7 +21,7 @@ namespace evdaro.Communication.MainBackup
     {
         #region Fields
 
-        private const int DefaultPort = 9999;
+        internal const int DefaultPort = 9999;
 
         private byte[] m_buffer = new byte[4096];
 
@@ -55,7 +55,7 @@ namespace evdaro.Communication.MainBackup
 
             try
             {
-                m_udp = new UdpClient(DefaultPort);
+                m_udp = new UdpClient(Settings.Port);
                 m_udp.BeginReceive(new AsyncCallback(OnReceive), null);
 
                 OnConnectionStateChanged(true);
@@ -102,9 +102,9 @@ namespace evdaro.Communication.MainBackup
         {
             try
             {
-                text = $"{Environment.MachineName}|{Settings.InstanceName}|{CurrentType}|{DateTime.Now}{(!string.IsNullOrEmpty(header) ? "|" + header : "")}|{text}";
+                text = $"{System.Environment.MachineName}|{Settings.InstanceName}|{CurrentType}|{DateTime.Now}{(!string.IsNullOrEmpty(header) ? "|" + header : "")}|{text}";
                 var data = Encoding.UTF8.GetBytes(text);
-                var ip = new IPEndPoint(IPAddress.Broadcast, DefaultPort);
+                var ip = new IPEndPoint(IPAddress.Parse(Settings.Host), Settings.Port);
                 m_udp.BeginSend(data, data.Length, ip, null, null);
             }
             catch (System.Exception)
@@ -144,7 +144,7 @@ namespace evdaro.Communication.MainBackup
                         Timestamp = new Time(array[3], true),
                     };
 
-                    if (e.MachineName != Environment.MachineName)
+                    if (e.MachineName != System.Environment.MachineName)
                     {
                         string h = $"{array[0]}|{array[1]}|{array[2]}|{array[3]}";
 
@@ -249,6 +249,8 @@ namespace evdaro.Communication.MainBackup
         public bool Enabled { get; set; } = true;
         public MainBackupTypes Type { get; set; } = MainBackupTypes.Backup;
         public string InstanceName { get; set; } = "";
+        public string Host { get; set; } = "255.255.255.255";
+        public int Port { get; set; } = MainBackupCommunication.DefaultPort;
     }
 
     public class TypeChangedEventArgs : EventArgs

@@ -153,7 +153,7 @@ namespace evdaro.Communication.Tcp
 			}
 			catch ( Exception	ex )
 			{
-				OnDebugOccured ( "Exception on EndReceive" + Environment . NewLine + ex . Message ) ;
+				OnDebugOccured ( "Exception on EndReceive" + System.Environment . NewLine + ex . Message ) ;
 			}
 
 			if ( count == 0 )

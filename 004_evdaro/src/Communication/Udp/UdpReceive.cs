@@ -87,7 +87,7 @@ namespace evdaro.Communication.Udp {
 					if (mask == null) continue;
 
 					// Calculate Broadcast Address From The IPv4 Address And Mask
-					IPAddress broadcast = UdpSend.GetNetworkAddress(address.Address, mask);
+					IPAddress broadcast = UdpSend.GetBroadCastIp(address.Address, mask);
 
 					// Send
 					udp.BeginSendTo(bytes, 0, bytes.Length, SocketFlags.None, new IPEndPoint(broadcast, remotePort), null, null);

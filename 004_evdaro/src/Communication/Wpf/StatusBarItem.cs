@@ -116,23 +116,23 @@ namespace evdaro.Communication.Wpf
                 }
                 MenuItem init;
                 init = new MenuItem() { Header = "hConnect" };
-                init.Icon = new Image() { Source = new BitmapImage(new Uri(@"pack://application:,,,/evdaro Communication;component/Icons/Communication/Connect_16.png")) };
+                init.Icon = new Image() { Source = new BitmapImage(new Uri(@"pack://application:,,,/evdaroCommunication;component/Icons/Communication/Connect_16.png")) };
                 init.Click += new RoutedEventHandler(init_Click4);
                 _cm.Items.Add(init);
 
                 init = new MenuItem() { Header = "hDisconnect" };
-                init.Icon = new Image() { Source = new BitmapImage(new Uri(@"pack://application:,,,/evdaro Communication;component/Icons/Communication/Disconnect_16.png")) };
+                init.Icon = new Image() { Source = new BitmapImage(new Uri(@"pack://application:,,,/evdaroCommunication;component/Icons/Communication/Disconnect_16.png")) };
                 init.Click += new RoutedEventHandler(init_Click2);
                 _cm.Items.Add(init);
                 _cm.Items.Add(new Separator());
 
                 init = new MenuItem() { Header = "hSettings" };
-                init.Icon = new Image() { Source = new BitmapImage(new Uri(@"pack://application:,,,/evdaro Communication;component/Icons/Wrench_16.png")) };
+                init.Icon = new Image() { Source = new BitmapImage(new Uri(@"pack://application:,,,/evdaroCommunication;component/Icons/Wrench_16.png")) };
                 init.Click += new RoutedEventHandler(init_Click3);
                 _cm.Items.Add(init);
 
                 init = new MenuItem() { Header = "hLocalization" };
-                init.Icon = new Image() { Source = new BitmapImage(new Uri(@"pack://application:,,,/torreVans;component/Icons/Globe_Communication_16.png")) };
+                init.Icon = new Image() { Source = new BitmapImage(new Uri(@"pack://application:,,,/evdaroCommunication;component/Icons/Globe_Communication_16.png")) };
                 init.Click += new RoutedEventHandler(init_Click);
                 _cm.Items.Add(init);
             }
@@ -147,7 +147,7 @@ namespace evdaro.Communication.Wpf
             }
             else if (_miltiPort != null)
             {
-                EditSettings f = new EditSettings(_port_text, _miltiPort._getCommunicationSettings());
+                EditSettings f = new EditSettings(_port_text, _miltiPort.GetSettings());
                 f.Show();
             }
             else if (_multiPorts != null)

@@ -1,0 +1,9 @@
+namespace evdaro.Communication.MainBackup
+{
+    public enum MainBackupTypes
+    {
+        Main,
+        Backup,
+        None
+    }
+}

@@ -1,0 +1,9 @@
+using System;
+
+namespace evdaro.Communication.Packets
+{
+    [Serializable]
+    public class RequestSystemInformation
+    {
+    }
+}

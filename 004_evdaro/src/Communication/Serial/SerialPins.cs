@@ -1,0 +1,10 @@
+namespace evdaro.Communication.Serial
+{
+    public enum SerialPins
+    {
+        CarrierDetected,
+        ClearToSend,
+        DatasetReady,
+        DataTerminalReady
+    }
+}

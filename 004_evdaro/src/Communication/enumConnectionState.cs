@@ -1,0 +1,11 @@
+namespace evdaro.Communication
+{
+    public enum enumConnectionState
+    {
+        Disconnected,
+        Connecting,
+        Connected,
+        Established,
+        Error
+    }
+}

@@ -1,0 +1,9 @@
+namespace evdaro.Competition
+{
+    public enum ChannelTypes
+    {
+        Falling,
+        Rising,
+        Both
+    }
+}

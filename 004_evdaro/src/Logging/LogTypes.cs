@@ -1,0 +1,10 @@
+namespace evdaro.Logging
+{
+    public enum LogTypes
+    {
+        Debug,
+        Information,
+        Warning,
+        Acquisition
+    }
+}

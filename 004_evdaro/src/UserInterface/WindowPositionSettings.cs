@@ -1,0 +1,9 @@
+using System;
+
+namespace evdaro.UserInterface
+{
+    [Serializable]
+    public class WindowPositionSettings
+    {
+    }
+}
