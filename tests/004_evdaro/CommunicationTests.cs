@@ -1,0 +1,314 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Net.Sockets;
+using System.Reflection;
+using System.Text;
+using System.Windows.Forms;
+using Microsoft.VisualStudio.TestTools.UnitTesting;
+using evdaro.Communication;
+using evdaro.Communication.MainBackup;
+using evdaro.Communication.Packets;
+using evdaro.Communication.Serial;
+using evdaro.UserInterface;
+using evdaro.UserInterfaces;
+using Stubs;
+using static IDCam.Tests.TestUtil;
+
+namespace IDCam.Tests.Communication
+{
+    [TestClass]
+    public class CommunicationTests
+    {
+        private readonly List<evdaro.Communication.Communication> ports = new List<evdaro.Communication.Communication>();
+
+        private evdaro.Communication.Communication Open(CommunicationSettings settings)
+        {
+            var port = new evdaro.Communication.Communication(settings);
+            ports.Add(port);
+            port.Connect();
+            return port;
+        }
+
+        private static List<T> Collect<T>(Action<EventHandler<T>> subscribe)
+        {
+            var list = new List<T>();
+            subscribe((s, e) => { lock (list) list.Add(e); });
+            return list;
+        }
+
+        [TestCleanup]
+        public void Cleanup()
+        {
+            foreach (var port in ports)
+                port.Disconnect();
+        }
+
+        [TestMethod]
+        public void TcpTextLinesTravelBothWays()
+        {
+            int p = FreePort();
+            var server = Open(CommunicationSettings.CreateTcpServer(p, false));
+            Assert.AreEqual(enumConnectionState.Connected, server.ConnectionState);
+            var serverLines = Collect<LineReceivedEventArgs>(h => server.LineReceived += h);
+            var client = Open(CommunicationSettings.CreateTcpClient("127.0.0.1", p, false));
+            var clientLines = Collect<LineReceivedEventArgs>(h => client.LineReceived += h);
+            Assert.IsTrue(WaitFor(() => client.ConnectionState == enumConnectionState.Connected && server.ConnectedClients.Count == 1));
+
+            client.SendPlain("a\rb\r");
+            Assert.IsTrue(WaitFor(() => serverLines.Count == 2));
+            CollectionAssert.AreEqual(new[] { "a", "b" }, serverLines.Select(l => l.Line).ToArray());
+
+            server.SendEncapsulated("x");
+            Assert.IsTrue(WaitFor(() => clientLines.Count == 1));
+            Assert.AreEqual("x", clientLines[0].Line);
+
+            client.Disconnect();
+            Assert.AreEqual(enumConnectionState.Disconnected, client.ConnectionState);
+            Assert.IsTrue(WaitFor(() => server.ConnectedClients.Count == 0));
+        }
+
+        [TestMethod]
+        public void TcpObjectsArriveWholeAndInOrder()
+        {
+            int p = FreePort();
+            var server = Open(CommunicationSettings.CreateTcpServer(p, true));
+            var serverObjects = Collect<ObjectReceivedEventArgs>(h => server.ObjectReceived += h);
+            var client = Open(CommunicationSettings.CreateTcpClient("127.0.0.1", p, true));
+            var clientObjects = Collect<ObjectReceivedEventArgs>(h => client.ObjectReceived += h);
+            Assert.IsTrue(WaitFor(() => client.ConnectionState == enumConnectionState.Connected && server.ConnectedClients.Count == 1));
+
+            client.Send(new Ping());
+            server.Send(new Ping());
+            Assert.IsTrue(WaitFor(() => serverObjects.Count == 1 && clientObjects.Count == 1));
+            Assert.IsInstanceOfType(serverObjects[0].Object, typeof(Ping));
+            Assert.IsInstanceOfType(clientObjects[0].Object, typeof(Ping));
+
+            // Two objects in one write, then one split over two writes; the last one holds the delimiter.
+            var buffer = new BufferProcessing();
+            byte[] two = buffer.GetSerializedObject("one").Concat(buffer.GetSerializedObject("two")).ToArray();
+            byte[] third = buffer.GetSerializedObject(evdaro.Communication.Communication.Delimiter);
+            using (var raw = new System.Net.Sockets.TcpClient("127.0.0.1", p))
+            {
+                var stream = raw.GetStream();
+                stream.Write(two, 0, two.Length);
+                stream.Write(third, 0, 10);
+                stream.Flush();
+                System.Threading.Thread.Sleep(200);
+                stream.Write(third, 10, third.Length - 10);
+                Assert.IsTrue(WaitFor(() => serverObjects.Count == 4));
+            }
+            Assert.AreEqual("one", serverObjects[1].Object);
+            Assert.AreEqual("two", serverObjects[2].Object);
+            CollectionAssert.AreEqual(evdaro.Communication.Communication.Delimiter, (byte[])serverObjects[3].Object);
+        }
+
+        [TestMethod]
+        public void TcpClientRetriesUntilTheServerIsBack()
+        {
+            int p = FreePort();
+            var client = Open(CommunicationSettings.CreateTcpClient("127.0.0.1", p, false));
+            var states = Collect<PortConnectionStateChangedEventArgs>(h => client.PortConnectionStateChanged += h);
+            Assert.IsTrue(WaitFor(() => states.Count(s => s.ConnectionState == enumConnectionState.Connecting) >= 1, 4000));
+            Assert.AreNotEqual(enumConnectionState.Connected, client.ConnectionState);
+
+            var server = Open(CommunicationSettings.CreateTcpServer(p, false));
+            Assert.IsTrue(WaitFor(() => client.ConnectionState == enumConnectionState.Connected));
+            server.Disconnect();
+            Assert.IsTrue(WaitFor(() => client.ConnectionState != enumConnectionState.Connected));
+            server.Connect();
+            Assert.IsTrue(WaitFor(() => client.ConnectionState == enumConnectionState.Connected));
+
+            var noHost = Open(CommunicationSettings.CreateTcpClient("", p, false));
+            var noHostStates = Collect<PortConnectionStateChangedEventArgs>(h => noHost.PortConnectionStateChanged += h);
+            System.Threading.Thread.Sleep(2500);
+            Assert.AreEqual(enumConnectionState.Disconnected, noHost.ConnectionState);
+            Assert.AreEqual(0, noHostStates.Count);
+        }
+
+        [TestMethod]
+        public void UdpSenderReachesReceiver()
+        {
+            int p = FreePort();
+            var receiver = Open(CommunicationSettings.CreateUdpReceiver(p, false, false));
+            Assert.AreEqual(enumConnectionState.Established, receiver.ConnectionState);
+            var lines = Collect<LineReceivedEventArgs>(h => receiver.LineReceived += h);
+            var sender = Open(CommunicationSettings.CreateUdpSender("127.0.0.1", p, false, false));
+            sender.SendEncapsulated("hello");
+            Assert.IsTrue(WaitFor(() => lines.Count == 1));
+            Assert.AreEqual("hello", lines[0].Line);
+
+            int q = FreePort();
+            var objectReceiver = Open(CommunicationSettings.CreateUdpReceiver(q, false, true));
+            var objects = Collect<ObjectReceivedEventArgs>(h => objectReceiver.ObjectReceived += h);
+            Open(CommunicationSettings.CreateUdpSender("127.0.0.1", q, false, true)).Send(new Ping());
+            Assert.IsTrue(WaitFor(() => objects.Count == 1));
+            Assert.IsInstanceOfType(objects[0].Object, typeof(Ping));
+
+        }
+
+        [TestMethod]
+        public void BroadcastClientFindsTheServerAndConnects()
+        {
+            int udp = FreePort(), tcp = FreePort();
+            var settings = CommunicationSettings.CreateBroadcastServer("127.0.0.1", udp, tcp);
+            settings.BroadcastServerSettings.BroadcastOnAllPortsSeperately = false;
+            settings.BroadcastServerSettings.BroadcastUdpIntervalSeconds = 1;
+            settings.BroadcastServerSettings.Description = "finish";
+            var server = Open(settings);
+            var serverObjects = Collect<ObjectReceivedEventArgs>(h => server.ObjectReceived += h);
+            var client = new evdaro.Communication.Communication(CommunicationSettings.CreateBroadcastClient(udp));
+            ports.Add(client);
+            var adverts = Collect<BroadcastAdvertisementReceivedEventArgs>(h => client.BroadcastAdvertisementReceived += h);
+            client.Connect();
+
+            Assert.IsTrue(WaitFor(() => client.ConnectionState == enumConnectionState.Connected, 10000));
+            Assert.AreEqual("finish", adverts[0].BroadcastInformation.Description);
+            Assert.AreEqual(tcp, adverts[0].RemotePort);
+            client.Send(new Ping());
+            Assert.IsTrue(WaitFor(() => serverObjects.Any(o => o.Object is Ping)));
+        }
+
+        [TestMethod]
+        public void ContinuousPingsReachTheServer()
+        {
+            int p = FreePort();
+            var server = Open(CommunicationSettings.CreateTcpServer(p, true));
+            var objects = Collect<ObjectReceivedEventArgs>(h => server.ObjectReceived += h);
+            var client = Open(CommunicationSettings.CreateTcpClient("127.0.0.1", p, true));
+            Assert.IsTrue(WaitFor(() => client.ConnectionState == enumConnectionState.Connected));
+            client.ContinouosPings = true;
+            Assert.IsTrue(WaitFor(() => objects.Count(o => o.Object is Ping) >= 2, 3500));
+            client.ContinouosPings = false;
+        }
+
+        [TestMethod]
+        public void MultipleCommunicationFansOutAndMergesEvents()
+        {
+            int p1 = FreePort(), p2 = FreePort();
+            var group = new MultipleCommunication(new[] { CommunicationSettings.CreateTcpServer(p1, false), CommunicationSettings.CreateTcpServer(p2, false) });
+            ports.AddRange(group.Ports);
+            var lines = Collect<LineReceivedEventArgs>(h => group.LineReceived += h);
+            Assert.AreEqual(enumConnectionState.Disconnected, group.ConnectionState);
+            group.Connect();
+            Assert.AreEqual(enumConnectionState.Connected, group.ConnectionState);
+
+            var c1 = Open(CommunicationSettings.CreateTcpClient("127.0.0.1", p1, false));
+            var c2 = Open(CommunicationSettings.CreateTcpClient("127.0.0.1", p2, false));
+            var got1 = Collect<LineReceivedEventArgs>(h => c1.LineReceived += h);
+            var got2 = Collect<LineReceivedEventArgs>(h => c2.LineReceived += h);
+            Assert.IsTrue(WaitFor(() => group.Ports.All(port => port.ConnectedClients.Count == 1)));
+            group.SendEncapsulated("all");
+            Assert.IsTrue(WaitFor(() => got1.Count == 1 && got2.Count == 1));
+            c1.SendPlain("one\r");
+            c2.SendPlain("two\r");
+            Assert.IsTrue(WaitFor(() => lines.Count == 2));
+            CollectionAssert.AreEquivalent(new[] { "one", "two" }, lines.Select(l => l.Line).ToArray());
+
+            group.Ports[0].Disconnect();
+            Assert.AreEqual(enumConnectionState.Connecting, group.ConnectionState);
+        }
+
+        [TestMethod]
+        public void MainSwitchesToBackupOnAPing()
+        {
+            int p = FreePort();
+            var settings = new MainBackupCommunicationSettings { Type = MainBackupTypes.Main, Host = "127.0.0.1", Port = p };
+            var mainBackup = new MainBackupCommunication(null, settings);
+            var changes = Collect<TypeChangedEventArgs>(h => mainBackup.TypeChanged += h);
+            byte[] ping = Encoding.UTF8.GetBytes("Other|i|Main|" + DateTime.Now + "|PING");
+            using (var udp = new UdpClient())
+                udp.Send(ping, ping.Length, "127.0.0.1", p);
+            Assert.IsTrue(WaitFor(() => changes.Count == 1));
+            Assert.AreEqual(MainBackupTypes.Backup, changes[0].Type);
+            Assert.AreEqual(MainBackupTypes.Backup, mainBackup.CurrentType);
+        }
+
+        [TestMethod]
+        public void FeedFramesLinesAcrossCalls()
+        {
+            var port = new evdaro.Communication.Communication(CommunicationSettings.CreateTcpClient("", 0, false));
+            var lines = Collect<LineReceivedEventArgs>(h => port.LineReceived += h);
+            port.Feed("a\rb");
+            Assert.AreEqual(1, lines.Count);
+            port.Feed("\r");
+            CollectionAssert.AreEqual(new[] { "a", "b" }, lines.Select(l => l.Line).ToArray());
+        }
+
+        [TestMethod]
+        public void MissingSerialPortFailsToOpen()
+        {
+            var port = new evdaro.Communication.Communication(CommunicationSettings.CreateSerial("/dev/nonexistent", 9600, false));
+            var debug = Collect<DebugOccuredEventArgs>(h => port.Debug += h);
+            port.Connect();
+            Assert.AreEqual(enumConnectionState.Disconnected, port.ConnectionState);
+            Assert.IsTrue(debug.Any(d => d.Message.StartsWith("Exception when connecting")));
+            port.Disconnect();
+        }
+
+        [TestMethod]
+        public void TcpServerOnAUsedPortStaysDisconnected()
+        {
+            int p = FreePort();
+            Open(CommunicationSettings.CreateTcpServer(p, false));
+            var second = new evdaro.Communication.Communication(CommunicationSettings.CreateTcpServer(p, false));
+            var debug = Collect<DebugOccuredEventArgs>(h => second.Debug += h);
+            second.Connect();
+            Assert.AreEqual(enumConnectionState.Disconnected, second.ConnectionState);
+            Assert.IsTrue(debug.Single().Message.StartsWith("24853"));
+        }
+
+        private static T Field<T>(object owner, string name)
+        {
+            return (T)owner.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(owner);
+        }
+
+        [TestMethod]
+        public void PortCheckListsPortsAndAsksForSystemInformation()
+        {
+            int p = FreePort();
+            using (var peer = new SystemInformationPeer(p))
+            {
+                var client = Open(CommunicationSettings.CreateTcpClient("127.0.0.1", p, true));
+                var idle = new evdaro.Communication.Communication(CommunicationSettings.CreateTcpClient("", 0, false));
+                Assert.IsTrue(WaitFor(() => client.ConnectionState == enumConnectionState.Connected));
+                var infos = Collect<ObjectReceivedEventArgs>(h => client.ObjectReceived += h);
+                using (var check = new PortCheck(new[] { client, idle }))
+                {
+                    check.Show();
+                    var list = Field<ListView>(check, "lstPorts");
+                    Assert.AreEqual(2, list.Items.Count);
+                    Assert.AreEqual("Connected", list.Items[0].SubItems[1].Text);
+                    Assert.AreEqual(System.Drawing.Color.Red, list.Items[1].BackColor);
+
+                    list.Items[0].Selected = true;
+                    Field<ToolStripMenuItem>(check, "tsmiRequestSystemInformation").PerformClick();
+                    Assert.IsTrue(WaitFor(() => infos.Count == 1));
+                    Assert.IsInstanceOfType(infos[0].Object, typeof(evdaro.Communication.Packets.SystemInformation));
+                    // PortCheck shows the answer in a modal dialog on the port's thread; close it from here.
+                    Form shown = null;
+                    Assert.IsTrue(WaitFor(() => (shown = Application.OpenForms.OfType<evdaro.UserInterfaces.SystemInformation>().FirstOrDefault()) != null));
+                    shown.Invoke(new Action(shown.Close));
+                }
+            }
+        }
+
+        [TestMethod]
+        public void EditSettingsShowsTheSettings()
+        {
+            var settings = CommunicationSettings.CreateTcpClient("127.0.0.1", 1, false);
+            using (var edit = new EditSettings(settings))
+            {
+                edit.Show();
+                Assert.AreSame(settings, edit.PropertyGrid.SelectedObject);
+                GridItem root = edit.PropertyGrid.SelectedGridItem;
+                while (root.Parent != null)
+                    root = root.Parent;
+                var enabled = root.GridItems.Cast<GridItem>().SelectMany(c => c.GridItems.Cast<GridItem>()).First(g => g.Label == "Enabled");
+                Assert.AreEqual(true, enabled.Value);
+            }
+            using (var many = new EditSettings("ports", new List<CommunicationSettings> { settings, settings }))
+                Assert.AreEqual(2, many.PropertyGrid.SelectedObjects.Length);
+        }
+    }
+}
