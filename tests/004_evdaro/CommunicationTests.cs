@@ -310,5 +310,31 @@ namespace IDCam.Tests.Communication
             using (var many = new EditSettings("ports", new List<CommunicationSettings> { settings, settings }))
                 Assert.AreEqual(2, many.PropertyGrid.SelectedObjects.Length);
         }
+    
+        [TestMethod]
+        public void DialogsShowThePortsActivity()
+        {
+            var port = new evdaro.Communication.Communication(CommunicationSettings.CreateTcpClient("", 0, false));
+            using (var monitor = new PortCommunication(port))
+            {
+                monitor.Show();
+                port.Feed("OK\r");
+                Assert.AreEqual("2 Bytes: OK", Field<ListView>(monitor, "lstLinesReceived").Items[0].SubItems[1].Text);
+            }
+
+            int p = FreePort();
+            var server = Open(CommunicationSettings.CreateTcpServer(p, false));
+            Open(CommunicationSettings.CreateTcpClient("127.0.0.1", p, false));
+            Assert.IsTrue(WaitFor(() => server.ConnectedClients.Count == 1));
+            using (var clients = new ConnectedClients(server))
+                StringAssert.Contains((string)clients.ClientsList.Items[0], "127.0.0.1:");
+
+            var editor = new CommunicationSettingsCollectionEditor(typeof(CommunicationSettings[]));
+            var closer = new Timer { Interval = 300 };
+            closer.Tick += (s, e) => { closer.Stop(); Application.OpenForms.OfType<CommunicationSettingsCollection>().Single().Close(); };
+            closer.Start();
+            var edited = (CommunicationSettings[])editor.EditValue(null, null, new[] { CommunicationSettings.CreateTcpServer(p, false) });
+            Assert.AreEqual(p, edited.Single().TcpServerSettings.LocalPort);
+        }
     }
 }
