@@ -8,5 +8,6 @@ namespace WebSocketLibrary
     INIT                       = 0
   , ZERO_BYTES_RECEIVED        = 1
   , REMOTE_HOST_CONNECTION_RESET = 2
+  , NO_RECONNECT               = 3
   }
 }

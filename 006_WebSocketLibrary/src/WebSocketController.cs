@@ -536,7 +536,7 @@ namespace WebSocketLibrary
         {
             if (e != null)
             {
-                if (e.Type == Opcode.Text)
+                if (e.IsText)
                 {
                     if ((e.Data != null) && (m_hWSMessageController != null))
                     {
@@ -562,7 +562,7 @@ namespace WebSocketLibrary
 
                             case c_InvalidID:
                                 {
-                                    InfoMessage("EV_OnMessageHandler c_InvalidID found -- Opcode={0} data={1}", e.Type.ToString(), e.Data);
+                                    InfoMessage("EV_OnMessageHandler c_InvalidID found -- Opcode={0} data={1}", "Text", e.Data);
                                 }
                                 break;
 
@@ -575,18 +575,8 @@ namespace WebSocketLibrary
                     }
                     else
                     {
-                        InfoMessage("OnMessage Opcode={0} not implemented", e.Type.ToString());
+                        InfoMessage("OnMessage Opcode={0} not implemented", "Text");
                     }
-                }
-            }
-
-            // This is checked separately from the Text branch, so a Close frame reported here
-            // marks the connection Closed.
-            if (e != null)
-            {
-                if (e.Type == Opcode.Close)
-                {
-                    OnConnectionStateChanged(WS_CONNECTION_STATE.Closed);
                 }
             }
         }
