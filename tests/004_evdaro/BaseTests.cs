@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Diagnostics;
+using System.Linq;
 using System.IO;
 using System.Resources;
 using System.Runtime.Serialization.Formatters.Binary;
@@ -62,7 +63,7 @@ namespace IDCam.Tests.Base
             Assert.AreEqual(a.Value, b.Add(new Time(400, Precision.TenThousandth)).Value);
             Assert.AreEqual(-400, b.Subtract(a).Value);
             Assert.AreEqual(12300, new Time(12345, Precision.TenThousandth).Subtract(Time.Zero, Precision.Hundredth).Value);
-            Assert.IsTrue(a > b && b < a && a >= a && b <= a);
+            Assert.IsTrue(a > b && b < a && a >= b && b <= a);
             Assert.AreEqual(TimeSpan.FromMilliseconds(40), (a - b).ToTimeSpan());
             Assert.AreEqual(4000, Time.FromTimeSpan(TimeSpan.FromMilliseconds(400)).Value);
         }
@@ -151,8 +152,9 @@ namespace IDCam.Tests.Base
             trace.Flush();
             Trace.Listeners.Remove(trace);
             string[] lines = listener.ToString().Split(new[] { System.Environment.NewLine }, StringSplitOptions.RemoveEmptyEntries);
-            StringAssert.EndsWith(lines[0], " Warning camera lost");
-            StringAssert.Contains(lines[1], " Information started: System.Exception: boom");
+            // Other threads may trace meanwhile: look for the two lines.
+            StringAssert.Matches(lines.Single(l => l.Contains("camera lost")), new System.Text.RegularExpressions.Regex(@"^\d\d:\d\d:\d\d\.\d{3} Warning camera lost$"));
+            StringAssert.Contains(lines.Single(l => l.Contains("started")), " Information started: System.Exception: boom");
         }
 
         [TestMethod]

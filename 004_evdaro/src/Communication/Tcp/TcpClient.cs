@@ -51,19 +51,26 @@ namespace evdaro.Communication.Tcp
             Events.OnEvent(DebugOccured, this, new DebugOccuredEventArgs() { Message = message, Exception = exception }, synchronizationObject);
         }
 
+        /// <summary>
+        /// Connects anew; a reconnect (isNotReconnect false) does nothing once Disconnect(true) ran.
+        /// </summary>
         public virtual void Connect(bool isNotReconnect)
         {
-            Disconnect(false);
-            Socket s;
+            Socket s = null;
             lock (sync)
             {
-                stopped = false;
-                if (string.IsNullOrEmpty(settings.RemoteHost) || settings.RemotePort == 0)
-                {
-                    SetConnectionState(enumConnectionState.Disconnected);
+                if (isNotReconnect)
+                    stopped = false;
+                else if (stopped)
                     return;
-                }
-                s = socket = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
+                CloseSocket();
+                if (!string.IsNullOrEmpty(settings.RemoteHost) && settings.RemotePort != 0)
+                    s = socket = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
+            }
+            if (s == null)
+            {
+                SetConnectionState(enumConnectionState.Disconnected);
+                return;
             }
             SetConnectionState(enumConnectionState.Connecting);
             try
