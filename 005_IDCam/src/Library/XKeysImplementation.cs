@@ -42,9 +42,16 @@ namespace IDCam.Library
                 // A key matches only on device, column and row together; with duplicate mappings
                 // only the first is used.
                 var mappedkey = this.settings.KeyMappings.FirstOrDefault(m => m.Column == keyEventArgs.Column && m.Row == keyEventArgs.Row && m.DeviceNumber == keyEventArgs.DeviceNumber);
-                if (mappedkey != null)
+                // The command runs on key-down (and its repeats) only, on the camera manager's
+                // thread, in the order of the presses.
+                if (mappedkey != null && keyEventArgs.IsDown)
                 {
-                    this.cameraManager.ProcessKeyboard(mappedkey.Meaning);
+                    var meaning = mappedkey.Meaning;
+                    var sync = this.cameraManager.synchronizer;
+                    if (sync != null && sync.InvokeRequired)
+                        sync.Invoke(new System.Action(() => this.cameraManager.ProcessKeyboard(meaning)), null);
+                    else
+                        this.cameraManager.ProcessKeyboard(meaning);
                 }
                 // Unmapped keys are left unhandled so other listeners can still process them.
                 keyEventArgs.IsHandled = mappedkey != null;
