@@ -6,7 +6,6 @@ using evdaro.Communication;
 using evdaro.Communication.Timing;
 using evdaro.Competition;
 using evdaro.Localization;
-using evdaroCommunication;
 using PelraVik.OptiC3.Localization;
 
 namespace PelraVik.OptiC3
@@ -84,7 +83,7 @@ namespace PelraVik.OptiC3
       {
         Device = Devices.OptiC3
       };
-      doc.Layer = CommunicationSettings.enumLayer.TCPClient;
+      doc.Layer = CommunicationSettings.enumLayer.TcpClient;
       doc.TcpClientSettings = new evdaro.Communication.Tcp.TcpClientSettings
       {
         RemoteHost = opti.Settings.Host,

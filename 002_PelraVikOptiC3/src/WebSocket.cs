@@ -6,10 +6,7 @@ using System.Threading;
 using WebSocketSharp;
 using System.Runtime.CompilerServices;
 using evdaro.Timing;
-using PelraVik.Base;
 using evdaro.Competition;
-// ReSharper disable once RedundantUsingDirective
-using evdaro.Pelravik;
 using evdaro.Assorted;
 // ReSharper disable RedundantStringFormatCall
 // ReSharper disable RedundantAssignment
@@ -121,10 +118,8 @@ namespace PelraVik.OptiC3
 		{
 			Time tim = null;
 
-			switch (e.Type)
+			if (e.IsText)
 			{
-				case Opcode.Text:
-
 					#region text messages
 
 					dynamic sockResponse = JObject.Parse(e.Data);
@@ -169,20 +164,6 @@ namespace PelraVik.OptiC3
 						_opti.OnMotionDetectionChanged(false, tim);
 					}
 					#endregion
-
-
-					break;
-				case Opcode.Binary:
-					break;
-				case Opcode.Ping:
-					break;
-				case Opcode.Pong:
-					break;
-				case Opcode.Cont:
-					break;
-				case Opcode.Close:
-					break;
-
 			}
 		}
 
@@ -331,7 +312,7 @@ namespace PelraVik.OptiC3
 			{
 				con.SendAsync(data, null);
 
-				_webSocketMessages.Add(new WebSocketMessage(data));
+				_webSocketMessages.Add(new WebSocketMessage(data.TrimEnd(';')));
 			}
 		}
 		#endregion

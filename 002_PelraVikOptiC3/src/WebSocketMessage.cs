@@ -111,9 +111,8 @@ namespace PelraVik.OptiC3
 
             Id = (int)temp.id;
             Method = (string)temp.method;
-            // Only the first element of "parameters" is kept; a missing or empty array makes this
-            // throw, and later elements are ignored.
-            Parameter = (string)temp.parameters[0];
+            // The first parameter; null for a message with only a method.
+            Parameter = (string)temp.param1;
 
             // The raw request is kept unchanged so it can be echoed or logged alongside the parsed
             // fields.
@@ -140,6 +139,14 @@ namespace PelraVik.OptiC3
             // Success is true only when "result" compares equal to true; a missing, null or false
             // result leaves IsSuccess false.
             IsSuccess = temp.result == true ? true : false;
+        }
+
+        /// <summary>
+        /// Keeps the camera's reply to this message.
+        /// </summary>
+        public void Respond(string response)
+        {
+            Response = response;
         }
     }
 }

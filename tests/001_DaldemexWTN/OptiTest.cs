@@ -6,7 +6,7 @@ using System.Threading;
 using Daldemex.WTN.Slip;
 using System;
 using System.Linq;
-using Stubs;
+using Stubs.Peers;
 
 namespace Daldemex.WTN.Rs485
 {

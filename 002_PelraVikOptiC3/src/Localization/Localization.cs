@@ -723,5 +723,37 @@ namespace PelraVik.OptiC3.Localization
                 return ResourceManager.GetString("ZoomOut", resourceCulture);
             }
         }
+
+        internal static string ui
+        {
+            get
+            {
+                return ResourceManager.GetString("ui", resourceCulture);
+            }
+        }
+
+        internal static string uj
+        {
+            get
+            {
+                return ResourceManager.GetString("uj", resourceCulture);
+            }
+        }
+
+        internal static string ue
+        {
+            get
+            {
+                return ResourceManager.GetString("ue", resourceCulture);
+            }
+        }
+
+        internal static string uk
+        {
+            get
+            {
+                return ResourceManager.GetString("uk", resourceCulture);
+            }
+        }
     }
 }

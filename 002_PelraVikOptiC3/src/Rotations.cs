@@ -1,0 +1,10 @@
+namespace PelraVik.OptiC3
+{
+  public enum Rotations
+  {
+    Normal,
+    Rotate,
+    Mirror,
+    RotateMirror
+  }
+}
