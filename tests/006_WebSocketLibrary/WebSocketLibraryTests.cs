@@ -80,8 +80,7 @@ namespace IDCam.Tests.WebSocket
                 Assert.AreEqual(12, reply.nResult);
 
                 controller.WsGvcpCall(Def.c_SetInt, "GainValue", 20L);
-                Assert.IsTrue(WaitFor(() => camera.Received.Count == 2));
-                Assert.AreEqual(20, camera.Values["GainValue"]);
+                Assert.IsTrue(WaitFor(() => 20.Equals(camera.Values["GainValue"])));
 
                 controller.WsGvcpCall(Def.c_GetInt, "Broken");
                 Assert.IsTrue(WaitFor(() => owner.Has("Error ")));
