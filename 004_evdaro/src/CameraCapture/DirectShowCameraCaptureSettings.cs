@@ -1,0 +1,6 @@
+namespace evdaro.CameraCapture
+{
+    public class DirectShowCameraCaptureSettings : CameraCaptureSettings
+    {
+    }
+}
