@@ -30,10 +30,24 @@ namespace IDCam
         internal ISynchronizeInvoke synchronizer;
 
         /// <summary>
+        /// The dispatcher of the window the manager belongs to.
+        /// </summary>
+        public System.Windows.Threading.Dispatcher Dispatcher { get; private set; }
+
+        public Logging Debugging => Logging;
+
+        public void Save() => Settings.Save();
+
+        public void UpdateCurrentTime(Time time, string reason) => SyncTo(time, reason);
+
+        public void AddRecordDevice(EvaluationMarker marker) => Timing_EvaluationMarkerImpulseReceived(marker);
+
+        /// <summary>
         /// Construct the camera manager with all lists of cameras and the ability to sync them together
         /// </summary>
         public CameraManager(ISynchronizeInvoke dispatcher, Settings settings, System.Windows.Window window, Logging logging)
         {
+            Dispatcher = window.Dispatcher;
             synchronizer = dispatcher;
             Settings = settings;
             Logging = logging;
@@ -363,12 +377,12 @@ namespace IDCam
                 {
                     // This assumes the buffer returns frames oldest first, because the marker's
                     // Begin is taken from the first element.
-                    List<RecordableFrame> capturedFrames = FrameBuffer.GetAllFramesInTimeInterval();
+                    List<RecordableFrame> capturedFrames = FrameBuffer.RemoveAll();
                     if (capturedFrames.Count > 0)
                     {
                         currentRecordMarker.Begin = capturedFrames.First().Timestamp;
                     }
-                    FrameRecord.AddFrames(capturedFrames);
+                    FrameRecord.AddRecords(capturedFrames);
                 }
             }
 
@@ -583,11 +597,11 @@ namespace IDCam
 
             if (recordingNow)
             {
-                FrameRecord.AddFrame(newFrame);
+                FrameRecord.AddRecord(newFrame);
             }
             else
             {
-                FrameBuffer.AddFrame(newFrame);
+                FrameBuffer.Add(newFrame);
             }
 
             // This runs after the frame is stored, so the first frame past the end time goes to
@@ -700,7 +714,7 @@ namespace IDCam
                 Competition.Close();
             }
 
-            FrameBuffer.ClearBuffer();
+            FrameBuffer.RemoveAll();
 
             try
             {
@@ -814,14 +828,14 @@ namespace IDCam
             // && binds tighter than ||, so this matches either UDP with remote port 1111 or TCP
             // with local port 4445. In both cases the output port is changed to a TCP server on
             // 4448, and forwarding of timing lines and evaluations is turned on.
-            if (Settings.TimingOutputPort.Layer == evdaro.Communication.CommunicationSettings.enumLayer.UDP &&
+            if (Settings.TimingOutputPort.Layer == evdaro.Communication.CommunicationSettings.enumLayer.UdpSender &&
                 Settings.TimingOutputPort.TcpClientSettings.RemotePort == 1111 ||
-                Settings.TimingOutputPort.Layer == evdaro.Communication.CommunicationSettings.enumLayer.TCP &&
+                Settings.TimingOutputPort.Layer == evdaro.Communication.CommunicationSettings.enumLayer.TcpServer &&
                 Settings.TimingOutputPort.TcpServerSettings.LocalPort == 4445
                 )
             {
                 Settings.TimingOutputPort.TcpServerSettings.LocalPort = 4448;
-                Settings.TimingOutputPort.Layer = CommunicationSettings.enumLayer.TCP;
+                Settings.TimingOutputPort.Layer = CommunicationSettings.enumLayer.TcpServer;
 
                 Settings.ForwardTimingLinesToTimingOutputPort = true;
                 Settings.SendOutEvaluationToTimingOutputPort = true;

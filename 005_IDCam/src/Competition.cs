@@ -39,8 +39,8 @@ namespace IDCam
         /// images are stored as files.
         /// </summary>
         internal LiteDatabase[] cameraDatabases = new LiteDatabase[] { };
-        internal LiteCollection<DatabaseFrame>[] bytesCollections = new LiteCollection<DatabaseFrame>[] { };
-        internal LiteCollection<ReducedDatabaseFrame>[] metadataCollections = new LiteCollection<ReducedDatabaseFrame>[] { };
+        internal ILiteCollection<DatabaseFrame>[] bytesCollections = new ILiteCollection<DatabaseFrame>[] { };
+        internal ILiteCollection<ReducedDatabaseFrame>[] metadataCollections = new ILiteCollection<ReducedDatabaseFrame>[] { };
 
         [XmlIgnore]
         public string CompetitionPath { get; set; }
@@ -79,8 +79,8 @@ namespace IDCam
                 }
 
                 cameraDatabases = new LiteDatabase[] { };
-                bytesCollections = new LiteCollection<DatabaseFrame>[] { };
-                metadataCollections = new LiteCollection<ReducedDatabaseFrame>[] { };
+                bytesCollections = new ILiteCollection<DatabaseFrame>[] { };
+                metadataCollections = new ILiteCollection<ReducedDatabaseFrame>[] { };
             }
 
             // SET COMPETITION PATH
@@ -95,10 +95,10 @@ namespace IDCam
 
             if (UsesDatabaseForImages)
             {
-                // Journal files match the same pattern but are not camera databases, so they are
-                // excluded from the count.
+                // Journal and log files match the same pattern but are not camera databases, so
+                // they are excluded from the count.
                 existingCameraAmount = Directory.GetFiles(CompetitionPath, "*.litedb")
-                    .Where(d => !d.ToLower().Contains("-journal"))
+                    .Where(d => !d.ToLower().Contains("-journal") && !d.ToLower().EndsWith("-log.litedb"))
                     .Count();
             }
             else
@@ -118,8 +118,8 @@ namespace IDCam
             if (UsesDatabaseForImages)
             {
                 cameraDatabases = new LiteDatabase[allCameras];
-                bytesCollections = new LiteCollection<DatabaseFrame>[allCameras];
-                metadataCollections = new LiteCollection<ReducedDatabaseFrame>[allCameras];
+                bytesCollections = new ILiteCollection<DatabaseFrame>[allCameras];
+                metadataCollections = new ILiteCollection<ReducedDatabaseFrame>[allCameras];
 
                 for (var cameraIndex = 0; cameraIndex < cameraDatabases.Length; cameraIndex++)
                 {
@@ -127,7 +127,7 @@ namespace IDCam
                     var database = new LiteDatabase(new ConnectionString
                     {
                         Filename = Path.Combine(CompetitionPath, $"Camera{cameraIndex}.litedb"),
-                        Mode = LiteDB.FileMode.Exclusive
+                        Connection = ConnectionType.Direct
                     });
 
                     cameraDatabases[cameraIndex] = database;
@@ -168,7 +168,7 @@ namespace IDCam
 
             if (expectedCameraAmount < existingCameraAmount)
                 System.Windows.MessageBox.Show(
-                    Extensions.nb("WarningTooLessCameras", existingCameraAmount, expectedCameraAmount), Extensions.nb("Warning"),
+                    LocalizationHelper.GetText("WarningTooLessCameras", existingCameraAmount, expectedCameraAmount), LocalizationHelper.GetText("Warning"),
                     MessageBoxButton.OK, MessageBoxImage.Warning);
 
             // Frames go in first and markers afterwards, so the Timeline ends up holding both. Its
@@ -402,7 +402,7 @@ namespace IDCam
         {
             try
             {
-                cameraDatabases[cameraIndex].Shrink();
+                cameraDatabases[cameraIndex].Rebuild();
             }
             catch (Exception)
             {
@@ -950,7 +950,7 @@ namespace IDCam
 
             foreach (var subDir in subDirs)
             {
-                var databases = Directory.GetFiles(Path.Combine(competitionPath, subDir), "*.idCamCompetition");
+                var databases = Directory.GetFiles(Path.Combine(competitionPath, subDir), "*.idc");
 
                 if (databases.Length > 0)
                 {
@@ -1003,7 +1003,7 @@ namespace IDCam
         {
             // All list changes are made inside this Invoke call. Recording callbacks may come from
             // other threads, so they must go through it rather than calling AddFrame directly.
-            cameraManager.bm.Invoke(new Action(() =>
+            cameraManager.Dispatcher.Invoke(new Action(() =>
             {
                 AddFrame(cameraIndex, (ReducedDatabaseFrame)databaseFrame);
             }));

@@ -72,9 +72,9 @@ namespace IDCam
                 var cacheEntry = Competition.CurrentCompetition.cameraManager.ImageCache.GetCachedEntry(CameraIndex, Filename);
 
                 // A cached image is used in place of a database read.
-                if (cacheEntry.imageSource != null)
+                if (cacheEntry.Image != null)
                 {
-                    Image = cacheEntry.imageSource;
+                    Image = cacheEntry.Image;
                     return;
                 }
 
@@ -107,7 +107,7 @@ namespace IDCam
                 // cache when caching is enabled.
                 if (Competition.CurrentCompetition.cameraManager.Settings.CacheTimeoutSeconds > 0)
                 {
-                    cacheEntry.imageSource = Image;
+                    cacheEntry.Image = Image;
                 }
             }
             else

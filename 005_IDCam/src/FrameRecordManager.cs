@@ -116,7 +116,7 @@ namespace IDCam
                                                 bi.CacheOption = System.Windows.Media.Imaging.BitmapCacheOption.OnLoad;
                                                 bi.EndInit();
                                                 bi.Freeze();
-                                                cacheEntry.imageSource = bi;
+                                                cacheEntry.Image = bi;
                                             }
                                             else
                                             {
@@ -124,7 +124,7 @@ namespace IDCam
                                                 // built off the UI thread.
                                                 var bi = (System.Windows.Media.Imaging.BitmapImage)local_record.Bitmap.ToImageSource();
                                                 bi.Freeze();
-                                                cacheEntry.imageSource = bi;
+                                                cacheEntry.Image = bi;
                                             }
                                         });
 

@@ -39,6 +39,7 @@ namespace IDCam
             this.DataContext = cameraManager.Settings;
 
             InitializeComponent();
+            DaldemexOutputControl.DataContext = cameraManager.Settings.TimingOutputPort;
 
             foreach (var item in Enum.GetNames(typeof(Settings.ArrivalDirections)))
             {

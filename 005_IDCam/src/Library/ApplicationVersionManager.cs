@@ -510,7 +510,7 @@ namespace IDCam.Library
                 }
             }
 
-            Status = String.Join(Environment.NewLine, myStatusInformation);
+            Status = String.Join(System.Environment.NewLine, myStatusInformation);
 
             if (oldVersion != _currentApplicationVersion)
             {

@@ -1,4 +1,5 @@
 using System;
+using System.ComponentModel;
 using evdaro.Assorted;
 using evdaro.Competition;
 
@@ -15,6 +16,10 @@ namespace evdaro.Communication.Timing
         public event EventHandler<ChannelEventArgs> Channel;
 
         public Timing(TimingSettings settings) : base(settings)
+        {
+        }
+
+        public Timing(ISynchronizeInvoke synchronizationObject, TimingSettings settings) : base(synchronizationObject, settings)
         {
         }
 

@@ -110,6 +110,11 @@ namespace IDCam.Library.Localization
             get { return ResourceManager.GetString(ai.nh(24812), resourceCulture); }
         }
 
+        public static string DataWillBeLoadedAfterRestart
+        {
+            get { return ResourceManager.GetString("DataWillBeLoadedAfterRestart", resourceCulture); }
+        }
+
         public static string DirectShowCamera
         {
             get { return ResourceManager.GetString(ai.nh(24789), resourceCulture); }
@@ -215,6 +220,11 @@ namespace IDCam.Library.Localization
             get { return ResourceManager.GetString(ai.nh(28373), resourceCulture); }
         }
 
+        public static string Note
+        {
+            get { return ResourceManager.GetString("Note", resourceCulture); }
+        }
+
         public static string OK
         {
             get { return ResourceManager.GetString(ai.nh(25532), resourceCulture); }
@@ -303,6 +313,16 @@ namespace IDCam.Library.Localization
         public static string TimingOutput
         {
             get { return ResourceManager.GetString(ai.nh(25330), resourceCulture); }
+        }
+
+        public static string TimingWindowInvalidSelection
+        {
+            get { return ResourceManager.GetString("TimingWindowInvalidSelection", resourceCulture); }
+        }
+
+        public static string TimingWindowTitle
+        {
+            get { return ResourceManager.GetString("TimingWindowTitle", resourceCulture); }
         }
 
         public static string TimyUsb

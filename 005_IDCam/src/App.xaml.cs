@@ -1,0 +1,8 @@
+using System.Windows;
+
+namespace IDCam
+{
+    public partial class App : Application
+    {
+    }
+}

@@ -1,0 +1,7 @@
+namespace IDCam
+{
+    public enum OperatingModes
+    {
+        Default
+    }
+}
