@@ -38,7 +38,7 @@ namespace evdaro.Settings
         public static T LoadFromFile<T>(string path) where T : XMLSettings, new()
         {
             ExceptionOnLoadFromFile = null;
-            T settings = new T();
+            T settings = null;
             if (File.Exists(path))
             {
                 try
@@ -51,6 +51,7 @@ namespace evdaro.Settings
                     ExceptionOnLoadFromFile = ex;
                 }
             }
+            settings = settings ?? new T();
             settings.SettingsFilename = path;
             return settings;
         }
