@@ -963,7 +963,9 @@ namespace IDCam
             {
                 // take current one
                 frame.Timestamp = Competition.SelectedFrameMarker.Timestamp;
-                frame.Bitmap = new Bitmap(Competition.SelectedFrameMarker.Filename);
+                frame.Bitmap = Competition.UsesDatabaseForImages
+                    ? new Bitmap(new MemoryStream(Competition.GetDatabaseFrame(Competition.SelectedFrameMarker).Bytes))
+                    : new Bitmap(Competition.SelectedFrameMarker.Filename);
             }
             CommunicationPort.Send(frame);
         }

@@ -17,6 +17,7 @@ namespace IDCam
     public partial class MainWindow : Window
     {
         private CameraManager cm;
+        private Competition competition;
 
         public MainWindow()
         {
@@ -31,13 +32,23 @@ namespace IDCam
                 s.CompetitionLocation = Path.Combine(Path.GetDirectoryName(s.SettingsFilename), "Competitions");
 
             cm = new CameraManager(Threading.GetUIObject(null), s, this, Logging.DefaultLogging);
-            cm.Competition.PropertyChanged += CompetitionPropertyChanged;
+            ShowCompetition();
             cm.PropertyChanged += (o, args) =>
             {
                 if (args.PropertyName == "Competition")
-                    cm.Competition.PropertyChanged += CompetitionPropertyChanged;
+                    ShowCompetition();
             };
             cm.Start();
+        }
+
+        /// <summary>Follows the manager's competition and shows its current selection.</summary>
+        private void ShowCompetition()
+        {
+            if (competition != null)
+                competition.PropertyChanged -= CompetitionPropertyChanged;
+            competition = cm.Competition;
+            competition.PropertyChanged += CompetitionPropertyChanged;
+            CompetitionPropertyChanged(competition, new PropertyChangedEventArgs("SelectedFrameMarker"));
         }
 
         private void CompetitionPropertyChanged(object sender, PropertyChangedEventArgs e)

@@ -96,6 +96,14 @@ namespace IDCam.Tests.Program
             Assert.AreEqual(0, SerialNumberAndVersion.FromCsv(file).Count);
         }
 
+        [TestMethod]
+        public void EveryHiddenTextGivesItsKey()
+        {
+            foreach (PropertyInfo text in typeof(IDCam.Library.Localization.Strings).GetProperties(BindingFlags.Public | BindingFlags.Static).Where(p => p.PropertyType == typeof(string)))
+                StringAssert.Matches((string)text.GetValue(null), new System.Text.RegularExpressions.Regex("^([0-9]+|" + text.Name + ")$"), text.Name);
+            Assert.AreEqual("Note", IDCam.Library.Localization.Strings.Note);
+        }
+
         /// <summary>Counts the calls it is asked to run on its thread; runs none.</summary>
         private class RecordingInvoke : ISynchronizeInvoke
         {
