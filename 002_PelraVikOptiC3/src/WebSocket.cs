@@ -100,8 +100,9 @@ namespace PelraVik.OptiC3
 				return;
 
 			// Close sends its reset command over _ws, so it has to run while _ws is still set and
-			// before the handlers are removed.
-			Close();
+			// before the handlers are removed; a link that is not open cannot carry it.
+			if (_ws.ReadyState == WebSocketSharp.WebSocketState.Open)
+				Close();
 
 			_ws.OnOpen -= OnWebSocketOpen;
 			_ws.OnClose -= OnWebSocketClose;

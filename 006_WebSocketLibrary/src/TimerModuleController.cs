@@ -1371,6 +1371,7 @@ namespace WebSocketLibrary
         {
             bool bSuccess = false;
             IPAddress ipRemoteAddress = null;
+            m_IPRemoteEndpoint = null;
 
             try
             {

@@ -407,6 +407,7 @@ namespace WebSocketLibrary
 
             ReadTheDebugMode();
 
+            m_hWebSocketSharp = null;
             try
             {
                 // If construction fails, the failure is recorded and the socket stays unset.

@@ -95,20 +95,17 @@ namespace IDCam.Tests.OptiC3Camera
             var camera = new DaldemexOptiC3Camera(null, settings, evdaro.Logging.Logging.DefaultLogging);
             int frames = 0;
             camera.FrameCaptured += (s, e) => frames++;
-            try
-            {
-                camera.Start();
-                Thread.Sleep(300);
-                Assert.AreEqual(0, frames);
-                Assert.AreNotEqual(evdaro.Communication.enumConnectionState.Connected, camera.opti.Timing.ConnectionState);
-            }
-            finally
-            {
-                // The control link never opened, so its closing reset cannot be sent.
-                Assert.ThrowsExactly<InvalidOperationException>(camera.Stop);
-                camera.opti.Timing.Disconnect();
-                NetMQConfig.Cleanup(false);
-            }
+            camera.Start();
+            Thread.Sleep(300);
+            Assert.AreEqual(0, frames);
+            Assert.AreNotEqual(evdaro.Communication.enumConnectionState.Connected, camera.opti.Timing.ConnectionState);
+
+            camera.Stop();
+            var states = new List<evdaro.Communication.enumConnectionState>();
+            camera.opti.Timing.PortConnectionStateChanged += (s, e) => states.Add(e.ConnectionState);
+            Thread.Sleep(2500);
+            NetMQConfig.Cleanup(false);
+            CollectionAssert.DoesNotContain(states, evdaro.Communication.enumConnectionState.Connecting);
         }
     }
 }

@@ -66,6 +66,19 @@ namespace IDCam.Tests.Communication
             client.Disconnect();
             Assert.AreEqual(enumConnectionState.Disconnected, client.ConnectionState);
             Assert.IsTrue(WaitFor(() => server.ConnectedClients.Count == 0));
+
+            // Lines sent at once on connecting arrive, and an empty line is a line of its own.
+            serverLines.Clear();
+            byte[] bibs = Encoding.ASCII.GetBytes("bib 5\r\rbib 6\rbib 7\r");
+            var raws = new List<TcpClient>();
+            for (int i = 0; i < 20; i++)
+            {
+                raws.Add(new TcpClient("127.0.0.1", p));
+                raws[i].GetStream().Write(bibs, 0, bibs.Length);
+            }
+            Assert.IsTrue(WaitFor(() => serverLines.Count == 80), serverLines.Count.ToString());
+            CollectionAssert.AreEquivalent(Enumerable.Repeat(new[] { "bib 5", "", "bib 6", "bib 7" }, 20).SelectMany(l => l).ToArray(), serverLines.Select(l => l.Line).ToArray());
+            raws.ForEach(r => r.Close());
         }
 
         [TestMethod]
@@ -78,6 +91,7 @@ namespace IDCam.Tests.Communication
             var clientObjects = Collect<ObjectReceivedEventArgs>(h => client.ObjectReceived += h);
             Assert.IsTrue(WaitFor(() => client.ConnectionState == enumConnectionState.Connected && server.ConnectedClients.Count == 1));
 
+            client.Send(new TcpClient());
             client.Send(new Ping());
             server.Send(new Ping());
             Assert.IsTrue(WaitFor(() => serverObjects.Count == 1 && clientObjects.Count == 1));

@@ -108,9 +108,18 @@ namespace IDCam.Tests.WebSocket
             var owner = new Recorder();
             var controller = new WebSocketController();
             controller.RegisterTheIWebSocket2Owner(owner);
-            controller.CreateAndConnectTheClientWebSocket("ws://127.0.0.1:" + FreePort() + "/gige");
+            int port = FreePort();
+            controller.CreateAndConnectTheClientWebSocket("ws://127.0.0.1:" + port + "/gige");
             Assert.IsTrue(WaitFor(() => owner.Has("State 0 Closed")));
             Assert.AreEqual(1, controller.WsGvcpCall(Def.c_GetInt, "GainValue"));
+
+            // A malformed address does not take the earlier link back, even once its camera is up.
+            using (new CameraWsServer9980(port))
+            {
+                controller.CreateAndConnectTheClientWebSocket("not a url");
+                Thread.Sleep(500);
+                Assert.IsFalse(owner.Has("State 0 Connected"));
+            }
         }
 
         private static TimerModuleController ConnectTimerModule(TimerModuleServer module, Recorder owner)
@@ -152,6 +161,7 @@ namespace IDCam.Tests.WebSocket
                 StringAssert.EndsWith(owner.Calls.First(c => c.StartsWith("Timeout PRE3")), " 20");
 
                 controller.Disconnect(true);
+                Assert.IsFalse(controller.ConnectToTheTimerModule("127.0.0.300", module.Port, 7));
             }
         }
 

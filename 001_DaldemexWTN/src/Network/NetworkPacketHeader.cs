@@ -93,6 +93,8 @@ namespace Daldemex.WTN.Network
         public static NetworkPacketHeader TryToParse(byte[] data, int offset)
         {
             var retVal = new NetworkPacketHeader();
+            if (data.Length - offset < NETWORK_HEADER_STANDARD_SIZE)
+                return null;
 
             // The high four bits give a count from 0 to 15, e.g. Options 0x30 gives 3 entries.
             var numOfAcks = (data[(int)Index.Options + offset] & 0xF0) >> 4;

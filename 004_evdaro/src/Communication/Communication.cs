@@ -770,6 +770,7 @@ namespace evdaro.Communication
                     if (Debugger.IsAttached)
                         Debugger.Break();
 
+                    this.Stream.SetLength(0);
                     this.OnDebug(this, new DebugOccuredEventArgs() { Message = "Error when attempting to serialize: " + e.Message, Exception = e });
                     return;
                 }

@@ -79,6 +79,9 @@ namespace evdaro.Communication {
             client.LineReceived += new EventHandler<LineReceivedEventArgs>(Client_LineReceived);
             client.ObjectReceived += new EventHandler<ObjectReceivedEventArgs>(Client_ObjectReceived);
             client.DebugOccured += new EventHandler<DebugOccuredEventArgs>(Client_DebugOccured);
+            // Reading starts once the handlers above are attached; the client's own Connected state
+            // is raised before RemoveClient listens for its state.
+            client.Connect();
             client.ClientConnectionStateChanged += new EventHandler<ClientConnectionStateChangedEventArgs>(Client_ClientConnectionStateChanged);
             Events.OnEvent<ClientConnectionStateChangedEventArgs>(ClientConnectionStateChanged, this, new ClientConnectionStateChangedEventArgs { ConnectionState = enumConnectionState.Connected, Client = client, ConnectedClients = this.ConnectedClients.Count }, synchronizingObject);
         }

@@ -41,8 +41,6 @@ namespace evdaro.Communication.Tcp
 
 			RemoteEndpoint	=	( IPEndPoint )_Socket . RemoteEndPoint ;
 
-			Connect ( ) ;
-
 			Dns . BeginGetHostEntry ( RemoteEndpoint . Address , new AsyncCallback ( EndDNSLookup ) , null ) ;
 		}
 
@@ -187,7 +185,7 @@ namespace evdaro.Communication.Tcp
 					{
 						string	line ;
 
-						if ( indexOfLineBegin == 0 && indexOfLineEnd == 0 )
+						if ( communicationSettings . lineBeginParsed != "" && indexOfLineBegin == 0 && indexOfLineEnd == 0 )
 						{
 							line	=	buffer ;
 
