@@ -34,14 +34,6 @@ namespace IDCam
         /// </summary>
         public System.Windows.Threading.Dispatcher Dispatcher { get; private set; }
 
-        public Logging Debugging => Logging;
-
-        public void Save() => Settings.Save();
-
-        public void UpdateCurrentTime(Time time, string reason) => SyncTo(time, reason);
-
-        public void AddRecordDevice(EvaluationMarker marker) => Timing_EvaluationMarkerImpulseReceived(marker);
-
         /// <summary>
         /// Construct the camera manager with all lists of cameras and the ability to sync them together
         /// </summary>
@@ -216,6 +208,11 @@ namespace IDCam
         /// The settings that the camera manager uses currently
         /// </summary>
         public Settings Settings { get; set; }
+
+        public void Save()
+        {
+            Settings.Save();
+        }
         /// <summary>
         /// Determines, whether the application is currently recording
         /// </summary>
@@ -296,6 +293,14 @@ namespace IDCam
             set
             {
                 _Logging = value;
+            }
+        }
+
+        public Logging Debugging
+        {
+            get
+            {
+                return Logging;
             }
         }
 
@@ -987,6 +992,11 @@ namespace IDCam
             UpdateCurrentFrame();
         }
 
+        public void AddRecordDevice(EvaluationMarker marker)
+        {
+            Timing_EvaluationMarkerImpulseReceived(marker);
+        }
+
         public void UpdateCurrentFrame()
         {
             FrameMarker[] frameMarker = this.Competition.SelectedCameraFrameMarkers;
@@ -1004,6 +1014,11 @@ namespace IDCam
         /// Raised every time this CameraManager synchronizes its clock
         /// </summary>
         public event EventHandler Synchronized;
+
+        public void UpdateCurrentTime(Time time, string reason)
+        {
+            SyncTo(time, reason);
+        }
 
         internal void SyncTo(Time dt, string reason = null)
         {

@@ -1,8 +1,5 @@
-// Stand-in for the X-keys vendor's HID library (PIEHid32Net): a plain device with no hardware and no
-// threads. Pads are registered with it (none by default); a pad hands the input reports fed to it
-// to its data handler and keeps what WriteData received.
-using System.Collections.Generic;
-
+// Stand-in for the X-keys vendor's HID library (PIEHid32Net), which a 32-bit process uses: a plain
+// device with no hardware; it lists no pads.
 namespace PIEHid32Net
 {
     public interface PIEDataHandler
@@ -17,48 +14,20 @@ namespace PIEHid32Net
 
     public class PIEDevice
     {
-        private static readonly List<PIEDevice> registered = new List<PIEDevice>();
-        private readonly List<byte[]> writes = new List<byte[]>();
-        private PIEDataHandler dataHandler;
-        private PIEErrorHandler errorHandler;
-
         public bool suppressDuplicateReports;
         public bool callNever;
 
         public int HidUsagePage { get; }
         public int WriteLength { get; }
-        public bool IsSetUp { get; private set; }
 
-        public PIEDevice(int hidUsagePage = 12, int writeLength = 36)
-        {
-            HidUsagePage = hidUsagePage;
-            WriteLength = writeLength;
-        }
+        public static PIEDevice[] EnumeratePIE() { return new PIEDevice[0]; }
 
-        public static void Register(PIEDevice pad) { lock (registered) registered.Add(pad); }
+        public int SetupInterface() { return 0; }
 
-        public static void ClearRegistered() { lock (registered) registered.Clear(); }
+        public int SetDataCallback(PIEDataHandler handler) { return 0; }
 
-        public static PIEDevice[] EnumeratePIE() { lock (registered) return registered.ToArray(); }
+        public int SetErrorCallback(PIEErrorHandler handler) { return 0; }
 
-        public int SetupInterface() { IsSetUp = true; return 0; }
-
-        public int SetDataCallback(PIEDataHandler handler) { dataHandler = handler; return 0; }
-
-        public int SetErrorCallback(PIEErrorHandler handler) { errorHandler = handler; return 0; }
-
-        public int WriteData(byte[] data) { lock (writes) writes.Add((byte[])data.Clone()); return 0; }
-
-        public byte[][] Writes() { lock (writes) return writes.ToArray(); }
-
-        public void ClearWrites() { lock (writes) writes.Clear(); }
-
-        public void FeedReport(byte[] report)
-        {
-            if (dataHandler != null && !callNever)
-                dataHandler.HandlePIEHidData(report, this, 0);
-        }
-
-        public void FeedError(int error) { errorHandler?.HandlePIEHidError(this, error); }
+        public int WriteData(byte[] data) { return 0; }
     }
 }

@@ -20,7 +20,6 @@ namespace PIEHid64Net
         private static readonly List<PIEDevice> registered = new List<PIEDevice>();
         private readonly List<byte[]> writes = new List<byte[]>();
         private PIEDataHandler dataHandler;
-        private PIEErrorHandler errorHandler;
 
         public bool suppressDuplicateReports;
         public bool callNever;
@@ -45,7 +44,7 @@ namespace PIEHid64Net
 
         public int SetDataCallback(PIEDataHandler handler) { dataHandler = handler; return 0; }
 
-        public int SetErrorCallback(PIEErrorHandler handler) { errorHandler = handler; return 0; }
+        public int SetErrorCallback(PIEErrorHandler handler) { return 0; }
 
         public int WriteData(byte[] data) { lock (writes) writes.Add((byte[])data.Clone()); return 0; }
 
@@ -58,7 +57,5 @@ namespace PIEHid64Net
             if (dataHandler != null && !callNever)
                 dataHandler.HandlePIEHidData(report, this, 0);
         }
-
-        public void FeedError(long error) { errorHandler?.HandlePIEHidError(this, error); }
     }
 }

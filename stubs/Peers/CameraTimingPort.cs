@@ -28,7 +28,6 @@ namespace Stubs.Peers
         public List<string> Lines { get; } = new List<string>();
         public List<Rs485Command> Frames { get; } = new List<Rs485Command>();
         public float Voltage { get; set; } = 12.6f;
-        public bool IsConnected { get { return _client != null; } }
 
         public CameraTimingPort(int port = 9999)
         {

@@ -15,12 +15,11 @@ namespace Stubs.Peers
 
         public List<byte[]> Requests { get; } = new List<byte[]>();
         public bool Silent { get; set; }
-        public byte[] MacAddress { get; set; } = { 0x00, 0x11, 0x22, 0xAA, 0xBB, 0xCC };
-        public IPAddress Address { get; set; } = IPAddress.Loopback;
-        public uint DaldemexWord { get; set; } = 1;
-        public string UserName { get; set; } = "finish-cam";
-        public string Version { get; set; } = "1.2.3";
-        public string SerialNumber { get; set; } = "SN0042";
+        private static readonly byte[] MacAddress = { 0x00, 0x11, 0x22, 0xAA, 0xBB, 0xCC };
+        private const uint DaldemexWord = 1;
+        private const string UserName = "finish-cam";
+        private const string Version = "1.2.3";
+        private const string SerialNumber = "SN0042";
 
         public GvcpDiscoveryResponder(int port = 3956)
         {
@@ -58,7 +57,7 @@ namespace Stubs.Peers
             MacAddress.CopyTo(ack, 18);
             for (int i = 0; i < 4; i++)
                 ack[32 + i] = (byte)(DaldemexWord >> (24 - 8 * i));
-            Address.GetAddressBytes().CopyTo(ack, 44);
+            IPAddress.Loopback.GetAddressBytes().CopyTo(ack, 44);
             Encoding.ASCII.GetBytes(Version).CopyTo(ack, 144);
             Encoding.ASCII.GetBytes(SerialNumber).CopyTo(ack, 224);
             Encoding.ASCII.GetBytes(UserName).CopyTo(ack, 240);

@@ -15,7 +15,7 @@ namespace Stubs.Peers
         private readonly List<TcpClient> _clients = new List<TcpClient>();
         private readonly IList<byte[]> _jpegs;
 
-        public int Interval { get; set; } = 50;
+        private const int Interval = 50;
         public string Url { get { return "http://127.0.0.1:" + ((IPEndPoint)_listener.LocalEndpoint).Port + "/mjpg/video.mjpg"; } }
 
         public MjpegHttpSource(IList<byte[]> jpegs)

@@ -20,8 +20,8 @@ namespace Stubs.Peers
 
         public List<string> Commands { get; } = new List<string>();
         public HashSet<string> Silent { get; } = new HashSet<string>();
-        public string Version { get; set; } = "010203";
-        public int SyncState { get; set; } = 1;
+        private const string Version = "010203";
+        private const int SyncState = 1;
         public int Port { get { return ((IPEndPoint)_listener.LocalEndpoint).Port; } }
         public byte[] Raw { get { lock (_raw) return _raw.ToArray(); } }
 

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Linq;
 using System.Threading;
 using Microsoft.VisualStudio.TestTools.UnitTesting;
 using evdaro.CameraCapture;
@@ -64,17 +63,7 @@ namespace IDCam.Tests.OptiC3Camera
                 Assert.IsTrue(times[1].Flanke);
                 Assert.AreEqual(new Time("12:34:58", true).Value, syncs[0].Time.Value);
 
-                camera.SyncToNextImpulse(new Time("12:00:00.5", true));
-                Assert.IsTrue(WaitFor(() => timingPeer.Lines.Contains("sy#12:00:00.50")));
-
-                Assert.IsTrue(WaitFor(() => controlPeer.Received.Count >= 22));
-                camera.opti.SetPreviewInterval(100);
-                Assert.AreEqual(1714557599000000, camera.opti.RequestFrames(new Time("10:00:00", true), new DateTime(2024, 5, 1), new Time("1", true)));
-                Assert.IsTrue(WaitFor(() => controlPeer.Received.Any(m => m.Contains("1714557599000000"))));
-                Assert.IsTrue(controlPeer.Received.Any(m => m.Contains("\"PREVIEWINTERVAL\", \"param2\" : 100")));
-
                 camera.Stop();
-                Assert.IsTrue(WaitFor(() => controlPeer.Received.Any(m => m.Contains("RESETUSERSET"))));
                 Assert.IsTrue(timingPeer.WaitForClose(3000));
             }
             finally

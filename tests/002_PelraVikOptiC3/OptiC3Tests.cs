@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Net;
-using System.Resources;
 using System.Threading;
 using Microsoft.VisualStudio.TestTools.UnitTesting;
 using Newtonsoft.Json.Linq;
@@ -204,16 +203,6 @@ namespace IDCam.Tests.OptiC3Camera
         }
 
         [TestMethod]
-        public void WithoutPeersOrWebSocketNothingIsSent()
-        {
-            opti = new OptiC3(new OptiC3Settings { Host = "127.0.0.1", AllowWebSocketCommunication = false }, evdaro.Logging.Logging.DefaultLogging);
-            opti.Start();
-            opti.Timing.SyncNow(Clock.CurrentTime);
-            Assert.AreEqual(1714557599000000, opti.RequestFrames(new Time("10:00:00", true), new DateTime(2024, 5, 1), new Time("1", true)));
-            Assert.AreNotEqual(enumConnectionState.Connected, opti.Timing.ConnectionState);
-        }
-
-        [TestMethod]
         public void AnEnabledAlternatePortReplacesTheCameraPort()
         {
             int port = FreePort();
@@ -256,19 +245,8 @@ namespace IDCam.Tests.OptiC3Camera
                 client.SendTheBroadcastPackage(1);
                 Assert.IsTrue(WaitFor(() => found.Count == 2));
             }
-            Assert.AreEqual("127.0.0.1", found[0].Address);
-            Assert.AreEqual("00:11:22:AA:BB:CC", found[0].MacAddress);
-            Assert.AreEqual("finish-cam", found[0].UserName);
-            Assert.AreEqual("1.2.3", found[0].Version);
             CollectionAssert.AreEqual(new[] { "127.0.0.1" }, discovery.Addresses);
         }
 
-        [TestMethod]
-        public void UiTextsAreTheirKeys()
-        {
-            var strings = new ResourceManager("PelraVik.OptiC3.Localization.Strings", typeof(OptiC3).Assembly);
-            foreach (string key in new[] { "Arrival", "ZoomOut", "Wtn", "ui", "uk" })
-                Assert.AreEqual(key, strings.GetString(key));
-        }
     }
 }

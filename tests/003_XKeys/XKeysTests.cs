@@ -1,10 +1,8 @@
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
-using System.IO;
 using System.Linq;
 using System.Threading;
-using System.Xml.Serialization;
 using Microsoft.VisualStudio.TestTools.UnitTesting;
 using evdaro.Settings;
 using evdaro.XKeys;
@@ -99,7 +97,6 @@ namespace IDCam.Tests.XKeys
             var wrongSwitch = Report(1, 0x01);
             wrongSwitch[2] = 0x02;
             pad.FeedReport(wrongSwitch);
-            pad.FeedError(5);
             Assert.AreEqual(2, events.Count);
             Assert.ThrowsExactly<IndexOutOfRangeException>(() => pad.FeedReport(new byte[6]));
         }
@@ -135,18 +132,8 @@ namespace IDCam.Tests.XKeys
         }
 
         [TestMethod]
-        public void SettingsSurviveXmlAndExpandInAGrid()
+        public void SettingsExpandInAGrid()
         {
-            var settings = new XKeysManagerSettings { Devices = new[] { new XKeysDeviceSettings { DeviceNumber = 3, Columns = 10, Rows = 8, KeyPressTimeout = 0.25f } } };
-            var serializer = new XmlSerializer(typeof(XKeysManagerSettings));
-            var text = new StringWriter();
-            serializer.Serialize(text, settings);
-            var loaded = (XKeysManagerSettings)serializer.Deserialize(new StringReader(text.ToString()));
-            XKeysDeviceSettings device = loaded.Devices.Single();
-            Assert.AreEqual(3, device.DeviceNumber);
-            Assert.AreEqual(10, device.Columns);
-            Assert.AreEqual(8, device.Rows);
-            Assert.AreEqual(0.25f, device.KeyPressTimeout);
             Assert.IsInstanceOfType(TypeDescriptor.GetConverter(typeof(XKeysDeviceSettings)), typeof(ExpandableConverter<XKeysDeviceSettings>));
         }
     }

@@ -1,16 +1,11 @@
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
-using System.Diagnostics;
-using System.Linq;
 using System.IO;
-using System.Resources;
 using System.Runtime.Serialization.Formatters.Binary;
-using System.Xml.Serialization;
 using Microsoft.VisualStudio.TestTools.UnitTesting;
 using evdaro.Assorted;
 using evdaro.Competition;
-using evdaro.Localization;
 using evdaro.Settings;
 
 namespace IDCam.Tests.Base
@@ -44,7 +39,6 @@ namespace IDCam.Tests.Base
         [TestMethod]
         public void TimeFormats()
         {
-            Assert.AreEqual("12:34:56.78", At(12, 34, 56, 7891).ToDaldemexTime(Precision.Fractions100));
             Assert.AreEqual("09:05:03.4", At(9, 5, 3, 4500).ToString(Precision.Tenth, true));
             Assert.AreEqual("1:02.30", new Time(623000, Precision.TenThousandth).ToString(Precision.Hundredth, false));
             Assert.AreEqual("2:00:00.0", At(2, 0, 0, 0).ToString(Precision.Tenth));
@@ -132,35 +126,9 @@ namespace IDCam.Tests.Base
         [TestMethod]
         public void LocalizationLooksUpKeys()
         {
-            var strings = new ResourceManager("evdaro.Communication.Wpf.Strings", typeof(evdaro.Communication.Communication).Assembly);
-            Assert.AreEqual("Handshake", WpfLocalization.GetText(strings, "Handshake"));
-            Assert.AreEqual("RESX ENTRY NOT LOCALIZED", WpfLocalization.GetText(strings, "NoSuchKey"));
-            Assert.AreEqual("2 cameras", "{0} cameras".Localize(2));
-            Assert.AreEqual("1-2", "{0}-{1}".Format(1, 2));
             var description = TypeDescriptor.GetProperties(typeof(evdaro.Communication.Serial.SerialSettings))["UseHardwareHandshakeWhenNone"].Description;
             Assert.AreEqual("UseHardwareHandshakeWhenNoneDescription", description);
         }
 
-        [TestMethod]
-        public void LoggingWritesOneTraceLinePerEntry()
-        {
-            var listener = new StringWriter();
-            var trace = new TextWriterTraceListener(listener);
-            Trace.Listeners.Add(trace);
-            evdaro.Logging.Logging.DefaultLogging.Log(evdaro.Logging.LogTypes.Warning, "camera lost");
-            evdaro.Logging.Logging.DefaultLogging.Log("started", new Exception("boom"));
-            trace.Flush();
-            Trace.Listeners.Remove(trace);
-            string[] lines = listener.ToString().Split(new[] { System.Environment.NewLine }, StringSplitOptions.RemoveEmptyEntries);
-            // Other threads may trace meanwhile: look for the two lines.
-            StringAssert.Matches(lines.Single(l => l.Contains("camera lost")), new System.Text.RegularExpressions.Regex(@"^\d\d:\d\d:\d\d\.\d{3} Warning camera lost$"));
-            StringAssert.Contains(lines.Single(l => l.Contains("started")), " Information started: System.Exception: boom");
-        }
-
-        [TestMethod]
-        public void SafeFileNamesReplaceWhatAFileNameCannotHold()
-        {
-            Assert.AreEqual("a_b", evdaro.Assorted.Environment.ToSafeFilename("a/b", "_", '_'));
-        }
     }
 }

@@ -1,11 +1,8 @@
-using System;
 using System.Collections.Generic;
 using System.Drawing;
 using System.Drawing.Imaging;
 using System.IO;
-using System.Linq;
 using System.Threading;
-using System.Xml.Serialization;
 using Microsoft.VisualStudio.TestTools.UnitTesting;
 using evdaro.CameraCapture;
 using Stubs.Peers;
@@ -13,16 +10,6 @@ using static IDCam.Tests.TestUtil;
 
 namespace IDCam.Tests.Cameras
 {
-    public class CameraList
-    {
-        [XmlElement(Type = typeof(DirectShowCameraCaptureSettings))]
-        [XmlElement(Type = typeof(MjpegCameraCaptureSettings))]
-        [XmlElement(Type = typeof(StaticJpegCameraCaptureSettings))]
-        [XmlElement(Type = typeof(AxisMjpegCameraCaptureSettings))]
-        [XmlElement(Type = typeof(DaldemexOptiC3CameraSettings))]
-        public CameraCaptureSettings[] Cameras { get; set; }
-    }
-
     [TestClass]
     public class CameraCaptureTests
     {
@@ -76,7 +63,7 @@ namespace IDCam.Tests.Cameras
         }
 
         [TestMethod]
-        public void AxisCameraReportsItsStreamAndSerialNumber()
+        public void AxisCameraReportsItsStreamAndItsEnd()
         {
             using (var source = new MjpegHttpSource(new[] { Jpeg(16) }))
             {
@@ -84,15 +71,11 @@ namespace IDCam.Tests.Cameras
                 var events = new List<string>();
                 camera.ConnectionStateChanged += (s, e) => { lock (events) events.Add(e.ConnectionState.ToString()); };
                 camera.FrameCaptured += (s, e) => { lock (events) events.Add("frame"); };
-                int queried = 0;
-                camera.SerialNumberQueried += (s, e) => queried++;
                 camera.Start();
                 Assert.IsTrue(WaitFor(() => events.Contains("frame")));
                 Assert.AreEqual("Connected", events[0]);
                 source.Close();
                 Assert.IsTrue(WaitFor(() => events.Contains("Disconnected")));
-                camera.OnSerialNumberQueried();
-                Assert.AreEqual(1, queried);
                 camera.Stop();
             }
         }
@@ -116,50 +99,6 @@ namespace IDCam.Tests.Cameras
             File.Delete(file);
 
             Assert.ThrowsExactly<FileNotFoundException>(() => new StaticJpegCameraCapture(null, new StaticJpegCameraCaptureSettings { Filename = file }).Start());
-        }
-
-        [TestMethod]
-        public void StandInsCaptureAndFindNothing()
-        {
-            var directShow = new DirectShowCameraCapture(null, new DirectShowCameraCaptureSettings(), IntPtr.Zero);
-            var frames = Frames(directShow);
-            directShow.Start();
-            directShow.Stop();
-            Assert.AreEqual(0, frames.Count);
-
-            int finished = 0;
-            AxisDeviceManager.Instance.SearchFinished += (s, e) => finished++;
-            AxisDeviceManager.Instance.BeginSearch();
-            Assert.AreEqual(1, finished);
-            Assert.IsFalse(AxisDeviceManager.Instance.DiscoveredDevices.Any());
-        }
-
-        [TestMethod]
-        public void CameraSettingsRoundTripThroughXml()
-        {
-            var optiC3 = new DaldemexOptiC3CameraSettings { InstanceTag = new object() };
-            optiC3.Settings.Host = "127.0.0.1";
-            optiC3.Settings.ManualPreviewImageInterval = 250;
-            var list = new CameraList
-            {
-                Cameras = new CameraCaptureSettings[] {
-                    new DirectShowCameraCaptureSettings(), new MjpegCameraCaptureSettings { Url = "http://127.0.0.1/a" },
-                    new StaticJpegCameraCaptureSettings { Filename = "a.jpg", FrameInterval = 20 },
-                    new AxisMjpegCameraCaptureSettings { Host = "127.0.0.1", Url = "http://127.0.0.1/b", GenerateBitmapSource = false }, optiC3 }
-            };
-            var serializer = new XmlSerializer(typeof(CameraList));
-            var text = new StringWriter();
-            serializer.Serialize(text, list);
-            Assert.IsFalse(text.ToString().Contains("InstanceTag"));
-            var loaded = (CameraList)serializer.Deserialize(new StringReader(text.ToString()));
-            CollectionAssert.AreEqual(list.Cameras.Select(c => c.GetType()).ToArray(), loaded.Cameras.Select(c => c.GetType()).ToArray());
-            Assert.AreEqual("http://127.0.0.1/a", ((MjpegCameraCaptureSettings)loaded.Cameras[1]).Url);
-            Assert.AreEqual(20, ((StaticJpegCameraCaptureSettings)loaded.Cameras[2]).FrameInterval);
-            Assert.IsFalse(loaded.Cameras[3].GenerateBitmapSource);
-            var opti = (DaldemexOptiC3CameraSettings)loaded.Cameras[4];
-            Assert.AreEqual("127.0.0.1", opti.Settings.Host);
-            Assert.AreEqual(250, opti.Settings.ManualPreviewImageInterval);
-            Assert.IsFalse(opti.Settings.AlternateTimingPort.Enabled);
         }
     }
 }

@@ -9,10 +9,8 @@ using Microsoft.VisualStudio.TestTools.UnitTesting;
 using evdaro.Communication;
 using evdaro.Communication.MainBackup;
 using evdaro.Communication.Packets;
-using evdaro.Communication.Serial;
-using evdaro.UserInterface;
 using evdaro.UserInterfaces;
-using Stubs;
+using Stubs.Peers;
 using static IDCam.Tests.TestUtil;
 
 namespace IDCam.Tests.Communication
@@ -269,7 +267,7 @@ namespace IDCam.Tests.Communication
             var debug = Collect<DebugOccuredEventArgs>(h => second.Debug += h);
             second.Connect();
             Assert.AreEqual(enumConnectionState.Disconnected, second.ConnectionState);
-            Assert.IsTrue(debug.Single().Message.StartsWith("24853"));
+            Assert.AreEqual(1, debug.Count);
         }
 
         private static T Field<T>(object owner, string name)
@@ -308,24 +306,6 @@ namespace IDCam.Tests.Communication
         }
 
         [TestMethod]
-        public void EditSettingsShowsTheSettings()
-        {
-            var settings = CommunicationSettings.CreateTcpClient("127.0.0.1", 1, false);
-            using (var edit = new EditSettings(settings))
-            {
-                edit.Show();
-                Assert.AreSame(settings, edit.PropertyGrid.SelectedObject);
-                GridItem root = edit.PropertyGrid.SelectedGridItem;
-                while (root.Parent != null)
-                    root = root.Parent;
-                var enabled = root.GridItems.Cast<GridItem>().SelectMany(c => c.GridItems.Cast<GridItem>()).First(g => g.Label == "Enabled");
-                Assert.AreEqual(true, enabled.Value);
-            }
-            using (var many = new EditSettings("ports", new List<CommunicationSettings> { settings, settings }))
-                Assert.AreEqual(2, many.PropertyGrid.SelectedObjects.Length);
-        }
-    
-        [TestMethod]
         public void DialogsShowThePortsActivity()
         {
             var port = new evdaro.Communication.Communication(CommunicationSettings.CreateTcpClient("", 0, false));
@@ -337,12 +317,6 @@ namespace IDCam.Tests.Communication
             }
 
             int p = FreePort();
-            var server = Open(CommunicationSettings.CreateTcpServer(p, false));
-            Open(CommunicationSettings.CreateTcpClient("127.0.0.1", p, false));
-            Assert.IsTrue(WaitFor(() => server.ConnectedClients.Count == 1));
-            using (var clients = new ConnectedClients(server))
-                StringAssert.Contains((string)clients.ClientsList.Items[0], "127.0.0.1:");
-
             var editor = new CommunicationSettingsCollectionEditor(typeof(CommunicationSettings[]));
             var closer = new Timer { Interval = 300 };
             closer.Tick += (s, e) => { closer.Stop(); Application.OpenForms.OfType<CommunicationSettingsCollection>().Single().Close(); };

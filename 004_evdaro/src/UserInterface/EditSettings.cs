@@ -10,7 +10,7 @@ namespace evdaro.UserInterface
     /// </summary>
     public class EditSettings : Form
     {
-        public PropertyGrid PropertyGrid { get; } = new PropertyGrid { Dock = DockStyle.Fill };
+        private readonly PropertyGrid propertyGrid = new PropertyGrid { Dock = DockStyle.Fill };
 
         public EditSettings(object settings) : this(string.Empty, settings)
         {
@@ -19,11 +19,11 @@ namespace evdaro.UserInterface
         public EditSettings(string title, object settings)
         {
             Text = title;
-            Controls.Add(PropertyGrid);
+            Controls.Add(propertyGrid);
             if (settings is IEnumerable items && !(settings is string))
-                PropertyGrid.SelectedObjects = items.Cast<object>().ToArray();
+                propertyGrid.SelectedObjects = items.Cast<object>().ToArray();
             else
-                PropertyGrid.SelectedObject = settings;
+                propertyGrid.SelectedObject = settings;
         }
     }
 }

@@ -10,8 +10,8 @@ namespace evdaro.UserInterfaces
 	public class CommunicationSettingsCollection : Form
 	{
 		private readonly List<evdaro.Communication.CommunicationSettings> settings;
-		public ListBox SettingsList { get; } = new ListBox { Dock = DockStyle.Left, Width = 200 };
-		public PropertyGrid PropertyGrid { get; } = new PropertyGrid { Dock = DockStyle.Fill };
+		private readonly ListBox settingsList = new ListBox { Dock = DockStyle.Left, Width = 200 };
+		private readonly PropertyGrid propertyGrid = new PropertyGrid { Dock = DockStyle.Fill };
 
 		public CommunicationSettingsCollection(evdaro.Communication.CommunicationSettings[] communicationSettings)
 		{
@@ -19,22 +19,22 @@ namespace evdaro.UserInterfaces
 			Text = "Communication settings";
 			ToolStrip tools = new ToolStrip { Dock = DockStyle.Top };
 			tools.Items.Add("Add", null, (s, e) => { settings.Add(new evdaro.Communication.CommunicationSettings()); RefreshList(); });
-			tools.Items.Add("Remove", null, (s, e) => { settings.Remove(SettingsList.SelectedItem as evdaro.Communication.CommunicationSettings); RefreshList(); });
-			SettingsList.SelectedIndexChanged += (s, e) => PropertyGrid.SelectedObject = SettingsList.SelectedItem;
-			PropertyGrid.PropertyValueChanged += (s, e) => RefreshList();
-			Controls.Add(PropertyGrid);
-			Controls.Add(SettingsList);
+			tools.Items.Add("Remove", null, (s, e) => { settings.Remove(settingsList.SelectedItem as evdaro.Communication.CommunicationSettings); RefreshList(); });
+			settingsList.SelectedIndexChanged += (s, e) => propertyGrid.SelectedObject = settingsList.SelectedItem;
+			propertyGrid.PropertyValueChanged += (s, e) => RefreshList();
+			Controls.Add(propertyGrid);
+			Controls.Add(settingsList);
 			Controls.Add(tools);
 			RefreshList();
 		}
 
 		private void RefreshList()
 		{
-			object selected = SettingsList.SelectedItem;
-			SettingsList.Items.Clear();
+			object selected = settingsList.SelectedItem;
+			settingsList.Items.Clear();
 			foreach (evdaro.Communication.CommunicationSettings item in settings)
-				SettingsList.Items.Add(item);
-			SettingsList.SelectedItem = selected;
+				settingsList.Items.Add(item);
+			settingsList.SelectedItem = selected;
 		}
 
 		public evdaro.Communication.CommunicationSettings[] GetCommunicationSettings()

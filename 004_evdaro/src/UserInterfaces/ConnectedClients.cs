@@ -8,7 +8,7 @@ namespace evdaro.UserInterfaces
 	/// </summary>
 	public class ConnectedClients : Form
 	{
-		public ListBox ClientsList { get; } = new ListBox { Dock = DockStyle.Fill };
+		private readonly ListBox clientsList = new ListBox { Dock = DockStyle.Fill };
 
 		public ConnectedClients(evdaro.Communication.Communication communication)
 			: this(new List<evdaro.Communication.Communication> { communication })
@@ -18,10 +18,10 @@ namespace evdaro.UserInterfaces
 		public ConnectedClients(List<evdaro.Communication.Communication> communications)
 		{
 			Text = "Connected clients";
-			Controls.Add(ClientsList);
+			Controls.Add(clientsList);
 			foreach (evdaro.Communication.Communication communication in communications)
 				foreach (evdaro.Communication.Tcp.TcpServerClient client in communication.ConnectedClients)
-					ClientsList.Items.Add(client.Name);
+					clientsList.Items.Add(client.Name);
 		}
 	}
 }

@@ -4,7 +4,7 @@ using System;
 using evdaro.Communication;
 using evdaro.Communication.Packets;
 
-namespace Stubs
+namespace Stubs.Peers
 {
     public class SystemInformationPeer : IDisposable
     {
