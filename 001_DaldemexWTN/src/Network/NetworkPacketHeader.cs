@@ -121,15 +121,8 @@ namespace Daldemex.WTN.Network
             else
             {
                 //parse standard header only..
-                if (data.Length - offset >= NETWORK_HEADER_STANDARD_SIZE)
-                {
-                    retVal._data = new byte[NETWORK_HEADER_STANDARD_SIZE];
-                    Array.Copy(data, offset, retVal._data, 0, NETWORK_HEADER_STANDARD_SIZE);
-                }
-                else
-                {
-                    return null;
-                }
+                retVal._data = new byte[NETWORK_HEADER_STANDARD_SIZE];
+                Array.Copy(data, offset, retVal._data, 0, NETWORK_HEADER_STANDARD_SIZE);
             }
 
             return retVal;
