@@ -311,7 +311,7 @@ namespace PelraVik.OptiC3
 			var con = _ws;
 			if (con != null)
 			{
-				con.SendAsync(data, null);
+				con.Send(data);
 
 				_webSocketMessages.Add(new WebSocketMessage(data.TrimEnd(';')));
 			}

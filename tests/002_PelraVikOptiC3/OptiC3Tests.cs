@@ -49,9 +49,8 @@ namespace IDCam.Tests.OptiC3Camera
 
         private static List<JObject> Messages(OptiC3ControlPeer peer)
         {
-            // Each message is sent asynchronously, so they may arrive out of order: order them by id.
             lock (peer.Received)
-                return peer.Received.Select(JObject.Parse).OrderBy(m => (int?)m["id"] ?? int.MaxValue).ToList();
+                return peer.Received.Select(JObject.Parse).ToList();
         }
 
         [TestMethod]
