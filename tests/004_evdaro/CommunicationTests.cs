@@ -113,6 +113,18 @@ namespace IDCam.Tests.Communication
             Assert.AreEqual("one", serverObjects[1].Object);
             Assert.AreEqual("two", serverObjects[2].Object);
             CollectionAssert.AreEqual(evdaro.Communication.Communication.Delimiter, (byte[])serverObjects[3].Object);
+
+            // A frame arrives; an object of a type that no port exchanges is not made.
+            using (var raw = new System.Net.Sockets.TcpClient("127.0.0.1", p))
+            {
+                byte[] uri = buffer.GetSerializedObject(new Uri("http://127.0.0.1/"));
+                raw.GetStream().Write(uri, 0, uri.Length);
+                client.Send(new IDCam.Packets.Frame { Timestamp = new evdaro.Competition.Time(), Bitmap = new System.Drawing.Bitmap(2, 2) });
+                Assert.IsTrue(WaitFor(() => serverObjects.Count == 5));
+                System.Threading.Thread.Sleep(300);
+            }
+            Assert.AreEqual(2, ((IDCam.Packets.Frame)serverObjects[4].Object).Bitmap.Width);
+            Assert.AreEqual(5, serverObjects.Count);
         }
 
         [TestMethod]
@@ -121,7 +133,7 @@ namespace IDCam.Tests.Communication
             int p = FreePort();
             var client = Open(CommunicationSettings.CreateTcpClient("127.0.0.1", p, false));
             var states = Collect<PortConnectionStateChangedEventArgs>(h => client.PortConnectionStateChanged += h);
-            Assert.IsTrue(WaitFor(() => states.Count(s => s.ConnectionState == enumConnectionState.Connecting) >= 1, 4000));
+            Assert.IsTrue(WaitFor(() => { lock (states) return states.Count(s => s.ConnectionState == enumConnectionState.Connecting) >= 1; }, 4000));
             Assert.AreNotEqual(enumConnectionState.Connected, client.ConnectionState);
 
             var server = Open(CommunicationSettings.CreateTcpServer(p, false));
@@ -146,17 +158,47 @@ namespace IDCam.Tests.Communication
             Assert.AreEqual(enumConnectionState.Established, receiver.ConnectionState);
             var lines = Collect<LineReceivedEventArgs>(h => receiver.LineReceived += h);
             var sender = Open(CommunicationSettings.CreateUdpSender("127.0.0.1", p, false, false));
+            // An empty datagram does not end the listening.
+            using (var udp = new UdpClient())
+                udp.Send(new byte[0], 0, "127.0.0.1", p);
             sender.SendEncapsulated("hello");
             Assert.IsTrue(WaitFor(() => lines.Count == 1));
             Assert.AreEqual("hello", lines[0].Line);
 
+            // An object of a type that no port exchanges is not made; the next object arrives.
             int q = FreePort();
             var objectReceiver = Open(CommunicationSettings.CreateUdpReceiver(q, false, true));
             var objects = Collect<ObjectReceivedEventArgs>(h => objectReceiver.ObjectReceived += h);
-            Open(CommunicationSettings.CreateUdpSender("127.0.0.1", q, false, true)).Send(new Ping());
+            var objectSender = Open(CommunicationSettings.CreateUdpSender("127.0.0.1", q, false, true));
+            objectSender.Send(new Uri("http://127.0.0.1/"));
+            objectSender.Send(new Ping());
             Assert.IsTrue(WaitFor(() => objects.Count == 1));
             Assert.IsInstanceOfType(objects[0].Object, typeof(Ping));
 
+            // Objects from a host other than the only one reported are dropped too.
+            objectReceiver.Settings.UdpReceiveSettings.RemoteHostOnly = "127.0.0.2";
+            objectSender.Send(new Ping());
+            System.Threading.Thread.Sleep(500);
+            Assert.AreEqual(1, objects.Count);
+
+            // The sender and the receiver work again after a Disconnect.
+            int r = FreePort();
+            var udpSettings = CommunicationSettings.CreateUdpReceiver(r, false, false);
+            udpSettings.UdpSendSettings.RemoteHost = "127.0.0.1";
+            udpSettings.UdpSendSettings.RemotePort = r;
+            var udpReceive = new evdaro.Communication.Udp.UdpReceive(null, udpSettings);
+            var udpSend = new evdaro.Communication.Udp.UdpSend(null, udpSettings);
+            var received = Collect<BytesReceivedEventArgs>(h => udpReceive.BytesReceived += h);
+            udpReceive.Connect();
+            udpSend.Connect();
+            udpReceive.Disconnect();
+            udpSend.Disconnect();
+            udpReceive.Connect();
+            udpSend.Connect();
+            udpSend.Send(new byte[] { 42 });
+            Assert.IsTrue(WaitFor(() => received.Count == 1));
+            udpReceive.Disconnect();
+            udpSend.Disconnect();
         }
 
         [TestMethod]
@@ -178,7 +220,7 @@ namespace IDCam.Tests.Communication
             Assert.AreEqual("finish", adverts[0].BroadcastInformation.Description);
             Assert.AreEqual(tcp, adverts[0].RemotePort);
             client.Send(new Ping());
-            Assert.IsTrue(WaitFor(() => serverObjects.Any(o => o.Object is Ping)));
+            Assert.IsTrue(WaitFor(() => { lock (serverObjects) return serverObjects.Any(o => o.Object is Ping); }));
         }
 
         [TestMethod]
@@ -190,7 +232,20 @@ namespace IDCam.Tests.Communication
             var client = Open(CommunicationSettings.CreateTcpClient("127.0.0.1", p, true));
             Assert.IsTrue(WaitFor(() => client.ConnectionState == enumConnectionState.Connected));
             client.ContinouosPings = true;
-            Assert.IsTrue(WaitFor(() => objects.Count(o => o.Object is Ping) >= 2, 3500));
+            Assert.IsTrue(WaitFor(() => { lock (objects) return objects.Count(o => o.Object is Ping) >= 2; }, 3500));
+
+            // Objects sent from two threads while the pings go on all arrive whole.
+            var start = new System.Threading.Barrier(2);
+            var senders = Enumerable.Range(0, 2).Select(t => new System.Threading.Thread(() =>
+            {
+                start.SignalAndWait();
+                for (int i = 0; i < 1000; i++)
+                    client.Send(t + ":" + i);
+            })).ToList();
+            senders.ForEach(t => t.Start());
+            senders.ForEach(t => t.Join());
+            Func<int> strings = () => { lock (objects) return objects.Count(o => o.Object is string); };
+            Assert.IsTrue(WaitFor(() => strings() == 2000), strings().ToString());
             client.ContinouosPings = false;
         }
 
@@ -228,10 +283,16 @@ namespace IDCam.Tests.Communication
             var settings = new MainBackupCommunicationSettings { Type = MainBackupTypes.Main, Host = "127.0.0.1", Port = p };
             var mainBackup = new MainBackupCommunication(null, settings);
             var changes = Collect<TypeChangedEventArgs>(h => mainBackup.TypeChanged += h);
-            byte[] ping = Encoding.UTF8.GetBytes("Other|i|Main|" + DateTime.Now + "|PING");
+            var data = Collect<evdaro.Communication.MainBackup.DataReceivedEventArgs>(h => mainBackup.DataReceived += h);
+            // An empty datagram, one without text, one of an unknown type and one whose text holds
+            // the separator come before the ping.
+            string head = "Other|i|Main|" + DateTime.Now;
             using (var udp = new UdpClient())
-                udp.Send(ping, ping.Length, "127.0.0.1", p);
+                foreach (string message in new[] { "", head, "Other|i|Boss|" + DateTime.Now + "|PING", head + "||SET|1", head + "|PING" })
+                    udp.Send(Encoding.UTF8.GetBytes(message), Encoding.UTF8.GetByteCount(message), "127.0.0.1", p);
             Assert.IsTrue(WaitFor(() => changes.Count == 1));
+            CollectionAssert.AreEqual(new[] { "", "SET|1", "PING" }, data.Select(d => d.Line).ToArray());
+            Assert.IsNull(data[1].MessageHeader);
             Assert.AreEqual(MainBackupTypes.Backup, changes[0].Type);
             Assert.AreEqual(MainBackupTypes.Backup, mainBackup.CurrentType);
         }
@@ -303,6 +364,18 @@ namespace IDCam.Tests.Communication
                     shown.Invoke(new Action(shown.Close));
                 }
             }
+
+            // A broadcast server's UDP port is listed beside it, and the caller's list stays as it was.
+            var settings = CommunicationSettings.CreateBroadcastServer("127.0.0.1", FreePort(), FreePort());
+            settings.BroadcastServerSettings.BroadcastOnAllPortsSeperately = false;
+            var group = new List<evdaro.Communication.Communication> { Open(settings) };
+            for (int i = 0; i < 2; i++)
+                using (var check = new PortCheck(group))
+                {
+                    check.Show();
+                    Assert.AreEqual(2, Field<ListView>(check, "lstPorts").Items.Count);
+                }
+            Assert.AreEqual(1, group.Count);
         }
 
         [TestMethod]

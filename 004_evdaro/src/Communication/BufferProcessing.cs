@@ -11,7 +11,7 @@ namespace evdaro.Communication
     /// </summary>
     public class BufferProcessing
     {
-        private readonly BinaryFormatter serializer = new BinaryFormatter();
+        private readonly BinaryFormatter serializer = new BinaryFormatter { Binder = new ReceivedTypesBinder() };
         private byte[] held = new byte[0];
 
         public byte[] ReceiveBuffer { get; set; } = new byte[65536];

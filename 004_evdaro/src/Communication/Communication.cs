@@ -755,24 +755,28 @@ namespace evdaro.Communication
 
                 // Object serialized will contain possibly removed delimiters in parts inside
                 byte[] objBytes = new byte[0];
-                try
+                // The stream is shared by every thread that sends, the ping thread among them
+                lock (this.Serializer)
                 {
-                    // We append the object to be sent
-                    this.Serializer.Serialize(this.Stream, obj);
-                    this.Stream.Write(Delimiter, 0, Delimiter.Length);
-                    objBytes = this.Stream.ToArray();
+                    try
+                    {
+                        // We append the object to be sent
+                        this.Serializer.Serialize(this.Stream, obj);
+                        this.Stream.Write(Delimiter, 0, Delimiter.Length);
+                        objBytes = this.Stream.ToArray();
 
-                    // Make sure to reset the stream property
-                    this.Stream.SetLength(0);
-                }
-                catch (Exception e)
-                {
-                    if (Debugger.IsAttached)
-                        Debugger.Break();
+                        // Make sure to reset the stream property
+                        this.Stream.SetLength(0);
+                    }
+                    catch (Exception e)
+                    {
+                        if (Debugger.IsAttached)
+                            Debugger.Break();
 
-                    this.Stream.SetLength(0);
-                    this.OnDebug(this, new DebugOccuredEventArgs() { Message = "Error when attempting to serialize: " + e.Message, Exception = e });
-                    return;
+                        this.Stream.SetLength(0);
+                        this.OnDebug(this, new DebugOccuredEventArgs() { Message = "Error when attempting to serialize: " + e.Message, Exception = e });
+                        return;
+                    }
                 }
 
                 #region Processing to send

@@ -44,11 +44,13 @@ namespace evdaro.UserInterfaces
 		{
 			// The `as` cast gives null when the value is not a settings array, and the dialog then
 			// receives null.
-			collectionForm = new CommunicationSettingsCollection(value as evdaro.Communication.CommunicationSettings[]);
-			collectionForm.ShowDialog();
-			// The result is returned however the dialog was closed. The caller stores whatever
-			// GetCommunicationSettings yields.
-			return collectionForm.GetCommunicationSettings();
+			using (collectionForm = new CommunicationSettingsCollection(value as evdaro.Communication.CommunicationSettings[]))
+			{
+				collectionForm.ShowDialog();
+				// The result is returned however the dialog was closed. The caller stores whatever
+				// GetCommunicationSettings yields.
+				return collectionForm.GetCommunicationSettings();
+			}
 		}
 	}
 }

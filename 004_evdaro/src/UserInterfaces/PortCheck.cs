@@ -39,8 +39,8 @@ namespace evdaro.UserInterfaces
 		public PortCheck(evdaro.Communication.MultipleCommunication ports)
 		{
 			InitializeComponent();
-			// Keeps a reference to the same list as ports.Ports, not a copy.
-			communications = ports.Ports;
+			// Copies the list, so additions in Load do not touch the caller's list.
+			communications = new List<evdaro.Communication.Communication>(ports.Ports);
 		}
 		/// <summary>
 		/// Creates an instance of PortCheck.
@@ -69,7 +69,7 @@ namespace evdaro.UserInterfaces
 		public PortCheck(List<evdaro.Communication.Communication> ports)
 		{
 			InitializeComponent();
-			communications = ports;
+			communications = new List<evdaro.Communication.Communication>(ports);
 		}
 
 		private void LoadPortChecker(object sender, EventArgs e)

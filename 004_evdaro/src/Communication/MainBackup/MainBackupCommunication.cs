@@ -102,7 +102,7 @@ namespace evdaro.Communication.MainBackup
         {
             try
             {
-                text = $"{System.Environment.MachineName}|{Settings.InstanceName}|{CurrentType}|{DateTime.Now}{(!string.IsNullOrEmpty(header) ? "|" + header : "")}|{text}";
+                text = $"{System.Environment.MachineName}|{Settings.InstanceName}|{CurrentType}|{DateTime.Now}{(!string.IsNullOrEmpty(header) || text.Contains("|") ? "|" + header : "")}|{text}";
                 var data = Encoding.UTF8.GetBytes(text);
                 var ip = new IPEndPoint(IPAddress.Parse(Settings.Host), Settings.Port);
                 m_udp.BeginSend(data, data.Length, ip, null, null);
@@ -125,22 +125,19 @@ namespace evdaro.Communication.MainBackup
             {
             }
 
-            if (data == null || data.Length == 0)
-                return;
-
-            if (Settings.Enabled == true)
+            if (data != null && data.Length > 0 && Settings.Enabled == true)
             {
                 string text = Encoding.UTF8.GetString(data);
 
                 string[] array = text.Split('|');
 
-                if (array.Length >= 4)
+                if (array.Length >= 4 && Enum.TryParse(array[2], out MainBackupTypes type))
                 {
                     DataReceivedEventArgs e = new DataReceivedEventArgs
                     {
                         MachineName = array[0],
                         InstanceName = array[1],
-                        Type = (MainBackupTypes)Enum.Parse(typeof(MainBackupTypes), array[2]),
+                        Type = type,
                         Timestamp = new Time(array[3], true),
                     };
 
@@ -148,10 +145,10 @@ namespace evdaro.Communication.MainBackup
                     {
                         string h = $"{array[0]}|{array[1]}|{array[2]}|{array[3]}";
 
-                        e.MessageHeader = array.Length >= 6 ? array[4] : null;
-                        if (!string.IsNullOrEmpty(e.MessageHeader)) h += "|" + e.MessageHeader;
+                        e.MessageHeader = array.Length >= 6 && array[4] != "" ? array[4] : null;
+                        if (array.Length >= 6) h += "|" + array[4];
 
-                        string line = text.Substring(h.Length + 1);
+                        string line = text.Substring(Math.Min(h.Length + 1, text.Length));
                         string[] array2 = line.Split('|');
 
                         e.Line = line;

@@ -52,7 +52,7 @@ namespace evdaro.Communication.Serial
         /// <summary>
         /// Binary formatter to serialize/deserialize objects
         /// </summary>
-        BinaryFormatter formatter = new BinaryFormatter();
+        BinaryFormatter formatter = new BinaryFormatter { Binder = new ReceivedTypesBinder() };
 
         /// <summary>
         /// The thread that takes care of receiving bytes from the serial port
@@ -222,7 +222,7 @@ namespace evdaro.Communication.Serial
                             Thread.Sleep(1);
                         }
                     }
-                    else
+                    else if (_port.IsOpen)
                     {
                         OnObjectReceived(formatter.Deserialize(_port.BaseStream));
                     }
@@ -284,9 +284,9 @@ namespace evdaro.Communication.Serial
             {
                 this._port.Write(bytes, 0, bytes.Length);
             }
-            catch (Exception)
+            catch (Exception ex)
             {
-
+                OnDebugOccured("Exception when sending: " + ex.Message);
             }
         }
 

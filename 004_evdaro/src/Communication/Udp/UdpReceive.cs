@@ -40,7 +40,7 @@ namespace evdaro.Communication.Udp {
 		/// <summary>
 		/// For BinaryFormatter
 		/// </summary>
-		private BinaryFormatter binary = new BinaryFormatter();
+		private BinaryFormatter binary = new BinaryFormatter { Binder = new ReceivedTypesBinder() };
 
 		/// <summary>
 		/// Constructor for UDP Receive.
@@ -80,8 +80,8 @@ namespace evdaro.Communication.Udp {
 					// Only check for IPv4 Addresses
 					if (address.Address.AddressFamily != AddressFamily.InterNetwork) continue;
 
-					// IPv4 Mask is last element
-					IPAddress mask = properties.UnicastAddresses[properties.UnicastAddresses.Count - 1].IPv4Mask;
+					// IPv4 Mask of this address
+					IPAddress mask = address.IPv4Mask;
 
 					// If IPv4 Mask is null, we do not get an IPv4 address
 					if (mask == null) continue;
@@ -176,25 +176,22 @@ namespace evdaro.Communication.Udp {
 		/// <param name="ar">Async Result</param>
 		private void ListenCompleted(IAsyncResult ar) {
 			int bytesReceived = 0;
+			Socket socket = (Socket)ar.AsyncState;
 
 			// Get number of bytes received
 			try {
-				bytesReceived = udp.EndReceiveFrom(ar, ref ReceivedRemoteEndpoint);
+				bytesReceived = socket.EndReceiveFrom(ar, ref ReceivedRemoteEndpoint);
 			} catch (Exception e) {
 				OnDebugOccured("EndReceiveFrom failed with exception: " + e.Message);
 			}
 
-			// Nothing received
-			if (bytesReceived == 0) return;
-
-			// Binary Serialization
-			if (settings.UseStreamSerialization) {
-				BinaryListenCompleted(bytesReceived);
-			} else {
-				// Look only if in only reporting correct sender
-				IPEndPoint endpoint = (IPEndPoint)ReceivedRemoteEndpoint;
-				if (settings.UdpReceiveSettings.RemoteHostOnly == "" || endpoint.Address.ToString() == settings.UdpReceiveSettings.RemoteHostOnly) {
-
+			// Look only if something was received, and only if in only reporting correct sender
+			IPEndPoint endpoint = (IPEndPoint)ReceivedRemoteEndpoint;
+			if (bytesReceived > 0 && (settings.UdpReceiveSettings.RemoteHostOnly == "" || endpoint.Address.ToString() == settings.UdpReceiveSettings.RemoteHostOnly)) {
+				// Binary Serialization
+				if (settings.UseStreamSerialization) {
+					BinaryListenCompleted(bytesReceived);
+				} else {
 					// Delineate bytes received
 					int offset = 0;
 					if (settings.UdpReceiveSettings.AppendLineEndOnNewPacket && settings.lineEndParsed.Length > 0) offset = 1;
@@ -214,7 +211,7 @@ namespace evdaro.Communication.Udp {
 
 			// Start query again
 			try {
-				udp.BeginReceiveFrom(buffer, 0, buffer.Length, SocketFlags.None, ref ReceivedRemoteEndpoint, ListenCompleted, null);
+				socket.BeginReceiveFrom(buffer, 0, buffer.Length, SocketFlags.None, ref ReceivedRemoteEndpoint, ListenCompleted, socket);
 			} catch (Exception) { }
 		}
 
@@ -277,7 +274,7 @@ namespace evdaro.Communication.Udp {
 		public void Connect() {
 			try {
 				if (settings.UdpSendSettings.RemoteHost != "")
-					host = new IPEndPoint(Dns.GetHostAddresses(settings.UdpSendSettings.RemoteHost)[0], settings.UdpSendSettings.RemotePort);
+					host = new IPEndPoint(Array.Find(Dns.GetHostAddresses(settings.UdpSendSettings.RemoteHost), a => a.AddressFamily == AddressFamily.InterNetwork), settings.UdpSendSettings.RemotePort);
 				else
 					host = new IPEndPoint(IPAddress.Broadcast, settings.UdpSendSettings.RemotePort);
 
@@ -285,7 +282,7 @@ namespace evdaro.Communication.Udp {
 				udp.Bind(new IPEndPoint(IPAddress.Any, settings.UdpReceiveSettings.ListeningPort));
 
 				// Start query for incoming data
-				udp.BeginReceiveFrom(buffer, 0, buffer.Length, SocketFlags.None, ref ReceivedRemoteEndpoint, ListenCompleted, null);
+				udp.BeginReceiveFrom(buffer, 0, buffer.Length, SocketFlags.None, ref ReceivedRemoteEndpoint, ListenCompleted, udp);
 
 			} catch (Exception e) {
 				OnDebugOccured("Could not bind socket with exception: " + e.Message);
@@ -303,6 +300,10 @@ namespace evdaro.Communication.Udp {
 				} catch (Exception e) {
 					OnDebugOccured("Could not disconnect socket with exception: " + e.Message);
 				}
+
+				// A new socket for the next Connect
+				udp = new Socket(AddressFamily.InterNetwork, SocketType.Dgram, ProtocolType.Udp);
+				udp.EnableBroadcast = true;
 				OnConnectionStateChanged(enumConnectionState.Disconnected);
 			}
 		}

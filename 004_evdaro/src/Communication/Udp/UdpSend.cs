@@ -73,7 +73,7 @@ namespace evdaro.Communication.Udp
 						if (ipAddress.AddressFamily != (System.Net.Sockets.AddressFamily.InterNetwork))
 							continue;
 					
-						IPAddress subnetMask = properties.UnicastAddresses [properties.UnicastAddresses.Count - 1].IPv4Mask;
+						IPAddress subnetMask = unicastAddress.IPv4Mask;
 
 						// An address without an IPv4 mask yields no broadcast address, so nothing
 						// is sent for it.
@@ -115,7 +115,7 @@ namespace evdaro.Communication.Udp
                 if (!string.IsNullOrEmpty(settings.UdpSendSettings.RemoteHost))
                 {
 	                IPAddress[] addresses = Dns.GetHostAddresses(settings.UdpSendSettings.RemoteHost);
-	                this.remoteEndPoint = new IPEndPoint(addresses[addresses.Length - 1], settings.UdpSendSettings.RemotePort);
+	                this.remoteEndPoint = new IPEndPoint(Array.Find(addresses, a => a.AddressFamily == AddressFamily.InterNetwork), settings.UdpSendSettings.RemotePort);
                 }
                 else
 	                this.remoteEndPoint =
@@ -149,6 +149,9 @@ namespace evdaro.Communication.Udp
 				{
 					OnDebugOccured("Error Closing Terminal: " + e.Message);
 				}
+				// A new socket for the next Connect
+				this.socket = new Socket(AddressFamily.InterNetwork, SocketType.Dgram, ProtocolType.Udp);
+				this.socket.EnableBroadcast = true;
 				this.OnConnectionStateChanged(enumConnectionState.Disconnected);
 			}
         }

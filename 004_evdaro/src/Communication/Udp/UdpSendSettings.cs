@@ -20,8 +20,8 @@ namespace evdaro.Communication.Udp
             set
             {
                 // The stored value is whatever GetHostFromFuzzyHost returns, not the raw input.
-                // This setter raises no PropertyChanged.
                 remoteHost = TcpClientSettings.GetHostFromFuzzyHost(value);
+                OnPropertyChanged("RemoteHost");
             }
         }
 
@@ -50,7 +50,7 @@ namespace evdaro.Communication.Udp
             set
             {
                 this.broadcastOnAllPortsSeperately = value;
-                this.OnPropertyChanged("BroadcastOnAllPortsSepertaley");
+                this.OnPropertyChanged("BroadcastOnAllPortsSeperately");
             }
         }
 

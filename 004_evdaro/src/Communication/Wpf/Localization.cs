@@ -148,9 +148,9 @@ namespace evdaro.Communication.Wpf
             {
                 for (int i = 0; i < arr.Length; i++)
                 {
-                    ret = ret.Replace("{" + (i + 1), arr[i].ToString());
-                    ret = string.Format(ret, arr);
+                    ret = ret.Replace("{" + (i + 1) + "}", "{" + i + "}");
                 }
+                ret = string.Format(ret, arr);
             }
             return ret;
         }
