@@ -973,6 +973,7 @@ namespace IDCam
                     : new Bitmap(Competition.SelectedFrameMarker.Filename);
             }
             CommunicationPort.Send(frame);
+            frame.Bitmap?.Dispose();
         }
 
         private void Sync_Received(Sync sync)

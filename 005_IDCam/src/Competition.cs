@@ -208,6 +208,8 @@ namespace IDCam
         private void InitLists()
         {
             PhotofinishFrames.Clear();
+            Frames.Clear();
+            Timeline.Clear();
 
             for (var i = 0; i < selectedCameraFrameMarkers.Length; i++)
             {

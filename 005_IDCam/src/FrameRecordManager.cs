@@ -52,7 +52,7 @@ namespace IDCam
             recordThread.Abort();
         }        
 
-        async void RecordLoop()
+        void RecordLoop()
         {
             while (true)
             {
@@ -98,7 +98,7 @@ namespace IDCam
                                     {
                                         // The cache fill runs only when caching is enabled
                                         // (timeout above zero) and fill-on-recording is set.
-                                        await Task.Run(() =>
+                                        Task.Run(() =>
                                         {
                                             var cacheEntry = cameraManager.ImageCache.GetCachedEntry(local_record.CameraIndex, dbFrame.Id);
                                         
@@ -126,7 +126,7 @@ namespace IDCam
                                                 bi.Freeze();
                                                 cacheEntry.Image = bi;
                                             }
-                                        });
+                                        }).Wait();
 
                                     }
                                 }
@@ -148,8 +148,9 @@ namespace IDCam
                                 // local list are not stored.
                                 return;
                             }
-                            catch (Exception)
+                            catch (Exception ex)
                             {
+                                cameraManager.Logging.Log(Library.Texts.LogRecordingFrameFailed, ex);
                             }
                         }
                     }

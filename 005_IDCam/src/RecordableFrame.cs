@@ -36,12 +36,9 @@ namespace IDCam
                 //if we have the image only as byte array, convert it to a bitmap first
                 if (bitmap == null)
                 {
-                    using (MemoryStream ms = new MemoryStream(Bytes))
-                    {
-                        // The bitmap is created while the stream is still open and is kept after
-                        // the stream is disposed.
-                        bitmap = new Bitmap(ms);
-                    }
+                    // The stream stays open as long as the bitmap, which GDI+ reads from it when the
+                    // image is drawn or saved.
+                    bitmap = new Bitmap(new MemoryStream(Bytes));
                 }
 
                 return bitmap;

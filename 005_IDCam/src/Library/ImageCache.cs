@@ -70,6 +70,7 @@ namespace IDCam.Library
                 }
                 catch (Exception ex)
                 {
+                    IsLoading = false;
                     cameraManager.Logging.Log(Texts.LogLoadingImagesSequentialFailed, ex);
                 }
 

@@ -133,8 +133,10 @@ namespace IDCam.Library
                         else
                             System.Threading.Thread.Sleep(100);
                     }
-                    catch (Exception)
+                    catch (Exception ex)
                     {
+                        cameraManager.Logging.Log(Texts.LogPlaybackFailed, ex);
+                        System.Threading.Thread.Sleep(100);
                     }
                 }
                 else

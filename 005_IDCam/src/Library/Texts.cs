@@ -5,5 +5,7 @@ namespace IDCam.Library
         internal const string LogCleanImageCacheFailed = "LogCleanImageCacheFailed";
         internal const string LogLoadingImagesSequentialFailed = "LogLoadingImagesSequentialFailed";
         internal const string LogCleanCache = "LogCleanCache {0}";
+        internal const string LogRecordingFrameFailed = "LogRecordingFrameFailed";
+        internal const string LogPlaybackFailed = "LogPlaybackFailed";
     }
 }
