@@ -25,10 +25,10 @@ namespace Daldemex.WTN.Collections
                 {
                     _data.Enqueue(data);
                     // The pulse is sent only when the queue goes from empty to one item, and it
-                    // wakes a single waiter.
+                    // wakes every waiter, so items added before a waiter dequeues are taken too.
                     if (_data.Count == 1)
                     {
-                        Monitor.Pulse(_data);
+                        Monitor.PulseAll(_data);
                     }
                 }
                 catch (ThreadInterruptedException)

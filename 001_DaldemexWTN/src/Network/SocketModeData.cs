@@ -29,28 +29,26 @@ namespace Daldemex.WTN.Network
         public bool SocketEnumerationActive
         {
             get { return Convert.ToBoolean(_data[(int)Index.ModuleState] & 0x01); }
-            // The setter ORs the bit into the byte and never clears it.
-            set { _data[(int)Index.ModuleState] |= Convert.ToByte(value); }
+            set { _data[(int)Index.ModuleState] = (byte)((_data[(int)Index.ModuleState] & ~0x01) | Convert.ToByte(value)); }
         }
 
         public bool SocketEnumerationRequested
         {
             get { return (_data[(int) Index.ModuleState] & 0x02) == 0x02; }
             // value is converted to 0 or 1 and shifted into bit 1 (mask 0x02).
-            set { _data[(int) Index.ModuleState] |= (byte) (Convert.ToByte(value) << 1); }
+            set { _data[(int) Index.ModuleState] = (byte) ((_data[(int) Index.ModuleState] & ~0x02) | (Convert.ToByte(value) << 1)); }
         }
 
         public bool IsMaster
         {
             get { return (_data[(int) Index.ModuleState] & 0x04) == 0x04; }
-            set { _data[(int) Index.ModuleState] |= (byte) (Convert.ToByte(value) << 2); }
+            set { _data[(int) Index.ModuleState] = (byte) ((_data[(int) Index.ModuleState] & ~0x04) | (Convert.ToByte(value) << 2)); }
         }
 
         public byte AssignedSocketNumber
         {
             get { return _data[(int) Index.AssignedSocketNumber]; }
-            // ORs value into the existing byte, e.g. 0x01 | 0x02 gives 0x03.
-            set { _data[(int) Index.AssignedSocketNumber] |= value; }
+            set { _data[(int) Index.AssignedSocketNumber] = value; }
         }
 
         #endregion

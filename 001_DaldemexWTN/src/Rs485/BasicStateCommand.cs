@@ -392,7 +392,7 @@ namespace Daldemex.WTN.Rs485
 		}
 		/// <summary>
 		/// This auto-property is separate from the two buffer bytes; it is filled only by the
-		/// constructors and is not written back when set.
+		/// constructors, from the buffer unless it is the shorter one, and is not written back when set.
 		/// </summary>
 		public DeviceType.DeviceTypeId	DeviceType { get; set; }
 		/// <summary>
@@ -444,6 +444,11 @@ namespace Daldemex.WTN.Rs485
 				{
 					throw new ArgumentException();
 				}
+			}
+			else
+			{
+				this.DeviceType = (Network.DeviceType.DeviceTypeId)this.DeviceTypeValue;
+				this.RFU = this.RFUValue;
 			}
 
 			// The command byte is always overwritten, whatever the buffer held.

@@ -28,8 +28,8 @@ namespace Daldemex.WTN.Rs485
             }
             set
             {
-                // Only five bits are kept, so channel 33 is stored as 1; bits are never cleared.
-                _data[(int)DataIndex] = (byte)(_data[(int)DataIndex] | (byte)(value & 0x1F));
+                // Only five bits are kept, so channel 33 is stored as 1.
+                _data[(int)DataIndex] = (byte)((_data[(int)DataIndex] & ~0x1F) | (byte)(value & 0x1F));
             }
         }
 

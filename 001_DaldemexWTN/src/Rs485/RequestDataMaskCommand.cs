@@ -34,9 +34,7 @@ namespace Daldemex.WTN.Rs485
             }
             set
             {
-                // The setter only ORs bits in, so it assumes the version bits are still zero, as
-                // in a freshly built message.
-                _data[(int)DataIndex + (int)Index.VersionNumber] = (byte)(_data[(int)DataIndex + (int)Index.VersionNumber] | ((byte)(value & 0x0f)));
+                _data[(int)DataIndex + (int)Index.VersionNumber] = (byte)((_data[(int)DataIndex + (int)Index.VersionNumber] & ~0x0f) | ((byte)(value & 0x0f)));
             }
         }
 
@@ -67,9 +65,8 @@ namespace Daldemex.WTN.Rs485
             {
                 value &= 0x07;
                 value <<= 5;
-                // Example: sequence 5 becomes 0xA0 in that byte. Bits are only added, never
-                // cleared.
-                _data[(int)DataIndex + (int)Index.SequenceNumber] = (byte)(_data[(int)DataIndex + (int)Index.SequenceNumber] | ((byte)(value & 0xE0)));
+                // Example: sequence 5 becomes 0xA0 in that byte.
+                _data[(int)DataIndex + (int)Index.SequenceNumber] = (byte)((_data[(int)DataIndex + (int)Index.SequenceNumber] & ~0xE0) | ((byte)(value & 0xE0)));
             }
         }
 

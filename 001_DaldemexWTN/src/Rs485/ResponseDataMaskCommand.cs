@@ -46,7 +46,7 @@ namespace Daldemex.WTN.Rs485
             }
             set
             {
-                _data[(int)DataIndex + (int)Index.VersionNumber] = (byte)(_data[(int)DataIndex + (int)Index.VersionNumber] | ((byte)(value & 0x0f)));
+                _data[(int)DataIndex + (int)Index.VersionNumber] = (byte)((_data[(int)DataIndex + (int)Index.VersionNumber] & ~0x0f) | ((byte)(value & 0x0f)));
             }
         }
 
@@ -61,8 +61,8 @@ namespace Daldemex.WTN.Rs485
             }
             set
             {
-                // ORs the value in, so bit 7 is not masked and earlier bits are not cleared.
-                _data[(int)DataIndex + (int)Index.Socket] |= (value);
+                // The whole byte is written, so bit 7 is not masked.
+                _data[(int)DataIndex + (int)Index.Socket] = (value);
             }
         }
 
@@ -79,7 +79,7 @@ namespace Daldemex.WTN.Rs485
             {
                 value &= 0x07;
                 value <<= 5;
-                _data[(int)DataIndex + (int)Index.SequenceNumber] = (byte)(_data[(int)DataIndex + (int)Index.SequenceNumber] | ((byte)(value & 0xE0)));
+                _data[(int)DataIndex + (int)Index.SequenceNumber] = (byte)((_data[(int)DataIndex + (int)Index.SequenceNumber] & ~0xE0) | ((byte)(value & 0xE0)));
             }
         }
 
@@ -117,8 +117,7 @@ namespace Daldemex.WTN.Rs485
             }
             set
             {
-                // OR-only write: setting the type twice on one message combines both values.
-                _data[(int)DataIndex + (int)Index.DataLength] = (byte)(_data[(int)DataIndex + (int)Index.DataLength] | (byte)(((byte)value) & 0x03));
+                _data[(int)DataIndex + (int)Index.DataLength] = (byte)((_data[(int)DataIndex + (int)Index.DataLength] & ~0x03) | (byte)(((byte)value) & 0x03));
             }
         }
 
@@ -134,7 +133,7 @@ namespace Daldemex.WTN.Rs485
             }
             set
             {
-                _data[(int)DataIndex + (int)Index.DataLength] = (byte)(_data[(int)DataIndex + (int)Index.DataLength] | ((byte)(((byte)((byte)value << 2)) & (byte)0xFC)));
+                _data[(int)DataIndex + (int)Index.DataLength] = (byte)((_data[(int)DataIndex + (int)Index.DataLength] & ~0xFC) | ((byte)(((byte)((byte)value << 2)) & (byte)0xFC)));
             }
         }
 
@@ -144,7 +143,7 @@ namespace Daldemex.WTN.Rs485
             {
                 // Guards against a frame shorter than the header plus the declared length before
                 // copying.
-                if (_data.Length >= 5 + DataLength)
+                if (_data.Length >= (int)DataIndex + (int)Index.Data + DataLength)
                 {
                     byte[] temp = new byte[DataLength];
                     Array.Copy(_data, (int)DataIndex + (int)Index.Data, temp, 0, DataLength);

@@ -45,9 +45,8 @@ namespace Daldemex.WTN.Rs485
                 // nibble.
                 value &= 0x0f;
                 value <<= 4;
-                // Shares its byte with VersionNumber, and both setters only OR, so each should be
-                // set once.
-                _data[(int)DataIndex + (int)Index.VersionNumberMaskType] = (byte)(_data[(int)DataIndex + (int)Index.VersionNumberMaskType] | ((byte)(value & 0xf0)));
+                // Shares its byte with VersionNumber, whose bits are kept.
+                _data[(int)DataIndex + (int)Index.VersionNumberMaskType] = (byte)((_data[(int)DataIndex + (int)Index.VersionNumberMaskType] & ~0xf0) | ((byte)(value & 0xf0)));
             }
         }
 
@@ -62,7 +61,7 @@ namespace Daldemex.WTN.Rs485
             }
             set
             {
-                _data[(int)DataIndex + (int)Index.VersionNumberMaskType] = (byte)(_data[(int)DataIndex + (int)Index.VersionNumberMaskType] | ((byte)(value & 0x0f)));
+                _data[(int)DataIndex + (int)Index.VersionNumberMaskType] = (byte)((_data[(int)DataIndex + (int)Index.VersionNumberMaskType] & ~0x0f) | ((byte)(value & 0x0f)));
             }
         }
 
@@ -91,7 +90,7 @@ namespace Daldemex.WTN.Rs485
             {
                 value &= 0x07;
                 value <<= 5;
-                _data[(int)DataIndex + (int)Index.SequenceNumber] = (byte)(_data[(int)DataIndex + (int)Index.SequenceNumber] | ((byte)(value & 0xE0)));
+                _data[(int)DataIndex + (int)Index.SequenceNumber] = (byte)((_data[(int)DataIndex + (int)Index.SequenceNumber] & ~0xE0) | ((byte)(value & 0xE0)));
             }
         }
 
@@ -175,7 +174,7 @@ namespace Daldemex.WTN.Rs485
                 // shifts 0-7 survive.
                 value &= 0x1F;
                 value <<= 5;
-                _data[(int)DataIndex + (int)Index.CommaShiftTextStyle] = (byte)(_data[(int)DataIndex + (int)Index.CommaShiftTextStyle] | ((byte)(value & 0xE0)));
+                _data[(int)DataIndex + (int)Index.CommaShiftTextStyle] = (byte)((_data[(int)DataIndex + (int)Index.CommaShiftTextStyle] & ~0xE0) | ((byte)(value & 0xE0)));
             }
         }
 
@@ -191,7 +190,7 @@ namespace Daldemex.WTN.Rs485
             set
             {
                 // Text style shares the byte with comma shift in bits 5-7; bits 3-4 stay unused.
-                _data[(int)DataIndex + (int)Index.CommaShiftTextStyle] = (byte)(_data[(int)DataIndex + (int)Index.CommaShiftTextStyle] | (value & 0x07));
+                _data[(int)DataIndex + (int)Index.CommaShiftTextStyle] = (byte)((_data[(int)DataIndex + (int)Index.CommaShiftTextStyle] & ~0x07) | (value & 0x07));
             }
         }
 
@@ -219,7 +218,7 @@ namespace Daldemex.WTN.Rs485
             set
             {
                 // Six bits cap the text at 63 bytes.
-                _data[(int)DataIndex + (int)Index.TextLength] = (byte)(_data[(int)DataIndex + (int)Index.TextLength] | ((byte)(value & 0x3F)));
+                _data[(int)DataIndex + (int)Index.TextLength] = (byte)((_data[(int)DataIndex + (int)Index.TextLength] & ~0x3F) | ((byte)(value & 0x3F)));
             }
         }
 

@@ -30,8 +30,8 @@ namespace Daldemex.WTN.Rs485
             }
             set
             {
-                // OR-only write of a five-bit channel; assumes the byte starts at zero.
-                _data[(int)DataIndex] = (byte)(_data[(int)DataIndex] | (byte)(value & 0x1F));
+                // A five-bit channel; the upper bits are kept.
+                _data[(int)DataIndex] = (byte)((_data[(int)DataIndex] & ~0x1F) | (byte)(value & 0x1F));
             }
         }
 

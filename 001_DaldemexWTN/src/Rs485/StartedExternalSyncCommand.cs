@@ -27,8 +27,7 @@ namespace Daldemex.WTN.Rs485
             }
             set
             {
-                // OR-only write: the channel must be set once on a zeroed byte, or values merge.
-                _data[(int)DataIndex] = (byte)(_data[(int)DataIndex] | (byte)(value & 0x1F));
+                _data[(int)DataIndex] = (byte)((_data[(int)DataIndex] & ~0x1F) | (byte)(value & 0x1F));
             }
         }
 

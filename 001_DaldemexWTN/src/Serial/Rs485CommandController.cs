@@ -54,9 +54,9 @@ namespace Daldemex.WTN.Serial {
         // PacketReceivedEvent.
         if (rs485Cmd.IsResponseFor(_reqPacket))
         {
+          // One reply per request: a second reply, e.g. to a resend, goes to PacketReceivedEvent.
+          _reqPacket = null;
           _rspPacket = rs485Cmd;
-          // A second matching reply before the wait is consumed exceeds the maximum count and
-          // makes Release throw.
           _syncCommandsSem.Release(1);
         }
         else if (PacketReceivedEvent != null)
@@ -114,6 +114,7 @@ namespace Daldemex.WTN.Serial {
         }
       }
 
+      _reqPacket = null;
       return _rspPacket;
     }
 

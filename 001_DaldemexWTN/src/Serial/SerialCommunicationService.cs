@@ -143,10 +143,10 @@ namespace Daldemex.WTN.Serial
 
 		private void PerformSendTask()
 		{
-			while (_isRunning)
+			while (_isRunning && Thread.CurrentThread == _sendThread)
 			{
 				// Take blocks until an item is queued, so the loop only rechecks _isRunning after
-				// each item; Stop alone does not wake this thread.
+				// each item; Stop queues a null item to wake this thread.
 				var data = _dataToSend.Take();
 
 				// A null item skips the write and pauses one second before the loop checks
@@ -175,12 +175,13 @@ namespace Daldemex.WTN.Serial
 
 		private void PerformReceivedTask()
 		{
-			while (_isRunning)
+			while (_isRunning && Thread.CurrentThread == _receiveThread)
 			{
 				try
 				{
-					// As in the send loop, this blocks until a packet arrives, so a stopped
-					// service still waits for one more packet before the thread ends.
+					// As in the send loop, this blocks until a packet arrives; Stop queues a null
+					// packet so a stopped service's thread ends, and a thread of an earlier run
+					// ends once a new Start has replaced it.
 					var packetReceived = _receivedPackets.Take();
 
 					if (packetReceived != null)
@@ -299,8 +300,11 @@ namespace Daldemex.WTN.Serial
 		/// </summary>
 		public void Stop()
 		{
-			// Clearing the flag lets each loop end after its current blocking Take returns.
+			// Clearing the flag lets each loop end after its current blocking Take returns,
+			// which the null items below make happen now.
 			this._isRunning = false;
+			_dataToSend?.Add(null);
+			_receivedPackets.Add(null);
 
 			if (_serialPort != null)
 			{

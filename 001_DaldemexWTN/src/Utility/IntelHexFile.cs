@@ -119,7 +119,7 @@ namespace Daldemex.WTN.Utility {
         /// <returns></returns>
         private bool ParseLine(int linenumber, string line) {
             // Lines not starting with ':' are logged and skipped, not treated as errors.
-            if (line[0] == ':') {
+            if (line.Length > 0 && line[0] == ':') {
                 RecordType rectype;
                 byte[] data;
                 byte checksum, newchecksum;
