@@ -39,6 +39,7 @@ namespace PelraVik.OptiC3
     public void StartDiscovery()
     {
       Log(Strings.ui);
+      _cameraCount = 0;
       // Any earlier scan is closed first, and the one-second pause gives its sockets time to
       // release before they are opened again.
       if (_manageNetworkAdapters != null)
@@ -52,8 +53,8 @@ namespace PelraVik.OptiC3
 
       _manageNetworkAdapters.DiscoverOverAllUpNICAdapters();
 
-      // The timer thread keeps no handle to the adapters it should close. If a scan restarts
-      // within five seconds, the older timer closes the newer scan early.
+      // A scan restarted within five seconds replaces the timer thread, so the older timer
+      // leaves the newer scan open.
       _closedownThread = new System.Threading.Thread(Closedown);
       _closedownThread.Start();
     }
@@ -73,7 +74,7 @@ namespace PelraVik.OptiC3
       , DiscoveryACamera cameraInfo
       )
     {
-      // The count is never reset, so the logged total adds up across scans.
+      // The count is reset by each scan.
       _cameraCount = _cameraCount + 1;
       Log(Strings.ue.Localize(ipAddress.ToString(), cameraInfo.strQ7SwVersion));
       Events.OnEvent(
@@ -93,7 +94,8 @@ namespace PelraVik.OptiC3
     private void Closedown()
     {
       System.Threading.Thread.Sleep(5000);
-      CloseTheDiscoveryUDPBroadcastClients();
+      if (_closedownThread == System.Threading.Thread.CurrentThread)
+        CloseTheDiscoveryUDPBroadcastClients();
     }
 
     private void Log(string text)

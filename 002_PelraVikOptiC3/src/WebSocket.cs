@@ -111,6 +111,10 @@ namespace PelraVik.OptiC3
 			_ws.CloseAsync();
 
 			_ws = null;
+
+			// The close handler is gone, so the closed link is reported here.
+			if (IsConnected)
+				SetConnectionState(false);
 		}
 		#endregion
 
@@ -131,7 +135,9 @@ namespace PelraVik.OptiC3
 						// Responses are matched to requests by id. Only a request whose parameter
 						// is "T" is treated as a temperature reading; any other match is handed to
 						// the stored message.
-						var originalMessage = _webSocketMessages.FirstOrDefault(f => f.Id == id);
+						WebSocketMessage originalMessage;
+						lock (_webSocketMessages)
+							originalMessage = _webSocketMessages.FirstOrDefault(f => f.Id == id);
 						if (originalMessage != null)
 						{
 							if (originalMessage.Parameter == "T")
@@ -147,9 +153,11 @@ namespace PelraVik.OptiC3
 					// Motion events are checked whether or not the frame carried an id, so an
 					// unsolicited event still reaches the camera object. The time string is parsed
 					// as given by the device.
-					if (sockResponse["result"]?.method?.ToString() == "MOTIONON")
+					// A plain result, such as a number or true, is no event.
+					dynamic result = sockResponse["result"] as JObject;
+					if (result?.method?.ToString() == "MOTIONON")
 					{
-						tim = new Time(sockResponse["result"].time.ToString(), true);
+						tim = new Time(result.time.ToString(), true);
 
 						_opti.OnMotionDetectionChanged(true, tim);
 
@@ -158,9 +166,9 @@ namespace PelraVik.OptiC3
 						return;
 					}
 
-					if (sockResponse["result"]?.method?.ToString() == "MOTIONOFF")
+					if (result?.method?.ToString() == "MOTIONOFF")
 					{
-						tim = new Time(sockResponse["result"].time.ToString(), true);
+						tim = new Time(result.time.ToString(), true);
 
 						_opti.OnMotionDetectionChanged(false, tim);
 					}
@@ -184,7 +192,11 @@ namespace PelraVik.OptiC3
 				return;
 
 			// Connect also runs after a close that was not requested, which gives automatic
-			// reconnection for as long as the server keeps closing.
+			// reconnection for as long as the server keeps closing: after a pause, and only while
+			// this socket is still the current one.
+			Thread.Sleep(2000);
+			if (sender != _ws)
+				return;
 			Connect();
 		}
 
@@ -246,21 +258,21 @@ namespace PelraVik.OptiC3
 		public int WsGvcpCall(string strMethod, string strParam1)
 		{
 			if (_opti.Settings.AllowWebSocketCommunication)
-				return SendGvcpWebSocketMessage(_wsid++, strMethod, strParam1);
+				return SendGvcpWebSocketMessage(Interlocked.Increment(ref _wsid) - 1, strMethod, strParam1);
 
 			return 0;
 		}
 		public int WsGvcpCall(string strMethod, string strParam1, string strParam2)
 		{
 			if (_opti.Settings.AllowWebSocketCommunication)
-				return SendGvcpWebSocketMessage(_wsid++, strMethod, strParam1, strParam2);
+				return SendGvcpWebSocketMessage(Interlocked.Increment(ref _wsid) - 1, strMethod, strParam1, strParam2);
 
 			return 0;
 		}
 		public int WsGvcpCall(string strMethod, string strParam1, long nPar2)
 		{
 			if (_opti.Settings.AllowWebSocketCommunication)
-				return SendGvcpWebSocketMessage(_wsid++, strMethod, strParam1, nPar2);
+				return SendGvcpWebSocketMessage(Interlocked.Increment(ref _wsid) - 1, strMethod, strParam1, nPar2);
 
 			return 0;
 		}	
@@ -271,7 +283,7 @@ namespace PelraVik.OptiC3
 
 			// These requests are not matched to any response; the id still advances so it is never
 			// reused.
-			var format = $"{{\"id\": {_wsid++}, \"method\": \"{strMethod}\"}};";
+			var format = $"{{\"id\": {Interlocked.Increment(ref _wsid) - 1}, \"method\": \"{strMethod}\"}};";
 			WsSend(0, format);
 		}
 
@@ -313,7 +325,8 @@ namespace PelraVik.OptiC3
 			{
 				con.Send(data);
 
-				_webSocketMessages.Add(new WebSocketMessage(data.TrimEnd(';')));
+				lock (_webSocketMessages)
+					_webSocketMessages.Add(new WebSocketMessage(data.TrimEnd(';')));
 			}
 		}
 		#endregion
@@ -760,30 +773,34 @@ namespace PelraVik.OptiC3
 		/// </summary>
 		internal void SetMotor(string motor, int direction, int start, int maxValue, int increaseValue)
 		{
-			if (!_motorInfo.ContainsKey(motor))
+			// The motor loop reads and removes entries on its own thread
+			lock (_motorInfo)
 			{
-				var newMotorInfo = new MotorInfo
+				if (!_motorInfo.ContainsKey(motor))
 				{
-					CurrentValue = start,
-					StartedClicking = DateTime.Now,
-					LatestClicking = DateTime.Now,
-					MaximumValue = maxValue,
-					IncreaseValue = increaseValue,
-					Direction = direction,
-					LastIncrease = DateTime.Now
-				};
+					var newMotorInfo = new MotorInfo
+					{
+						CurrentValue = start,
+						StartedClicking = DateTime.Now,
+						LatestClicking = DateTime.Now,
+						MaximumValue = maxValue,
+						IncreaseValue = increaseValue,
+						Direction = direction,
+						LastIncrease = DateTime.Now
+					};
 
-				_motorInfo[motor] = newMotorInfo;
+					_motorInfo[motor] = newMotorInfo;
 
-				var newVal = newMotorInfo.Direction*newMotorInfo.CurrentValue;
-				WsGvcpCall("WRITEREG", motor, newVal);
-			}
-			else
-			{
-				_motorInfo[motor].LatestClicking = DateTime.Now;
+					var newVal = newMotorInfo.Direction*newMotorInfo.CurrentValue;
+					WsGvcpCall("WRITEREG", motor, newVal);
+				}
+				else
+				{
+					_motorInfo[motor].LatestClicking = DateTime.Now;
 
-				// Update direction since it may be changed
-				_motorInfo[motor].Direction = direction;
+					// Update direction since it may be changed
+					_motorInfo[motor].Direction = direction;
+				}
 			}
 		}
 		#endregion
@@ -799,52 +816,54 @@ namespace PelraVik.OptiC3
 			while(true)
 				try
 				{
-					var keysToDelete = new List<string>();
-
-					// The dictionary is read here while SetMotor adds entries from other threads.
-					// If the enumeration is interrupted by a change, the exception is logged and
-					// the pass is simply run again.
-					foreach (KeyValuePair<string, MotorInfo> motor in _motorInfo)
+					lock (_motorInfo)
 					{
-						var key = motor.Key;
-						var motorInfo = motor.Value;
+						var keysToDelete = new List<string>();
 
-						var now = DateTime.Now;
-
-						var sub = now.Subtract(motorInfo.LatestClicking);
-						if (sub.TotalSeconds > 0.5)
+						// The dictionary is read here while SetMotor adds entries from other threads,
+						// so both hold its lock.
+						foreach (KeyValuePair<string, MotorInfo> motor in _motorInfo)
 						{
-							WsGvcpCall("WRITEREG", key, 0);
-							// Removal waits until the loop is done, because changing the
-							// dictionary during enumeration would throw.
-							keysToDelete.Add(key);
-							continue;
-						}
+							var key = motor.Key;
+							var motorInfo = motor.Value;
 
-						now = DateTime.Now;
+							var now = DateTime.Now;
 
-						sub = now.Subtract(motorInfo.LastIncrease);
-						if (sub.TotalSeconds >= 2.0)
-						{
-							motorInfo.LastIncrease = DateTime.Now;
-
-							if (motorInfo.CurrentValue < motorInfo.MaximumValue)
+							var sub = now.Subtract(motorInfo.LatestClicking);
+							if (sub.TotalSeconds > 0.5)
 							{
-								motorInfo.CurrentValue += motorInfo.IncreaseValue;
-
-								if (motorInfo.CurrentValue > motorInfo.MaximumValue)
-									motorInfo.CurrentValue = motorInfo.MaximumValue;
+								WsGvcpCall("WRITEREG", key, 0);
+								// Removal waits until the loop is done, because changing the
+								// dictionary during enumeration would throw.
+								keysToDelete.Add(key);
+								continue;
 							}
+
+							now = DateTime.Now;
+
+							sub = now.Subtract(motorInfo.LastIncrease);
+							if (sub.TotalSeconds >= 2.0)
+							{
+								motorInfo.LastIncrease = DateTime.Now;
+
+								if (motorInfo.CurrentValue < motorInfo.MaximumValue)
+								{
+									motorInfo.CurrentValue += motorInfo.IncreaseValue;
+
+									if (motorInfo.CurrentValue > motorInfo.MaximumValue)
+										motorInfo.CurrentValue = motorInfo.MaximumValue;
+								}
+							}
+							else
+								continue;
+
+							var newVal = motorInfo.Direction * motorInfo.CurrentValue;
+							WsGvcpCall("WRITEREG", key, newVal);
 						}
-						else
-							continue;
 
-						var newVal = motorInfo.Direction * motorInfo.CurrentValue;
-						WsGvcpCall("WRITEREG", key, newVal);
+						foreach (var keyToDelete in keysToDelete)
+							_motorInfo.Remove(keyToDelete);
 					}
-
-					foreach (var keyToDelete in keysToDelete)
-						_motorInfo.Remove(keyToDelete);
 
 					Thread.Sleep(100);
 				}

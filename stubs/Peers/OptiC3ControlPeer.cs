@@ -1,6 +1,6 @@
 // Stand-in for an OptiC3 camera's websocket control port (ws://<host>:9880/), on 127.0.0.1. It
 // records the text messages it receives (without their ending ';'), answers each message that
-// carries an id with an empty result, and pushes motion events.
+// carries an id with the result true, and pushes motion events.
 using System;
 using System.Collections.Generic;
 using System.Net;
@@ -41,7 +41,7 @@ namespace Stubs.Peers
                 lock (_owner.Received) _owner.Received.Add(message);
                 Match id = Id.Match(message);
                 if (id.Success)
-                    Send("{\"id\":" + id.Groups[1].Value + ",\"result\":{}}");
+                    Send("{\"id\":" + id.Groups[1].Value + ",\"result\":true}");
             }
         }
 

@@ -82,11 +82,14 @@ namespace IDCam.Tests.OptiC3Camera
             var settings = new DaldemexOptiC3CameraSettings();
             settings.Settings.Host = "127.0.0.1";
             var camera = new DaldemexOptiC3Camera(null, settings, evdaro.Logging.Logging.DefaultLogging);
-            int frames = 0;
+            int frames = 0, closes = 0;
             camera.FrameCaptured += (s, e) => frames++;
+            camera.opti.WebSocket.ConnectionStateChanged += (s, e) => Interlocked.Increment(ref closes);
             camera.Start();
             Thread.Sleep(300);
             Assert.AreEqual(0, frames);
+            // The unreachable control link is tried again after a pause, not at once.
+            Assert.IsTrue(closes <= 1, closes.ToString());
             Assert.AreNotEqual(evdaro.Communication.enumConnectionState.Connected, camera.opti.Timing.ConnectionState);
 
             camera.Stop();

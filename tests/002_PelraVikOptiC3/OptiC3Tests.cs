@@ -142,8 +142,12 @@ namespace IDCam.Tests.OptiC3Camera
         [TestMethod]
         public void ControlLinkPushesTheSettingsInOrder()
         {
+            var log = new System.IO.StringWriter();
+            var listener = new System.Diagnostics.TextWriterTraceListener(log);
+            System.Diagnostics.Trace.Listeners.Add(listener);
             StartCamera();
             Assert.IsTrue(WaitFor(() => controlPeer.Received.Count == 22));
+            Assert.IsTrue(WaitFor(() => opti.WebSocket.IsConnected));
             List<JObject> sent = Messages(controlPeer);
             CollectionAssert.AreEqual(Enumerable.Range(0, 22).ToArray(), sent.Select(m => (int)m["id"]).ToArray());
             CollectionAssert.AreEqual(new[] { "OUTPUTFORMAT", "ROTATION", "GAIN", "GAIN", "IMAGEQUALITY", "IMAGESHARPENING", "BINNING",
@@ -161,11 +165,16 @@ namespace IDCam.Tests.OptiC3Camera
             Assert.AreEqual(1714557599000000, (long)sent[23]["param2"]);
 
             opti.Stop();
+            Assert.IsFalse(opti.WebSocket.IsConnected);
             Assert.IsTrue(WaitFor(() => controlPeer.Received.Count == 25));
             Assert.AreEqual("RESETUSERSET", (string)Messages(controlPeer)[24]["method"]);
             Thread.Sleep(300);
             Assert.AreEqual(25, controlPeer.Received.Count);
             opti = null;
+
+            // The camera's answers, plain results among them, are taken without an error.
+            System.Diagnostics.Trace.Listeners.Remove(listener);
+            StringAssert.DoesNotMatch(log.ToString(), new System.Text.RegularExpressions.Regex("WebSocket error"));
         }
 
         [TestMethod]
