@@ -52,9 +52,8 @@ internal class KeyState
 			bool isDown = value;
 			if (isDown)
 			{
-				// MinValue puts the key past the timeout at once. The caller sets PressedAt right
-				// after this to hold off the first repeat.
-				this.PressedAt = DateTime.MinValue;
+				// The first repeat waits a full timeout from now.
+				this.PressedAt = DateTime.Now;
 				this.PressedTime = DateTime.Now;
 				this.ReleasedTime = null;
 			}

@@ -129,6 +129,21 @@ namespace IDCam.Tests.XKeys
             }
             Thread.Sleep(200);
             Assert.AreEqual(afterUp, events.Count);
+
+            // While a key repeats, presses of another key light the pad with whole commands only.
+            var busy = new PIEDevice();
+            Start(new[] { new XKeysDeviceSettings { DeviceNumber = 2, KeyPressTimeout = 0 } }, e => true, busy);
+            byte[] held = Report(1, 0x3F), both = Report(1, 0x3F);
+            both[4] = 0x3F;
+            busy.FeedReport(held);
+            var watch = System.Diagnostics.Stopwatch.StartNew();
+            while (watch.ElapsedMilliseconds < 1000)
+            {
+                busy.FeedReport(both);
+                busy.FeedReport(held);
+            }
+            busy.FeedReport(Report());
+            Assert.IsTrue(busy.Writes().All(w => w[1] == 0xB5 && w[3] <= 1 && w.Skip(4).All(b => b == 0)));
         }
 
         [TestMethod]

@@ -98,24 +98,29 @@ namespace evdaro.XKeys
 		/// </summary>
 		internal void SetBacklight(KeyState key, BacklightModes mode, bool down)
 		{
-			// The buffer is shared between calls, so it is cleared first to keep bytes from the
-			// previous command out of this one.
-			for (int index = 0; index < this.WriteBuffer.Length; index++)
+			// The input callback and the repeat thread both write, each holding the buffer until its
+			// command is sent.
+			lock (this.WriteBuffer)
 			{
-				this.WriteBuffer[index] = 0;
+				// The buffer is shared between calls, so it is cleared first to keep bytes from the
+				// previous command out of this one.
+				for (int index = 0; index < this.WriteBuffer.Length; index++)
+				{
+					this.WriteBuffer[index] = 0;
+				}
+
+				// The red LED index is offset from the blue one by a bank size that depends on the
+				// layout: 0x20 for a 24-key pad, 0x50 otherwise. With the 4x6 defaults, key index 9
+				// lights red at 9 + 0x20 = 41.
+				int red = this.Settings.Columns * this.Settings.Rows == 24 ? 0x20 : 0x50;
+				this.WriteBuffer[1] = 0xb5;
+				// Byte 2 carries the LED index, plus the red offset when red is chosen.
+				this.WriteBuffer[2] = (byte)(key.Index + (mode == BacklightModes.Red ? red : 0x00));
+				this.WriteBuffer[3] = (byte)(down ? 0x01 : 0x00);
+
+				if (this.piedevice32 != null) this.piedevice32.WriteData(this.WriteBuffer);
+				if (this.piedevice64 != null) this.piedevice64.WriteData(this.WriteBuffer);
 			}
-
-			// The red LED index is offset from the blue one by a bank size that depends on the
-			// layout: 0x20 for a 24-key pad, 0x50 otherwise. With the 4x6 defaults, key index 9
-			// lights red at 9 + 0x20 = 41.
-			int red = this.Settings.Columns * this.Settings.Rows == 24 ? 0x20 : 0x50;
-			this.WriteBuffer[1] = 0xb5;
-			// Byte 2 carries the LED index, plus the red offset when red is chosen.
-			this.WriteBuffer[2] = (byte)(key.Index + (mode == BacklightModes.Red ? red : 0x00));
-			this.WriteBuffer[3] = (byte)(down ? 0x01 : 0x00);
-
-			if (this.piedevice32 != null) this.piedevice32.WriteData(this.WriteBuffer);
-			if (this.piedevice64 != null) this.piedevice64.WriteData(this.WriteBuffer);
 		}
 
 		/// <summary>
