@@ -216,17 +216,17 @@ namespace WebSocketLibrary
                             InfoMessage("ImageNetMQReaderThread work loop is started with the ThreadID={0}", m_nManagedThreadID);
                         }
 
-                        // The receive blocks, so clearing the flag alone does not end the loop;
-                        // the socket must also be closed or unsubscribed.
+                        // The receive waits at most a second, so clearing the flag ends the loop
+                        // even when no frame comes.
                         while (m_bThreadRun)
                         {
-                            // this blocks, and then if we close the socket will unblock and an exception will be thrown
                             if (subSocket!=null)
                             {
                                 try
                                 {
                                     m_bReceiveAFrameInProgress = true;
-                                    m_byFrameBuff = subSocket.ReceiveFrameBytes();
+                                    if (!subSocket.TryReceiveFrameBytes(TimeSpan.FromSeconds(1), out m_byFrameBuff))
+                                        continue;
                                     // Stays true if the receive throws, so a later leave request
                                     // still unsubscribes.
                                     m_bReceiveAFrameInProgress = false;

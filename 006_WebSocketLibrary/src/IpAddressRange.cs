@@ -90,8 +90,7 @@ namespace WebSocketLibrary
         /// <param name="IPAddUpper">the upper border of the addressrange</param>
         public IPAddressRange(IPAddress IPAddLower, IPAddress IPAddUpper)
         {
-            // With a null border both byte arrays stay null, and any later probe of the same
-            // address family fails on the comparison.
+            // With a null border both byte arrays stay null, and every probe is out of range.
             if (IPAddLower != null && IPAddUpper!=null)
             {
                 if (IPAddLower.Equals(IPAddUpper))
@@ -129,7 +128,7 @@ namespace WebSocketLibrary
             if (hAddress2Probe != null)
             {
                 //--------------------------------------------
-                if (hAddress2Probe.AddressFamily != m_AddressFamily)
+                if (hAddress2Probe.AddressFamily != m_AddressFamily || m_LowerBytes == null)
                 {
                     return bIsThisAddressInRange;
                 }

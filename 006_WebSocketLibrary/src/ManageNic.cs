@@ -313,63 +313,68 @@ namespace WebSocketLibrary
             }
             
             //--------------------------------
-            if (m_hListOfNICAdapters != null)
+            // The timer builds its clients from the same list, so it is rebuilt under the timer's
+            // monitor.
+            lock (m_hMonitorObject)
             {
-                if (m_hListOfNICAdapters.Count > 0)
+                if (m_hListOfNICAdapters != null)
                 {
-                    m_hListOfNICAdapters.Clear();
-                }
-
-                try
-                {
-                    // If the interface query failed this enumerates null; the exception is caught
-                    // below and the list stays empty.
-                    foreach (NetworkInterface nic in aNetworkInterfaces)
+                    if (m_hListOfNICAdapters.Count > 0)
                     {
-                        // Look for an Ip address which is bind to the Nic Adapter
-                        foreach (UnicastIPAddressInformation ip in nic.GetIPProperties().UnicastAddresses)
+                        m_hListOfNICAdapters.Clear();
+                    }
+
+                    try
+                    {
+                        // If the interface query failed this enumerates null; the exception is caught
+                        // below and the list stays empty.
+                        foreach (NetworkInterface nic in aNetworkInterfaces)
                         {
-                            // Only IPv4 addresses of named NICs that are up
-                            if ((ip.Address.AddressFamily == AddressFamily.InterNetwork)
-                                     && (!ip.Address.Equals(IPAddress.Loopback))
-                                     && (nic.OperationalStatus == OperationalStatus.Up)
-                                     && (!String.IsNullOrEmpty(nic.Name))
-                                     )
+                            // Look for an Ip address which is bind to the Nic Adapter
+                            foreach (UnicastIPAddressInformation ip in nic.GetIPProperties().UnicastAddresses)
                             {
-                                // AdapterInfo is reassigned field by field and then added, so each
-                                // list entry must be an independent copy for this to work.
-                                hAdapterData.hAdapterIPAddress = ip.Address;
-                                hAdapterData.hAdapterNicInterface = nic;
-                                hAdapterData.nAdapterID = nAdapterCounter;
-                                m_hListOfNICAdapters.Add(hAdapterData);
-                                nAdapterCounter++;
-                                // When several addresses fall in the same range, the last one
-                                // enumerated wins.
-                                if (CheckThePrivateIPAddressRange(ip.Address))
+                                // Only IPv4 addresses of named NICs that are up
+                                if ((ip.Address.AddressFamily == AddressFamily.InterNetwork)
+                                         && (!ip.Address.Equals(IPAddress.Loopback))
+                                         && (nic.OperationalStatus == OperationalStatus.Up)
+                                         && (!String.IsNullOrEmpty(nic.Name))
+                                         )
                                 {
-                                    m_hPrivateNICAddress = ip.Address;
-                                }
-                                if (CheckTheLinkLocalAddressRange(ip.Address))
-                                {
-                                    m_hLinkLocalNICAddress = ip.Address;
+                                    // AdapterInfo is reassigned field by field and then added, so each
+                                    // list entry must be an independent copy for this to work.
+                                    hAdapterData.hAdapterIPAddress = ip.Address;
+                                    hAdapterData.hAdapterNicInterface = nic;
+                                    hAdapterData.nAdapterID = nAdapterCounter;
+                                    m_hListOfNICAdapters.Add(hAdapterData);
+                                    nAdapterCounter++;
+                                    // When several addresses fall in the same range, the last one
+                                    // enumerated wins.
+                                    if (CheckThePrivateIPAddressRange(ip.Address))
+                                    {
+                                        m_hPrivateNICAddress = ip.Address;
+                                    }
+                                    if (CheckTheLinkLocalAddressRange(ip.Address))
+                                    {
+                                        m_hLinkLocalNICAddress = ip.Address;
+                                    }
                                 }
                             }
                         }
                     }
-                }
-                catch (SocketException ex)
-                {
-                    PropLastException = ex.Message;
-                }
-                catch (Exception ex)
-                {
-                    PropLastException = ex.Message;
-                }
+                    catch (SocketException ex)
+                    {
+                        PropLastException = ex.Message;
+                    }
+                    catch (Exception ex)
+                    {
+                        PropLastException = ex.Message;
+                    }
 
 
-                // Evaluation clears and recomputes the private and link-local addresses, so the
-                // assignments made in the loop above are overwritten by the same rule.
-                ReturnValue = EvaluateTheNICAdapters();
+                    // Evaluation clears and recomputes the private and link-local addresses, so the
+                    // assignments made in the loop above are overwritten by the same rule.
+                    ReturnValue = EvaluateTheNICAdapters();
+                }
             }
 
             return (ReturnValue);

@@ -406,7 +406,12 @@ private bool CheckTheMessageQueue()
     if(m_bItemsInMessageQueue == true)
         {
         if(m_hMessageListTS != null && m_hMessageListTS.Count == 0)
+            {
             m_bItemsInMessageQueue = false;
+            // A message enqueued since the count was read sets the flag again.
+            if(m_hMessageListTS.Count > 0)
+                m_bItemsInMessageQueue = true;
+            }
         }
     return m_bItemsInMessageQueue;
     }
@@ -421,7 +426,7 @@ private bool SendTheHeadMessage()
         bool bReturnValueTryDequeue = m_hMessageListTS.TryDequeue(out m_hJSONPendingMessage);
         // An empty queue yields null from TryDequeue, which also clears the flag.
         if(m_hJSONPendingMessage == null)
-            m_bItemsInMessageQueue = false;
+            CheckTheMessageQueue();
 
         //// second the websocket connection is not closed - then we can send
         if(m_hWebSocketSharp != null && m_hJSONPendingMessage != null)

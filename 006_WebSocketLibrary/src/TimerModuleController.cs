@@ -1479,7 +1479,6 @@ namespace WebSocketLibrary
                     try
                     {
                         m_hTcpSocket.BeginConnect(m_IPRemoteEndpoint, new AsyncCallback(OnConnectCallBack), null);
-                        m_nReconnectCounter = 0;
                         // Allows one new send-error report for this connection.
                         m_nReportSocketErrorOnSendOnce = false;
                         bSuccess = true;
@@ -1654,6 +1653,8 @@ namespace WebSocketLibrary
                 else
                 // ** DATA WAS READ INTO THE BUFFER **
                 {                    
+                    // Data shows the link works, so the reconnect count starts again.
+                    m_nReconnectCounter = 0;
                     // The data is copied out of m_bufferProcessing because the next BeginReceive
                     // writes into that same buffer.
                     byte[]  byByteBuffer = HLib.CreateSaveByteArray(nBytesReceived);
@@ -2456,39 +2457,37 @@ namespace WebSocketLibrary
 		}
 
         /// <summary>
-        /// The count grows only while the same reason repeats. A different reason resets the count
-        /// and makes no attempt on this call.
+        /// The count grows while the same reason repeats; a different reason starts a new count.
+        /// Every call makes an attempt until the count reaches c_SameReconnectMax.
         /// </summary>
         private void Reconnect( RECONNECT_REASON  eReason, string strReconnectText)
         {
-            if (m_eLastReconnectReason == eReason)
+            if (m_eLastReconnectReason != eReason)
             {
-                m_nReconnectCounter++;
+                m_nReconnectCounter = 0;
+            }
 
-                // Reconnect attempts stop once the count reaches c_SameReconnectMax (50). Connect
-                // sets the count back to 0 each time BeginConnect starts.
-                if (m_nReconnectCounter < c_SameReconnectMax)
-                {
-                    // A temporal disconnect keeps m_bKeepTheConnectionAlive set, so a later
-                    // zero-byte receive can reconnect again.
-                    Disconnect(c_bDoATemporalDisconnect);
-                    Connect();
-                    InfoCutAwayTheCR("Try to reconnect: reason={0} remote={1} ReconnectCounter={2}",
-                                     strReconnectText,
-                                     GiveMeConnectionData(),
-                                     m_nReconnectCounter);
-                }
-                else
-                {
-                    InfoCutAwayTheCR("Maximum reached reconnect: reason={0} remote={1} ReconnectCounter={2}",
-                                     strReconnectText,
-                                     GiveMeConnectionData(),
-                                     m_nReconnectCounter);
-                }
+            m_nReconnectCounter++;
+
+            // Reconnect attempts stop once the count reaches c_SameReconnectMax (50). Received data
+            // sets the count back to 0.
+            if (m_nReconnectCounter < c_SameReconnectMax)
+            {
+                // A temporal disconnect keeps m_bKeepTheConnectionAlive set, so a later
+                // zero-byte receive can reconnect again.
+                Disconnect(c_bDoATemporalDisconnect);
+                Connect();
+                InfoCutAwayTheCR("Try to reconnect: reason={0} remote={1} ReconnectCounter={2}",
+                                 strReconnectText,
+                                 GiveMeConnectionData(),
+                                 m_nReconnectCounter);
             }
             else
             {
-                m_nReconnectCounter = 0;
+                InfoCutAwayTheCR("Maximum reached reconnect: reason={0} remote={1} ReconnectCounter={2}",
+                                 strReconnectText,
+                                 GiveMeConnectionData(),
+                                 m_nReconnectCounter);
             }
 
             // The reason is stored after the comparison above, so the next call compares against

@@ -829,7 +829,10 @@ namespace WebSocketLibrary
                                 {
                                     if (address.ContainsKey(c_KeyParams))
                                     {
-                                        Dictionary<string, object> dictionary = address[c_KeyParams];
+                                        // A notification carries its parameter as the first object of a list.
+                                        object oParams = address[c_KeyParams];
+                                        System.Collections.IList listParams = oParams as System.Collections.IList;
+                                        Dictionary<string, object> dictionary = (listParams != null && listParams.Count > 0 ? listParams[0] : oParams) as Dictionary<string, object>;
                                         if (dictionary != null)
                                         {
                                             try

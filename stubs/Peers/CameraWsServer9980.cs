@@ -1,7 +1,8 @@
 // Stand-in for an OptiC3 camera's websocket control server in WebSocketLibrary's dialect
 // (ws://<host>:9980/gige), on 127.0.0.1. It answers get/set/executeCommand requests from Values,
 // acknowledges event (un)registration, answers the names in Errors with an error frame, leaves
-// the names in Silent unanswered, and pushes parameter events.
+// the names in Silent unanswered, and pushes parameter events (their params a list of one
+// name/value object).
 using System;
 using System.Collections.Generic;
 using System.Net;
@@ -32,7 +33,7 @@ namespace Stubs.Peers
         public void PushEvent(string name, object value)
         {
             _server.WebSocketServices["/gige"].Sessions.Broadcast(
-                "{\"channel\":\"control\",\"method\":\"paramEvent\",\"params\":{\"name\":" + Json.Serialize(name) + ",\"value\":" + Json.Serialize(value) + "}}");
+                "{\"channel\":\"control\",\"method\":\"paramEvent\",\"params\":[{\"name\":" + Json.Serialize(name) + ",\"value\":" + Json.Serialize(value) + "}]}");
         }
 
         /// <summary>The answer to one request, or null for none.</summary>

@@ -1,5 +1,5 @@
 // Stand-in for the camera's timer module (TCP, port 9999 on a camera), on 127.0.0.1. It takes
-// one client, records every byte and the text commands, and answers as the module does: NSF? with
+// one client at a time, records every byte and the text commands, and answers as the module does: NSF? with
 // its version, GETSYNCSTATE? with its sync state, KAMUdddd with itself, other text with OK; no
 // answer to RS485MODE, to RS-485 frames, to #dddd heat ids or to the commands in Silent.
 using System;
@@ -36,21 +36,30 @@ namespace Stubs.Peers
         {
             try
             {
-                _client = _listener.AcceptSocket();
-                _client.NoDelay = true;
-                byte[] buffer = new byte[4096];
-                int count;
-                while ((count = _client.Receive(buffer)) > 0)
+                while (true)
                 {
-                    lock (_raw) _raw.Write(buffer, 0, count);
-                    if (buffer[0] == 0x01)
-                        continue;
-                    foreach (string command in Encoding.ASCII.GetString(buffer, 0, count).Split(new[] { '\r' }, StringSplitOptions.RemoveEmptyEntries))
+                    _client = _listener.AcceptSocket();
+                    _client.NoDelay = true;
+                    try
                     {
-                        lock (Commands) Commands.Add(command);
-                        string answer = Answer(command);
-                        if (answer != null)
-                            Push(Encoding.ASCII.GetBytes(answer + "\r"));
+                        byte[] buffer = new byte[4096];
+                        int count;
+                        while ((count = _client.Receive(buffer)) > 0)
+                        {
+                            lock (_raw) _raw.Write(buffer, 0, count);
+                            if (buffer[0] == 0x01)
+                                continue;
+                            foreach (string command in Encoding.ASCII.GetString(buffer, 0, count).Split(new[] { '\r' }, StringSplitOptions.RemoveEmptyEntries))
+                            {
+                                lock (Commands) Commands.Add(command);
+                                string answer = Answer(command);
+                                if (answer != null)
+                                    Push(Encoding.ASCII.GetBytes(answer + "\r"));
+                            }
+                        }
+                    }
+                    catch (Exception)
+                    {
                     }
                 }
             }

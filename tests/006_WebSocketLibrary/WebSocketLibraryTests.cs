@@ -159,6 +159,10 @@ namespace IDCam.Tests.WebSocket
                 Assert.IsTrue(WaitFor(() => owner.Has("Timeout PRE3"), 4000));
                 StringAssert.EndsWith(owner.Calls.First(c => c.StartsWith("Timeout PRE3")), " 20");
 
+                // A module that closes the link is connected to again.
+                module.DropClient();
+                Assert.IsTrue(WaitFor(() => { lock (module.Commands) return module.Commands.Count(c => c == "CLR") == 2; }, 8000));
+
                 controller.Disconnect(true);
                 Assert.IsFalse(controller.ConnectToTheTimerModule("127.0.0.300", module.Port, 7));
             }
@@ -214,10 +218,15 @@ namespace IDCam.Tests.WebSocket
                 {
                     publisher.StartRepeating(frame);
                     reader.SetTheThreadParameter(new IMZMQ_THREAD_PARAMETER { strConnectUrl = "tcp://127.0.0.1:" + port, hIToRecordingStage = owner }, owner);
-                    new Thread(reader.ThreadProc) { IsBackground = true }.Start();
+                    var thread = new Thread(reader.ThreadProc) { IsBackground = true };
+                    thread.Start();
                     Assert.IsTrue(WaitFor(() => owner.Has("Jpeg " + frame.Length), 3000));
                     CollectionAssert.AreEqual(frame, owner.LastJpeg);
+                    publisher.Stop();
+                    Thread.Sleep(300);
+                    // With no frames coming, a leave request still ends the reader.
                     reader.ThreadLeaveWorkingLoop();
+                    Assert.IsTrue(thread.Join(3000));
                 }
 
                 var broken = new Recorder();
