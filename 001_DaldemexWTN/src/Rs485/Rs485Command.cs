@@ -264,6 +264,9 @@ namespace Daldemex.WTN.Rs485 {
                             case CommandId.REQUEST_BASIC_STATE_RSP:
                                 command = new BasicStateCommandResponse(data);
                                 break;
+                            case CommandId.PULSE_HOLD:
+                                command = new SetPulseHoldCommand(data);
+                                break;
                             case CommandId.PULSE_HOLD_DETECTED:
                                 command = new PulseHoldDetectedCommand(data);
                                 break;
@@ -290,6 +293,12 @@ namespace Daldemex.WTN.Rs485 {
                                 break;
                             case CommandId.REQUEST_ALIVE_MSG_COMMAND:
                                 command = new RequestAliveMessageCommand(data);
+                                break;
+                            case CommandId.PRINT_TRIGGERS_ON_CHANNELDATA_COMMAND:
+                                command = new PrintTriggersOnChannelDataCommand(data);
+                                break;
+                            case CommandId.ASSIGN_SOCKET_NUMBER_COMMAND:
+                                command = new AssignSocketNumberCommand(data);
                                 break;
                             case CommandId.EXTSYNCSTARTED:
                                 command = new StartedExternalSyncCommand(data);
