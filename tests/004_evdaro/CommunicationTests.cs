@@ -186,6 +186,10 @@ namespace IDCam.Tests.Communication
             var udpSettings = CommunicationSettings.CreateUdpReceiver(r, false, false);
             udpSettings.UdpSendSettings.RemoteHost = "127.0.0.1";
             udpSettings.UdpSendSettings.RemotePort = r;
+            var changed = new List<string>();
+            udpSettings.UdpSendSettings.PropertyChanged += (s, e) => changed.Add(e.PropertyName);
+            udpSettings.UdpSendSettings.BroadcastOnAllPortsSeperately = false;
+            CollectionAssert.AreEqual(new[] { "BroadcastOnAllPortsSeperately" }, changed);
             var udpReceive = new evdaro.Communication.Udp.UdpReceive(null, udpSettings);
             var udpSend = new evdaro.Communication.Udp.UdpSend(null, udpSettings);
             var received = Collect<BytesReceivedEventArgs>(h => udpReceive.BytesReceived += h);
