@@ -30,14 +30,14 @@ namespace Daldemex.WTN.Rs485
 		// constructor for serialization
 		public AssignSocketNumberCommand(byte[] cmdData = null) : base(cmdData)
 		{
-			this.Cmd			= (byte) CommandId.AssignSocketNumberCommand;
+			this.Cmd			= (byte) CommandId.ASSIGN_SOCKET_NUMBER_COMMAND;
 			// Buffer offsets are used directly, so cmdData must start with the header that
 			// DataIndex assumes.
 			if (cmdData != null)
 				this.CompressedExtAddr = new CompressedAddress(cmdData, (int) Index.CompressedAddress);
 		}
 
-		public AssignSocketNumberCommand(byte addr, string hexCompressedAddress, UInt32 socketNumber) : base(addr, CommandId.AssignSocketNumberCommand)
+		public AssignSocketNumberCommand(byte addr, string hexCompressedAddress, UInt32 socketNumber) : base(addr, CommandId.ASSIGN_SOCKET_NUMBER_COMMAND)
 		{
 			this.SocketNumber	= socketNumber;
 			this.CompressedExtAddr = new CompressedAddress(hexCompressedAddress);

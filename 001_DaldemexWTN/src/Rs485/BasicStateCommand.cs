@@ -431,11 +431,11 @@ namespace Daldemex.WTN.Rs485
 		{
 			// Two lengths are accepted: the full payload, or one 4 bytes shorter with no
 			// DeviceType and RFU; any other non-null length throws.
-			if (cmdData != null && cmdData.Length != this.PayloadSize + Rs485Command.HeaderCommonSize)
+			if (cmdData != null && cmdData.Length != this.PayloadSize + COMMAND_ENVELOP_SIZE)
 			{
 				// Older 30-byte payloads stop after Rs232Baudrate, so the missing fields get
 				// defaults instead of being read past the end.
-				if (cmdData.Length == this.PayloadSize + Rs485Command.HeaderCommonSize - 4)
+				if (cmdData.Length == this.PayloadSize + COMMAND_ENVELOP_SIZE - 4)
 				{
 					this.DeviceType = Network.DeviceType.DeviceTypeId.UNKOWN;
 					this.RFU = 0;
@@ -452,7 +452,7 @@ namespace Daldemex.WTN.Rs485
 			}
 
 			// The command byte is always overwritten, whatever the buffer held.
-			this.Cmd = (byte) CommandId.GetBasicStateCommand;
+			this.Cmd = (byte) CommandId.BASIC_STATE;
 		}
 
 		/// <summary>
@@ -477,7 +477,7 @@ namespace Daldemex.WTN.Rs485
 			this.Rs232Baudrate			= rs232Baudrate;
 		}
 
-		public BasicStateCommand(byte addr, byte nrOfConnectedWtns, byte nrOfWtnsInTeam, byte nrOfWtnsInOtherTeams, byte[] eventsOccurred, SynchronizationState synchronized, EdgeMode edgeMode, OnOff pcUpdate, OnOff rfUpdateOngoing, byte lqi, byte rssi, Team team, RadioChannel radioChannel, RFPower rfPower, Baudrate gazBaudrate, Baudrate rs232Baudrate) : this(CommandId.GetBasicStateCommand, addr, nrOfConnectedWtns, nrOfWtnsInTeam, nrOfWtnsInOtherTeams, eventsOccurred, synchronized, edgeMode, pcUpdate, rfUpdateOngoing, lqi, rssi, team, radioChannel, rfPower, gazBaudrate, rs232Baudrate)
+		public BasicStateCommand(byte addr, byte nrOfConnectedWtns, byte nrOfWtnsInTeam, byte nrOfWtnsInOtherTeams, byte[] eventsOccurred, SynchronizationState synchronized, EdgeMode edgeMode, OnOff pcUpdate, OnOff rfUpdateOngoing, byte lqi, byte rssi, Team team, RadioChannel radioChannel, RFPower rfPower, Baudrate gazBaudrate, Baudrate rs232Baudrate) : this(CommandId.BASIC_STATE, addr, nrOfConnectedWtns, nrOfWtnsInTeam, nrOfWtnsInOtherTeams, eventsOccurred, synchronized, edgeMode, pcUpdate, rfUpdateOngoing, lqi, rssi, team, radioChannel, rfPower, gazBaudrate, rs232Baudrate)
 		{}
 
 		public override string ToString()

@@ -15,9 +15,9 @@ namespace Daldemex.WTN.Rs485
 		{
 			// The base constructor has already run this length check; this repeats it to choose
 			// between defaulting the trailing fields and decoding them.
-			if (cmdData != null && cmdData.Length != this.PayloadSize + Rs485Command.HeaderCommonSize)
+			if (cmdData != null && cmdData.Length != this.PayloadSize + COMMAND_ENVELOP_SIZE)
 			{
-				if (cmdData.Length == this.PayloadSize + Rs485Command.HeaderCommonSize - 4)
+				if (cmdData.Length == this.PayloadSize + COMMAND_ENVELOP_SIZE - 4)
 				{
 					this.DeviceType = Network.DeviceType.DeviceTypeId.UNKOWN;
 					this.RFU = 0;
@@ -34,10 +34,10 @@ namespace Daldemex.WTN.Rs485
 				this.DeviceType = (Network.DeviceType.DeviceTypeId)this.DeviceTypeValue;
 				this.RFU = this.RFUValue;
 			}
-			this.Cmd			= (byte) CommandId.GetBasicStateResponse;
+			this.Cmd			= (byte) CommandId.REQUEST_BASIC_STATE_RSP;
 		}
 
-		public BasicStateCommandResponse(byte addr, byte nrOfConnectedWtns, byte nrOfWtnsInTeam, byte nrOfWtnsInOtherTeams, byte[] eventsOccurred, SynchronizationState synchronized, EdgeMode edgeMode, OnOff pcUpdate, OnOff rfUpdateOngoing, byte lqi, byte rssi, Team team, RadioChannel radioChannel, RFPower rfPower, Baudrate gazBaudrate, Baudrate rs232Baudrate) : base(CommandId.GetBasicStateResponse, addr, nrOfConnectedWtns, nrOfWtnsInTeam, nrOfWtnsInOtherTeams, eventsOccurred, synchronized, edgeMode, pcUpdate, rfUpdateOngoing, lqi, rssi, team, radioChannel, rfPower, gazBaudrate, rs232Baudrate)
+		public BasicStateCommandResponse(byte addr, byte nrOfConnectedWtns, byte nrOfWtnsInTeam, byte nrOfWtnsInOtherTeams, byte[] eventsOccurred, SynchronizationState synchronized, EdgeMode edgeMode, OnOff pcUpdate, OnOff rfUpdateOngoing, byte lqi, byte rssi, Team team, RadioChannel radioChannel, RFPower rfPower, Baudrate gazBaudrate, Baudrate rs232Baudrate) : base(CommandId.REQUEST_BASIC_STATE_RSP, addr, nrOfConnectedWtns, nrOfWtnsInTeam, nrOfWtnsInOtherTeams, eventsOccurred, synchronized, edgeMode, pcUpdate, rfUpdateOngoing, lqi, rssi, team, radioChannel, rfPower, gazBaudrate, rs232Baudrate)
 		{}
 	}
 }

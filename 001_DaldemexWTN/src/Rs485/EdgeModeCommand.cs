@@ -24,10 +24,10 @@ namespace Daldemex.WTN.Rs485
 		// constructor for serialization
 		public EdgeModeCommand(byte[] cmdData = null) : base(cmdData)
 		{
-			this.Cmd			= (byte) CommandId.EdgeModeCommand;
+			this.Cmd			= (byte) CommandId.EDGE_MODE;
 		}
 
-		public EdgeModeCommand(byte addr, EdgeMode mode) : base(addr, CommandId.EdgeModeCommand)
+		public EdgeModeCommand(byte addr, EdgeMode mode) : base(addr, CommandId.EDGE_MODE)
 		{
 			// The value is stored as given, without a range check.
 			this.EdgeMode = mode;

@@ -44,10 +44,10 @@ namespace Daldemex.WTN.Rs485
 
 		public EventMaskCommand(byte[] cmdData = null) : base(cmdData)
 		{
-			this.Cmd			= (byte) CommandId.EventMaskCommand;
+			this.Cmd			= (byte) CommandId.EVENT_MASK;
 		}
 
-		public EventMaskCommand(byte addr, ushort interval, EventMask1 events1, EventMask2 events2) : base(addr, CommandId.EventMaskCommand)
+		public EventMaskCommand(byte addr, ushort interval, EventMask1 events1, EventMask2 events2) : base(addr, CommandId.EVENT_MASK)
 		{
 			this.Interval = interval;
 			this.Events1 = events1;

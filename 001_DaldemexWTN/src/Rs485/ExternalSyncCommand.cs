@@ -50,11 +50,11 @@ namespace Daldemex.WTN.Rs485
         public ExternalSyncCommand(byte[] cmdData = null)
             : base(cmdData)
         {
-            Cmd = (byte)CommandId.ExternalSync;
+            Cmd = (byte)CommandId.EXTSYNC;
         }
 
         public ExternalSyncCommand(byte addr, byte channel, long dateTime)
-            : base(addr, CommandId.ExternalSync)
+            : base(addr, CommandId.EXTSYNC)
         {
             Channel = channel;
             DateTime = dateTime;

@@ -45,10 +45,10 @@ namespace Daldemex.WTN.Rs485
 		// constructor for serialization
 		public ForwardCommands(byte[] cmdData = null) : base(cmdData)
 		{
-			this.Cmd			= (byte) CommandId.NgbForwardCommandsCommand;
+			this.Cmd			= (byte) CommandId.FORWARD_COMMANDS;
 		}
 
-		public ForwardCommands(byte addr, byte endpoint, byte cid, bool enable) : base(addr, CommandId.NgbForwardCommandsCommand)
+		public ForwardCommands(byte addr, byte endpoint, byte cid, bool enable) : base(addr, CommandId.FORWARD_COMMANDS)
 		{
 			this.Endpoint = endpoint;
 			this.Cid = cid;

@@ -82,7 +82,7 @@ namespace Daldemex.WTN.Rs485
 		// constructor for serialization
 		public ForwardedCommand(byte[] cmdData = null) : base(cmdData)
 		{
-			this.Cmd			= (byte) CommandId.ForwardedCommand;
+			this.Cmd			= (byte) CommandId.FORWARDED_COMMAND;
 		}
 
 		public override string ToString()

@@ -31,10 +31,10 @@ namespace Daldemex.WTN.Rs485
 		// constructor for serialization
 		public GazBaudrateCommand(byte[] cmdData = null) : base(cmdData)
 		{
-			this.Cmd			= (byte) CommandId.GasBaudrateCommand;
+			this.Cmd			= (byte) CommandId.GAZ_BAUD_RATE;
 		}
 
-		public GazBaudrateCommand(byte addr, Baudrate baudrate, bool allowInvalidValues = false) : base(addr, CommandId.GasBaudrateCommand)
+		public GazBaudrateCommand(byte addr, Baudrate baudrate, bool allowInvalidValues = false) : base(addr, CommandId.GAZ_BAUD_RATE)
 		{
 			// Has to be set before Baudrate, since the setter checks it.
 			this.AllowInvalidValues = allowInvalidValues;

@@ -71,7 +71,7 @@ namespace Daldemex.WTN.Rs485
         public LeaveSocketModeCommand(byte[] cmdData = null)
             : base(cmdData)
         {
-            Cmd = (byte)CommandId.LeaveSocketMode;
+            Cmd = (byte)CommandId.LEAVESOCKETMODE_COMMAND;
         }
 
         /// <summary>
@@ -81,7 +81,7 @@ namespace Daldemex.WTN.Rs485
         /// <param name="deviceCategoryBitMask"></param>
         /// <param name="rfu"></param>
         public LeaveSocketModeCommand(byte addr, UInt32 deviceCategoryBitMask, byte rfu)
-            : base(addr, CommandId.LeaveSocketMode)
+            : base(addr, CommandId.LEAVESOCKETMODE_COMMAND)
         {
             DeviceCategoryBitMask = deviceCategoryBitMask;
             // The byte is widened to 16 bits, so the upper reserved byte is always written as

@@ -13,7 +13,7 @@ namespace Daldemex.WTN.Rs485
 		/// <summary>
 		/// No byte[] constructor, so this type cannot be rebuilt from received data.
 		/// </summary>
-		public OptiLeaveRs485ModeCommand(byte addr = (byte) Address.Optireceiver) : base(addr, CommandId.OptiLeaveRs485ModeCommand)
+		public OptiLeaveRs485ModeCommand(byte addr = OPTIC_DEVICE_ADDR) : base(addr, (CommandId) OptiCommandId.LEAVE_RS485_MODE)
 		{}
 	}
 }

@@ -34,11 +34,11 @@ namespace Daldemex.WTN.Rs485
         public PCUpdateCommand(byte[] cmdData = null)
             : base(cmdData)
         {
-            Cmd = (byte)CommandId.PCUpdate;
+            Cmd = (byte)CommandId.PC_UPDATE;
         }
 
         public PCUpdateCommand(byte addr, SerialBaudrate serial)
-            : base(addr, CommandId.PCUpdate)
+            : base(addr, CommandId.PC_UPDATE)
         {
             this.Serial = serial;
         }

@@ -23,13 +23,13 @@ namespace Daldemex.WTN.Rs485
 		// constructor for serialization
 		public PrintTriggersOnChannelDataCommand(byte[] cmdData = null) : base(cmdData)
 		{
-			this.Cmd			= (byte) CommandId.PrintTriggersOnChannelDataCommand;
+			this.Cmd			= (byte) CommandId.PRINT_TRIGGERS_ON_CHANNELDATA_COMMAND;
 		}
 
 		/// <summary>
 		/// The mask stays 0 until set.
 		/// </summary>
-		public PrintTriggersOnChannelDataCommand(byte addr) : base(addr, CommandId.PrintTriggersOnChannelDataCommand)
+		public PrintTriggersOnChannelDataCommand(byte addr) : base(addr, CommandId.PRINT_TRIGGERS_ON_CHANNELDATA_COMMAND)
 		{}
 	}
 }

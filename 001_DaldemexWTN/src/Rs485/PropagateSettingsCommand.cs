@@ -28,7 +28,7 @@ namespace Daldemex.WTN.Rs485
         {
             // The byte-array constructor may be handed any frame, so the command id is set here to
             // keep this type's identity.
-            Cmd = (byte)CommandId.PropagateSettings;
+            Cmd = (byte)CommandId.PROPAGATE_SETTINGS;
         }
 
         /// <summary>
@@ -36,7 +36,7 @@ namespace Daldemex.WTN.Rs485
         /// </summary>
         /// <param name="addr"></param>
         public PropagateSettingsCommand(byte addr)
-            : base(addr, CommandId.PropagateSettings)
+            : base(addr, CommandId.PROPAGATE_SETTINGS)
         {
         }
 

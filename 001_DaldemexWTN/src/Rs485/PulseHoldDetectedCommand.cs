@@ -86,7 +86,7 @@ namespace Daldemex.WTN.Rs485
         public PulseHoldDetectedCommand(byte[] cmdData = null)
             : base(cmdData)
         {
-            Cmd = (byte)CommandId.PulseHoldDetected;
+            Cmd = (byte)CommandId.PULSE_HOLD_DETECTED;
         }
 
         /// <summary>
@@ -94,7 +94,7 @@ namespace Daldemex.WTN.Rs485
         /// their order here does not matter.
         /// </summary>
         public PulseHoldDetectedCommand(byte addr, byte timingDevice, byte terminalType, byte channel, byte pulseHoldState)
-            : base(addr, CommandId.PulseHoldDetected)
+            : base(addr, CommandId.PULSE_HOLD_DETECTED)
         {
             TimingDevice = timingDevice;
             TerminalType = terminalType;

@@ -35,11 +35,11 @@ namespace Daldemex.WTN.Rs485
         public RFPowerCommand(byte[] cmdData = null)
             : base(cmdData)
         {
-            Cmd = (byte)CommandId.RFPower;
+            Cmd = (byte)CommandId.RF_POWER;
         }
 
         public RFPowerCommand(byte addr, RFPower power)
-            : base(addr, CommandId.RFPower)
+            : base(addr, CommandId.RF_POWER)
         {
             Power = power;
         }

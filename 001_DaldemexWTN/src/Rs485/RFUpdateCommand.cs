@@ -34,11 +34,11 @@ namespace Daldemex.WTN.Rs485
         public RFUpdateCommand(byte[] cmdData = null)
             : base(cmdData)
         {
-            Cmd = (byte)CommandId.RFUpdate;
+            Cmd = (byte)CommandId.RF_UPDATE;
         }
 
         public RFUpdateCommand(byte addr, OnOff on)
-            : base(addr, CommandId.RFUpdate)
+            : base(addr, CommandId.RF_UPDATE)
         {
             On = on;
         }

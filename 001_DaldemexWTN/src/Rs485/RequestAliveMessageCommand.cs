@@ -52,10 +52,10 @@ namespace Daldemex.WTN.Rs485
 		// constructor for serialization
 		public RequestAliveMessageCommand(byte[] cmdData = null) : base(cmdData)
 		{
-			this.Cmd			= (byte) CommandId.RequestAliveMessageCommand;
+			this.Cmd			= (byte) CommandId.REQUEST_ALIVE_MSG_COMMAND;
 		}
 
-		public RequestAliveMessageCommand(byte addr, UInt32 deviceCategoryBitMask, UInt16 rfu) : base(addr, CommandId.RequestAliveMessageCommand)
+		public RequestAliveMessageCommand(byte addr, UInt32 deviceCategoryBitMask, UInt16 rfu) : base(addr, CommandId.REQUEST_ALIVE_MSG_COMMAND)
 		{
 			this.DeviceCategoryBitMask = deviceCategoryBitMask;
 			this.RFU = rfu;

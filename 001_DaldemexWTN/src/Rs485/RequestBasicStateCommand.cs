@@ -16,11 +16,11 @@ namespace Daldemex.WTN.Rs485
         public RequestBasicStateCommand(byte[] cmdData = null)
             : base(cmdData)
         {
-            Cmd = (byte)CommandId.RequestBasicState;
+            Cmd = (byte)CommandId.REQUEST_BASIC_STATE;
         }
 
         public RequestBasicStateCommand(byte addr)
-            : base(addr, CommandId.RequestBasicState)
+            : base(addr, CommandId.REQUEST_BASIC_STATE)
         {
         }
 

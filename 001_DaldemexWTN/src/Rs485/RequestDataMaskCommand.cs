@@ -97,11 +97,11 @@ namespace Daldemex.WTN.Rs485
         public RequestDataMaskCommand(byte[] cmdData = null)
             : base(cmdData)
         {
-            Cmd = (byte)CommandId.RequestDataMask;
+            Cmd = (byte)CommandId.REQUESTDATAMASK_COMMAND;
         }
 
         public RequestDataMaskCommand(byte addr)
-            : base(addr, CommandId.RequestDataMask)
+            : base(addr, CommandId.REQUESTDATAMASK_COMMAND)
         {
         }
     }

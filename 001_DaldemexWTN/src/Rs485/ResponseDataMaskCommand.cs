@@ -162,11 +162,11 @@ namespace Daldemex.WTN.Rs485
         public ResponseDataMaskCommand(byte[] cmdData = null)
             : base(cmdData)
         {
-            Cmd = (byte)CommandId.ResponseDataMask;
+            Cmd = (byte)CommandId.RESPONSEDATAMASK_COMMAND;
         }
 
         public ResponseDataMaskCommand(byte addr)
-            : base(addr, CommandId.ResponseDataMask)
+            : base(addr, CommandId.RESPONSEDATAMASK_COMMAND)
         {
         }
 

@@ -39,11 +39,11 @@ namespace Daldemex.WTN.Rs485
         public Rs232BaudrateCommand(byte[] cmdData = null)
             : base(cmdData)
         {
-            Cmd = (byte)CommandId.Rs232Baudrate;
+            Cmd = (byte)CommandId.RS232_BAUD_RATE;
         }
 
         public Rs232BaudrateCommand(byte addr, Baudrate baudrate)
-            : base(addr, CommandId.Rs232Baudrate)
+            : base(addr, CommandId.RS232_BAUD_RATE)
         {
             this.Baudrate = baudrate;
         }

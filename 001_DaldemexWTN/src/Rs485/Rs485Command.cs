@@ -45,16 +45,6 @@ namespace Daldemex.WTN.Rs485 {
             STARTEXTSYNC                = 0x31,
             EXTSYNC                     = 0x32,
             EXTSYNCSTARTED              = 0x33,
-            DELAYED_TIME_COMMAND = DELAYED_TIME, CHANNEL_DELAY_TIME_COMMAND = CHANNEL_DELAY_TIME, RequestBasicState = REQUEST_BASIC_STATE,
-            GetBasicStateCommand = BASIC_STATE, GetBasicStateResponse = REQUEST_BASIC_STATE_RSP, SetTeam = SET_TEAM, SetChannel = SET_RADIO_CHANNEL,
-            GasBaudrateCommand = GAZ_BAUD_RATE, Rs232Baudrate = RS232_BAUD_RATE, RFPower = RF_POWER, PCUpdate = PC_UPDATE, RFUpdate = RF_UPDATE,
-            EdgeModeCommand = EDGE_MODE, EventMaskCommand = EVENT_MASK, SocketsEnumeration = SOCKETS_ENUMERATION, SocketsListening = SOCKETS_LISTENING,
-            SetPulseHold = PULSE_HOLD, PulseHoldDetected = PULSE_HOLD_DETECTED, PropagateSettings = PROPAGATE_SETTINGS,
-            NgbForwardCommandsCommand = FORWARD_COMMANDS, ForwardedCommand = FORWARDED_COMMAND, ShowMask = SHOWMASK_COMMAND,
-            RequestDataMask = REQUESTDATAMASK_COMMAND, ResponseDataMask = RESPONSEDATAMASK_COMMAND, LeaveSocketMode = LEAVESOCKETMODE_COMMAND,
-            RequestAliveMessageCommand = REQUEST_ALIVE_MSG_COMMAND, PrintTriggersOnChannelDataCommand = PRINT_TRIGGERS_ON_CHANNELDATA_COMMAND,
-            AssignSocketNumberCommand = ASSIGN_SOCKET_NUMBER_COMMAND, StartExternalSync = STARTEXTSYNC, ExternalSync = EXTSYNC,
-            StartedExternalSync = EXTSYNCSTARTED, OptiLeaveRs485ModeCommand = 0x11,
         };
 
         public enum OptiCommandId : byte {
@@ -78,7 +68,6 @@ namespace Daldemex.WTN.Rs485 {
         /// is 4 bytes long.
         /// </summary>
         protected const int COMMAND_ENVELOP_SIZE = 4;
-        protected const int HeaderCommonSize = COMMAND_ENVELOP_SIZE;
         public const byte DEFAULT_DEVICE_ADDR = 0;
         public const byte OPTIC_DEVICE_ADDR = 2;
         public const byte COMMAND_RESPONSE = 0x80;

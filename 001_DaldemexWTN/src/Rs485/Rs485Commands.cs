@@ -96,11 +96,11 @@ namespace Daldemex.WTN.Rs485
     public DelayedTimeCommand(byte[] cmdData = null)
       : base(cmdData)
     {
-      Cmd = (byte)(CommandId.DELAYED_TIME_COMMAND);
+      Cmd = (byte)(CommandId.DELAYED_TIME);
     }
 
     public DelayedTimeCommand(byte addr, byte terminal, bool isFallingEdge, bool isValid, byte timingChannel, int delay)
-      : base(addr, CommandId.DELAYED_TIME_COMMAND, null)
+      : base(addr, CommandId.DELAYED_TIME, null)
     {
       Terminal = terminal;
       IsFallingEdge = isFallingEdge;
@@ -187,11 +187,11 @@ namespace Daldemex.WTN.Rs485
     public ChannelDelayTimeCommand(byte[] cmdData = null)
       : base(cmdData)
     {
-      Cmd = (byte)CommandId.CHANNEL_DELAY_TIME_COMMAND;
+      Cmd = (byte)CommandId.CHANNEL_DELAY_TIME;
     }
 
     public ChannelDelayTimeCommand(byte addr, byte terminal, EdgeType edge, byte channel, int delay)
-      : base(addr, CommandId.CHANNEL_DELAY_TIME_COMMAND, null)
+      : base(addr, CommandId.CHANNEL_DELAY_TIME, null)
     {
       Terminal = terminal;
       IsFallingEdge = edge == EdgeType.FallingEdge;

@@ -90,11 +90,11 @@ namespace Daldemex.WTN.Rs485
         public SetPulseHoldCommand(byte[] cmdData = null)
             : base(cmdData)
         {
-            Cmd = (byte)CommandId.SetPulseHold;
+            Cmd = (byte)CommandId.PULSE_HOLD;
         }
 
         public SetPulseHoldCommand(byte addr, byte timingChannel, SignalDir signal, UInt16 threshold)
-            : base(addr, CommandId.SetPulseHold)
+            : base(addr, CommandId.PULSE_HOLD)
         {
             TimingChannel = timingChannel;
             Signal = signal;

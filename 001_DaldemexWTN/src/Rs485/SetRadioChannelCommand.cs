@@ -42,8 +42,7 @@ namespace Daldemex.WTN.Rs485
         public SetRadioChannelCommand(byte[] cmdData = null)
             : base(cmdData)
         {
-            // The command id is SetChannel, not a name matching this class.
-            Cmd = (byte)CommandId.SetChannel;
+            Cmd = (byte)CommandId.SET_RADIO_CHANNEL;
         }
 
         /// <summary>
@@ -52,7 +51,7 @@ namespace Daldemex.WTN.Rs485
         /// <param name="addr"></param>
         /// <param name="value"></param>
         public SetRadioChannelCommand(byte addr, RadioChannel value)
-            : base(addr, CommandId.SetChannel)
+            : base(addr, CommandId.SET_RADIO_CHANNEL)
         {
             Value = value;
         }

@@ -41,7 +41,7 @@ namespace Daldemex.WTN.Rs485
         public SetTeamCommand(byte[] cmdData = null)
             : base(cmdData)
         {
-            Cmd = (byte)CommandId.SetTeam;
+            Cmd = (byte)CommandId.SET_TEAM;
         }
 
         /// <summary>
@@ -50,7 +50,7 @@ namespace Daldemex.WTN.Rs485
         /// <param name="addr"></param>
         /// <param name="team"></param>
         public SetTeamCommand(byte addr, Team team)
-            : base(addr, CommandId.SetTeam)
+            : base(addr, CommandId.SET_TEAM)
         {
             // Setting the property writes straight into the payload byte at offset 0.
             this.Team = team;

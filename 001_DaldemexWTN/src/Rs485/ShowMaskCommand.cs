@@ -267,7 +267,7 @@ namespace Daldemex.WTN.Rs485
         public ShowMaskCommand(byte[] cmdData = null)
             : base(cmdData)
         {
-            Cmd = (byte)CommandId.ShowMask;
+            Cmd = (byte)CommandId.SHOWMASK_COMMAND;
         }
 
         /// <summary>
@@ -292,7 +292,7 @@ namespace Daldemex.WTN.Rs485
         public ShowMaskCommand(byte addr, byte versionNumber, byte maskType, uint terminalNumber, byte sequenceNumber,
             UInt16 maskNumber, Int16 maximum, Int16 minimum, Int16 initialValue, byte commaShift, byte textStyle, UInt16 increment,
             byte textLength, string text, string additionalData, int additionalDataLen)
-            : base(addr, CommandId.ShowMask, textLength + additionalDataLen)
+            : base(addr, CommandId.SHOWMASK_COMMAND, textLength + additionalDataLen)
         {
             VersionNumber = versionNumber;
             MaskType = maskType;

@@ -67,11 +67,11 @@ namespace Daldemex.WTN.Rs485
         public SocketsEnumerationCommand(byte[] cmdData = null)
             : base(cmdData)
         {
-            Cmd = (byte)CommandId.SocketsEnumeration;
+            Cmd = (byte)CommandId.SOCKETS_ENUMERATION;
         }
 
         public SocketsEnumerationCommand(byte addr, OnOff on)
-            : base(addr, CommandId.SocketsEnumeration)
+            : base(addr, CommandId.SOCKETS_ENUMERATION)
         {
             // Only the switch is set here; categories stay zero unless SetDeviceCategories or the
             // mask is set afterwards.

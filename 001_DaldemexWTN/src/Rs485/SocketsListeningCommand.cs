@@ -33,11 +33,11 @@ namespace Daldemex.WTN.Rs485
         public SocketsListeningCommand(byte[] cmdData = null)
             : base(cmdData)
         {
-            Cmd = (byte)CommandId.SocketsListening;
+            Cmd = (byte)CommandId.SOCKETS_LISTENING;
         }
 
         public SocketsListeningCommand(byte addr, uint socketsMask)
-            : base(addr, CommandId.SocketsListening)
+            : base(addr, CommandId.SOCKETS_LISTENING)
         {
             SocketsMask = socketsMask;
         }

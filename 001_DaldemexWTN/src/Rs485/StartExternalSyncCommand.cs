@@ -71,11 +71,11 @@ namespace Daldemex.WTN.Rs485
         public StartExternalSyncCommand(byte[] cmdData = null)
             : base(cmdData)
         {
-            Cmd = (byte)CommandId.StartExternalSync;
+            Cmd = (byte)CommandId.STARTEXTSYNC;
         }
 
         public StartExternalSyncCommand(byte addr, byte channel, byte timeout, long dateTime)
-            : base(addr, CommandId.StartExternalSync)
+            : base(addr, CommandId.STARTEXTSYNC)
         {
             Channel = channel;
             Timeout = timeout;

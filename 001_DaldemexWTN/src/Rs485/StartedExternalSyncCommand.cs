@@ -34,11 +34,11 @@ namespace Daldemex.WTN.Rs485
         public StartedExternalSyncCommand(byte[] cmdData = null)
             : base(cmdData)
         {
-            Cmd = (byte)CommandId.StartedExternalSync;
+            Cmd = (byte)CommandId.EXTSYNCSTARTED;
         }
 
         public StartedExternalSyncCommand(byte addr, byte channel)
-            : base(addr, CommandId.StartedExternalSync)
+            : base(addr, CommandId.EXTSYNCSTARTED)
         {
             Channel = channel;
         }
