@@ -24,12 +24,12 @@ namespace Daldemex.WTN.Rs485
         {
             get
             {
-                return (byte)(_data[(int)DataIndex] & 0x1F);
+                return (byte)(_data[DataIndex] & 0x1F);
             }
             set
             {
                 // Only five bits are kept, so channel 33 is stored as 1.
-                _data[(int)DataIndex] = (byte)((_data[(int)DataIndex] & ~0x1F) | (byte)(value & 0x1F));
+                _data[DataIndex] = (byte)((_data[DataIndex] & ~0x1F) | (value & 0x1F));
             }
         }
 
@@ -37,13 +37,13 @@ namespace Daldemex.WTN.Rs485
         {
             get
             {
-                return BitConverter.ToInt64(_data, (int)DataIndex + (int)Index.DateTime);
+                return BitConverter.ToInt64(_data, DataIndex + (int)Index.DateTime);
             }
             set
             {
                 // The full 64-bit value occupies bytes 1-8, which is why the payload is nine
                 // bytes.
-                Array.Copy(BitConverter.GetBytes(value), 0, _data, (int)DataIndex + (int)Index.DateTime, 8);
+                Array.Copy(BitConverter.GetBytes(value), 0, _data, DataIndex + (int)Index.DateTime, 8);
             }
         }
 

@@ -73,7 +73,7 @@ namespace Daldemex.WTN.Rs485
 			get {
 				// Len comes from the frame, so a buffer shorter than Content + Len makes
 				// Array.Copy throw.
-				byte[] content = new byte[(int) this.Len];
+				byte[] content = new byte[this.Len];
 				Array.Copy (this._data, (int) Index.Content, content, 0, this.Len);
 				return content;
 			}

@@ -25,11 +25,11 @@ namespace Daldemex.WTN.Rs485
         {
             get
             {
-                return BitConverter.ToUInt32(_data, (int)DataIndex + (int)Index.DeviceCategories);
+                return BitConverter.ToUInt32(_data, DataIndex + (int)Index.DeviceCategories);
             }
             set
             {
-                Array.Copy(BitConverter.GetBytes(value), 0, _data, (int)DataIndex + (int)Index.DeviceCategories, 4);
+                Array.Copy(BitConverter.GetBytes(value), 0, _data, DataIndex + (int)Index.DeviceCategories, 4);
             }
         }
 
@@ -37,11 +37,11 @@ namespace Daldemex.WTN.Rs485
         {
             get
             {
-                return BitConverter.ToUInt16(_data, (int)DataIndex + (int)Index.RFU);
+                return BitConverter.ToUInt16(_data, DataIndex + (int)Index.RFU);
             }
             set
             {
-                Array.Copy(BitConverter.GetBytes(value), 0, _data, (int)DataIndex + (int)Index.RFU, 2);
+                Array.Copy(BitConverter.GetBytes(value), 0, _data, DataIndex + (int)Index.RFU, 2);
             }
         }
 

@@ -23,11 +23,11 @@ namespace Daldemex.WTN.Rs485
             get
             {
                 // No range check here, unlike Rs232BaudrateCommand; any byte is accepted.
-                return (SerialBaudrate)_data[(int)DataIndex + (int)Index.Serial];
+                return (SerialBaudrate)_data[DataIndex + (int)Index.Serial];
             }
             set
             {
-                _data[(int)DataIndex + (int)Index.Serial] = (byte)value;
+                _data[DataIndex + (int)Index.Serial] = (byte)value;
             }
         }
 

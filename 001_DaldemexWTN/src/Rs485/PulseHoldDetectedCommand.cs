@@ -29,14 +29,14 @@ namespace Daldemex.WTN.Rs485
         {
             get
             {
-                return (byte)(_data[(int)DataIndex] & (byte)0x7F);
+                return (byte)(_data[DataIndex] & 0x7F);
             }
             set
             {
                 // Clearing only the low seven bits first keeps TerminalType in bit 7 intact when
                 // TimingDevice is rewritten.
-                _data[(int)DataIndex] = (byte)(_data[(int)DataIndex] & (byte)0x80);
-                _data[(int)DataIndex] = (byte)(_data[(int)DataIndex] | (byte)(value & 0x7F));
+                _data[DataIndex] = (byte)(_data[DataIndex] & 0x80);
+                _data[DataIndex] = (byte)(_data[DataIndex] | (value & 0x7F));
             }
         }
 
@@ -48,14 +48,14 @@ namespace Daldemex.WTN.Rs485
             get
             {
                 // Returns the bit in place, so a set terminal type reads back as 0x80, not 1.
-                return (byte)(_data[(int)DataIndex] & (byte)0x80);
+                return (byte)(_data[DataIndex] & 0x80);
             }
             set
             {
                 // Writing expects 0x80 for the set state; passing 1 is masked to 0 and clears the
                 // bit.
-                _data[(int)DataIndex] = (byte)(_data[(int)DataIndex] & (byte)0x7F);
-                _data[(int)DataIndex] = (byte)(_data[(int)DataIndex] | (byte)(value & 0x80));
+                _data[DataIndex] = (byte)(_data[DataIndex] & 0x7F);
+                _data[DataIndex] = (byte)(_data[DataIndex] | (value & 0x80));
             }
         }
 
@@ -63,11 +63,11 @@ namespace Daldemex.WTN.Rs485
         {
             get
             {
-                return _data[(int)DataIndex + (int)Index.Channel];
+                return _data[DataIndex + (int)Index.Channel];
             }
             set
             {
-                _data[(int)DataIndex + (int)Index.Channel] = value;
+                _data[DataIndex + (int)Index.Channel] = value;
             }
         }
 
@@ -75,11 +75,11 @@ namespace Daldemex.WTN.Rs485
         {
             get
             {
-                return (byte)(_data[(int)DataIndex + (int)Index.PulseHoldState]);
+                return _data[DataIndex + (int)Index.PulseHoldState];
             }
             set
             {
-                _data[(int)DataIndex + (int)Index.PulseHoldState] = value;
+                _data[DataIndex + (int)Index.PulseHoldState] = value;
             }
         }
 

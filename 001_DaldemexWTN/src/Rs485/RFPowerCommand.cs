@@ -24,11 +24,11 @@ namespace Daldemex.WTN.Rs485
             {
                 // Values the enum lacks are returned as-is; RfPower.ToString labels them low
                 // power.
-                return (RFPower)_data[(int)DataIndex + (int)Index.Power];
+                return (RFPower)_data[DataIndex + (int)Index.Power];
             }
             set
             {
-                _data[(int)DataIndex + (int)Index.Power] = (byte)value;
+                _data[DataIndex + (int)Index.Power] = (byte)value;
             }
         }
 

@@ -23,11 +23,11 @@ namespace Daldemex.WTN.Rs485
             get
             {
                 // The byte is cast as-is, so values outside OnOff are returned unchanged.
-                return (OnOff)_data[(int)DataIndex + (int)Index.On];
+                return (OnOff)_data[DataIndex + (int)Index.On];
             }
             set
             {
-                _data[(int)DataIndex + (int)Index.On] = (byte)value;
+                _data[DataIndex + (int)Index.On] = (byte)value;
             }
         }
 

@@ -30,11 +30,11 @@ namespace Daldemex.WTN.Rs485
         {
             get
             {
-                return (byte)(_data[(int)DataIndex + (int)Index.VersionNumber] & 0x0f);
+                return (byte)(_data[DataIndex + (int)Index.VersionNumber] & 0x0f);
             }
             set
             {
-                _data[(int)DataIndex + (int)Index.VersionNumber] = (byte)((_data[(int)DataIndex + (int)Index.VersionNumber] & ~0x0f) | ((byte)(value & 0x0f)));
+                _data[DataIndex + (int)Index.VersionNumber] = (byte)((_data[DataIndex + (int)Index.VersionNumber] & ~0x0f) | (value & 0x0f));
             }
         }
 
@@ -42,11 +42,11 @@ namespace Daldemex.WTN.Rs485
         {
             get
             {
-                return BitConverter.ToUInt32(_data, (int)DataIndex + (int)Index.Sockets);
+                return BitConverter.ToUInt32(_data, DataIndex + (int)Index.Sockets);
             }
             set
             {
-                Array.Copy(BitConverter.GetBytes(value), 0, _data, (int)DataIndex + (int)Index.Sockets, 4);
+                Array.Copy(BitConverter.GetBytes(value), 0, _data, DataIndex + (int)Index.Sockets, 4);
             }
         }
 
@@ -59,14 +59,14 @@ namespace Daldemex.WTN.Rs485
             {
                 // SequenceNumber is the top three bits of the little-endian mask word, so it lives
                 // in bits 5-7 of its second byte.
-                return (byte)((_data[(int)DataIndex + (int)Index.SequenceNumber] & 0xE0) >> 5);
+                return (byte)((_data[DataIndex + (int)Index.SequenceNumber] & 0xE0) >> 5);
             }
             set
             {
                 value &= 0x07;
                 value <<= 5;
                 // Example: sequence 5 becomes 0xA0 in that byte.
-                _data[(int)DataIndex + (int)Index.SequenceNumber] = (byte)((_data[(int)DataIndex + (int)Index.SequenceNumber] & ~0xE0) | ((byte)(value & 0xE0)));
+                _data[DataIndex + (int)Index.SequenceNumber] = (byte)((_data[DataIndex + (int)Index.SequenceNumber] & ~0xE0) | (value & 0xE0));
             }
         }
 
@@ -77,7 +77,7 @@ namespace Daldemex.WTN.Rs485
         {
             get
             {
-                UInt16 temp = BitConverter.ToUInt16(_data, (int)DataIndex + (int)Index.MaskNumber);
+                UInt16 temp = BitConverter.ToUInt16(_data, DataIndex + (int)Index.MaskNumber);
                 temp &= 0x1FFF;
                 return temp;
             }
@@ -86,11 +86,11 @@ namespace Daldemex.WTN.Rs485
                 value &= 0x1FFF;
                 // Reads back the sequence bits before writing, so setting MaskNumber after
                 // SequenceNumber keeps them; 0x1FFF caps the mask at 8191.
-                UInt16 temp = (UInt16)_data[(int)DataIndex + (int)Index.SequenceNumber];
+                UInt16 temp = _data[DataIndex + (int)Index.SequenceNumber];
                 temp <<= 8;
                 temp &= 0xE000;
                 value |= temp;
-                Array.Copy(BitConverter.GetBytes(value), 0, _data, (int)DataIndex + (int)Index.MaskNumber, 2);
+                Array.Copy(BitConverter.GetBytes(value), 0, _data, DataIndex + (int)Index.MaskNumber, 2);
             }
         }
 

@@ -42,11 +42,11 @@ namespace Daldemex.WTN.Rs485
         {
             get
             {
-                return (byte)(_data[(int)DataIndex + (int)Index.VersionNumber] & 0x0f);
+                return (byte)(_data[DataIndex + (int)Index.VersionNumber] & 0x0f);
             }
             set
             {
-                _data[(int)DataIndex + (int)Index.VersionNumber] = (byte)((_data[(int)DataIndex + (int)Index.VersionNumber] & ~0x0f) | ((byte)(value & 0x0f)));
+                _data[DataIndex + (int)Index.VersionNumber] = (byte)((_data[DataIndex + (int)Index.VersionNumber] & ~0x0f) | (value & 0x0f));
             }
         }
 
@@ -57,12 +57,12 @@ namespace Daldemex.WTN.Rs485
         {
             get
             {
-                return _data[(int)DataIndex + (int)Index.Socket];
+                return _data[DataIndex + (int)Index.Socket];
             }
             set
             {
                 // The whole byte is written, so bit 7 is not masked.
-                _data[(int)DataIndex + (int)Index.Socket] = (value);
+                _data[DataIndex + (int)Index.Socket] = value;
             }
         }
 
@@ -73,13 +73,13 @@ namespace Daldemex.WTN.Rs485
         {
             get
             {
-                return (byte)((_data[(int)DataIndex + (int)Index.SequenceNumber] & 0xE0) >> 5);
+                return (byte)((_data[DataIndex + (int)Index.SequenceNumber] & 0xE0) >> 5);
             }
             set
             {
                 value &= 0x07;
                 value <<= 5;
-                _data[(int)DataIndex + (int)Index.SequenceNumber] = (byte)((_data[(int)DataIndex + (int)Index.SequenceNumber] & ~0xE0) | ((byte)(value & 0xE0)));
+                _data[DataIndex + (int)Index.SequenceNumber] = (byte)((_data[DataIndex + (int)Index.SequenceNumber] & ~0xE0) | (value & 0xE0));
             }
         }
 
@@ -90,18 +90,18 @@ namespace Daldemex.WTN.Rs485
         {
             get
             {
-                UInt16 temp = BitConverter.ToUInt16(_data, (int)DataIndex + (int)Index.MaskNumber);
+                UInt16 temp = BitConverter.ToUInt16(_data, DataIndex + (int)Index.MaskNumber);
                 temp &= 0x1FFF;
                 return temp;
             }
             set
             {
                 value &= 0x1FFF;
-                UInt16 temp = (UInt16)_data[(int)DataIndex + (int)Index.SequenceNumber];
+                UInt16 temp = _data[DataIndex + (int)Index.SequenceNumber];
                 temp <<= 8;
                 temp &= 0xE000;
                 value |= temp;
-                Array.Copy(BitConverter.GetBytes(value), 0, _data, (int)DataIndex + (int)Index.MaskNumber, 2);
+                Array.Copy(BitConverter.GetBytes(value), 0, _data, DataIndex + (int)Index.MaskNumber, 2);
             }
         }
 
@@ -113,11 +113,11 @@ namespace Daldemex.WTN.Rs485
         {
             get
             {
-                return (RspDataType)(byte)((_data[(int)DataIndex + (int)Index.DataLength]) & 0x03);
+                return (RspDataType)(_data[DataIndex + (int)Index.DataLength] & 0x03);
             }
             set
             {
-                _data[(int)DataIndex + (int)Index.DataLength] = (byte)((_data[(int)DataIndex + (int)Index.DataLength] & ~0x03) | (byte)(((byte)value) & 0x03));
+                _data[DataIndex + (int)Index.DataLength] = (byte)((_data[DataIndex + (int)Index.DataLength] & ~0x03) | ((byte)value & 0x03));
             }
         }
 
@@ -129,11 +129,11 @@ namespace Daldemex.WTN.Rs485
             get
             {
                 // Example: a byte of 0x29 gives length 10 and type ASCII (1).
-                return (byte)((_data[(int)DataIndex + (int)Index.DataLength] & (byte)0xFC) >> 2);
+                return (byte)((_data[DataIndex + (int)Index.DataLength] & 0xFC) >> 2);
             }
             set
             {
-                _data[(int)DataIndex + (int)Index.DataLength] = (byte)((_data[(int)DataIndex + (int)Index.DataLength] & ~0xFC) | ((byte)(((byte)((byte)value << 2)) & (byte)0xFC)));
+                _data[DataIndex + (int)Index.DataLength] = (byte)((_data[DataIndex + (int)Index.DataLength] & ~0xFC) | ((value << 2) & 0xFC));
             }
         }
 
@@ -143,10 +143,10 @@ namespace Daldemex.WTN.Rs485
             {
                 // Guards against a frame shorter than the header plus the declared length before
                 // copying.
-                if (_data.Length >= (int)DataIndex + (int)Index.Data + DataLength)
+                if (_data.Length >= DataIndex + (int)Index.Data + DataLength)
                 {
                     byte[] temp = new byte[DataLength];
-                    Array.Copy(_data, (int)DataIndex + (int)Index.Data, temp, 0, DataLength);
+                    Array.Copy(_data, DataIndex + (int)Index.Data, temp, 0, DataLength);
                     return temp;
                 }
                 return null; 
@@ -155,7 +155,7 @@ namespace Daldemex.WTN.Rs485
             {
                 // Copies exactly DataLength bytes, so DataLength must be set first and the value
                 // must hold at least that many.
-                Array.Copy(value, 0, _data, (int)DataIndex + (int)Index.Data, DataLength);
+                Array.Copy(value, 0, _data, DataIndex + (int)Index.Data, DataLength);
             }
         }
 

@@ -22,7 +22,7 @@ namespace Daldemex.WTN.Rs485
         {
             get
             {
-                return (Baudrate)_data[(int)DataIndex + (int)Index.Baudrate];
+                return (Baudrate)_data[DataIndex + (int)Index.Baudrate];
             }
             set
             {
@@ -32,7 +32,7 @@ namespace Daldemex.WTN.Rs485
                 {
                     throw new ArgumentException(); // Out of range
                 }
-                _data[(int)DataIndex + (int)Index.Baudrate] = (byte)value;
+                _data[DataIndex + (int)Index.Baudrate] = (byte)value;
             }
         }
 

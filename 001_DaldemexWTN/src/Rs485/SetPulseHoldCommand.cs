@@ -35,13 +35,13 @@ namespace Daldemex.WTN.Rs485
         {
             get
             {
-                return (byte)(_data[(int)DataIndex] & (byte)0x3F);
+                return (byte)(_data[DataIndex] & 0x3F);
             }
             set
             {
                 // Keeps bits 6-7 so the signal direction survives a channel change.
-                _data[(int)DataIndex] = (byte)(_data[(int)DataIndex] & (byte)0xC0);
-                _data[(int)DataIndex] = (byte)(_data[(int)DataIndex] | (byte)(value & 0x3F));
+                _data[DataIndex] = (byte)(_data[DataIndex] & 0xC0);
+                _data[DataIndex] = (byte)(_data[DataIndex] | (value & 0x3F));
             }
         }
 
@@ -53,17 +53,17 @@ namespace Daldemex.WTN.Rs485
             get
             {
                 // Shifts bit 7 down so it maps straight onto SignalDir Low (0) or High (1).
-                return (SignalDir)(byte)((_data[(int)DataIndex] & (byte)0x80) >> 7);
+                return (SignalDir)((_data[DataIndex] & 0x80) >> 7);
             }
             set
             {
                 // Clears the direction bit first; any value other than High therefore leaves it
                 // low.
-                _data[(int)DataIndex] = (byte)(_data[(int)DataIndex] & (byte)0x7F);
+                _data[DataIndex] = (byte)(_data[DataIndex] & 0x7F);
                 switch (value)
                 {
                     case SignalDir.High:
-                        _data[(int)DataIndex] = (byte)(_data[(int)DataIndex] | (byte)0x80);
+                        _data[DataIndex] = (byte)(_data[DataIndex] | 0x80);
                         break;
 
                     default:
@@ -77,13 +77,13 @@ namespace Daldemex.WTN.Rs485
         {
             get
             {
-                return BitConverter.ToUInt16(_data, (int)DataIndex + (int)Index.Threshold);
+                return BitConverter.ToUInt16(_data, DataIndex + (int)Index.Threshold);
             }
             set
             {
                 // The threshold is written in the machine's byte order via BitConverter,
                 // little-endian on usual .NET hosts.
-                Array.Copy(BitConverter.GetBytes(value), 0, _data, (int)DataIndex + (int)Index.Threshold, 2);
+                Array.Copy(BitConverter.GetBytes(value), 0, _data, DataIndex + (int)Index.Threshold, 2);
             }
         }
 

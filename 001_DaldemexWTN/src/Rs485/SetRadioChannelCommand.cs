@@ -27,11 +27,11 @@ namespace Daldemex.WTN.Rs485
             {
                 // The stored byte is cast without validation, so frames from the bus can yield
                 // values outside RadioChannel.
-                return (RadioChannel)_data[(int)DataIndex + (int)Index.Value];
+                return (RadioChannel)_data[DataIndex + (int)Index.Value];
             }
             set
             {
-                _data[(int)DataIndex + (int)Index.Value] = (byte)value;
+                _data[DataIndex + (int)Index.Value] = (byte)value;
             }
         }
 

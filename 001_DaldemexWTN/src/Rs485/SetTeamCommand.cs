@@ -26,11 +26,11 @@ namespace Daldemex.WTN.Rs485
             get
             {
                 // No range check is made on read or write, so any byte value passes through.
-                return (Team)_data[(int)DataIndex + (int)Index.Team];
+                return (Team)_data[DataIndex + (int)Index.Team];
             }
             set
             {
-                _data[(int)DataIndex + (int)Index.Team] = (byte)value;
+                _data[DataIndex + (int)Index.Team] = (byte)value;
             }
         }
 

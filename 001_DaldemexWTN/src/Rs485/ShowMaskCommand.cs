@@ -37,7 +37,7 @@ namespace Daldemex.WTN.Rs485
         {
             get
             {
-                return (byte)((_data[(int)DataIndex + (int)Index.VersionNumberMaskType] & 0xf0) >> 4);
+                return (byte)((_data[DataIndex + (int)Index.VersionNumberMaskType] & 0xf0) >> 4);
             }
             set
             {
@@ -46,7 +46,7 @@ namespace Daldemex.WTN.Rs485
                 value &= 0x0f;
                 value <<= 4;
                 // Shares its byte with VersionNumber, whose bits are kept.
-                _data[(int)DataIndex + (int)Index.VersionNumberMaskType] = (byte)((_data[(int)DataIndex + (int)Index.VersionNumberMaskType] & ~0xf0) | ((byte)(value & 0xf0)));
+                _data[DataIndex + (int)Index.VersionNumberMaskType] = (byte)((_data[DataIndex + (int)Index.VersionNumberMaskType] & ~0xf0) | (value & 0xf0));
             }
         }
 
@@ -57,11 +57,11 @@ namespace Daldemex.WTN.Rs485
         {
             get
             {
-                return (byte)(_data[(int)DataIndex + (int)Index.VersionNumberMaskType] & 0x0f);
+                return (byte)(_data[DataIndex + (int)Index.VersionNumberMaskType] & 0x0f);
             }
             set
             {
-                _data[(int)DataIndex + (int)Index.VersionNumberMaskType] = (byte)((_data[(int)DataIndex + (int)Index.VersionNumberMaskType] & ~0x0f) | ((byte)(value & 0x0f)));
+                _data[DataIndex + (int)Index.VersionNumberMaskType] = (byte)((_data[DataIndex + (int)Index.VersionNumberMaskType] & ~0x0f) | (value & 0x0f));
             }
         }
 
@@ -69,11 +69,11 @@ namespace Daldemex.WTN.Rs485
         {
             get
             {
-                return BitConverter.ToUInt32(_data, (int)DataIndex + (int)Index.Sockets);
+                return BitConverter.ToUInt32(_data, DataIndex + (int)Index.Sockets);
             }
             set
             {
-                Array.Copy(BitConverter.GetBytes(value), 0, _data, (int)DataIndex + (int)Index.Sockets, 4);
+                Array.Copy(BitConverter.GetBytes(value), 0, _data, DataIndex + (int)Index.Sockets, 4);
             }
         }
 
@@ -84,13 +84,13 @@ namespace Daldemex.WTN.Rs485
         {
             get
             {
-                return (byte)((_data[(int)DataIndex + (int)Index.SequenceNumber] & 0xE0) >> 5);
+                return (byte)((_data[DataIndex + (int)Index.SequenceNumber] & 0xE0) >> 5);
             }
             set
             {
                 value &= 0x07;
                 value <<= 5;
-                _data[(int)DataIndex + (int)Index.SequenceNumber] = (byte)((_data[(int)DataIndex + (int)Index.SequenceNumber] & ~0xE0) | ((byte)(value & 0xE0)));
+                _data[DataIndex + (int)Index.SequenceNumber] = (byte)((_data[DataIndex + (int)Index.SequenceNumber] & ~0xE0) | (value & 0xE0));
             }
         }
 
@@ -101,7 +101,7 @@ namespace Daldemex.WTN.Rs485
         {
             get
             {
-                UInt16 temp = BitConverter.ToUInt16(_data, (int)DataIndex + (int)Index.MaskNumber);
+                UInt16 temp = BitConverter.ToUInt16(_data, DataIndex + (int)Index.MaskNumber);
                 temp &= 0x1FFF;
                 return temp;
             }
@@ -110,11 +110,11 @@ namespace Daldemex.WTN.Rs485
                 value &= 0x1FFF;
                 // Takes the sequence bits already written, which is why the constructor sets
                 // SequenceNumber before MaskNumber.
-                UInt16 temp = (UInt16)_data[(int)DataIndex + (int)Index.SequenceNumber];
+                UInt16 temp = _data[DataIndex + (int)Index.SequenceNumber];
                 temp <<= 8;
                 temp &= 0xE000;
                 value |= temp;
-                Array.Copy(BitConverter.GetBytes(value), 0, _data, (int)DataIndex + (int)Index.MaskNumber, 2);
+                Array.Copy(BitConverter.GetBytes(value), 0, _data, DataIndex + (int)Index.MaskNumber, 2);
             }
         }
 
@@ -124,11 +124,11 @@ namespace Daldemex.WTN.Rs485
             {
                 // Maximum, Minimum and InitialValue are signed, so negative display values are
                 // allowed.
-                return BitConverter.ToInt16(_data, (int)DataIndex + (int)Index.Maximum);
+                return BitConverter.ToInt16(_data, DataIndex + (int)Index.Maximum);
             }
             set
             {
-                Array.Copy(BitConverter.GetBytes(value), 0, _data, (int)DataIndex + (int)Index.Maximum, 2);
+                Array.Copy(BitConverter.GetBytes(value), 0, _data, DataIndex + (int)Index.Maximum, 2);
             }
         }
 
@@ -139,11 +139,11 @@ namespace Daldemex.WTN.Rs485
         {
             get
             {
-                return BitConverter.ToInt16(_data, (int)DataIndex + (int)Index.Minimum);
+                return BitConverter.ToInt16(_data, DataIndex + (int)Index.Minimum);
             }
             set
             {
-                Array.Copy(BitConverter.GetBytes(value), 0, _data, (int)DataIndex + (int)Index.Minimum, 2);
+                Array.Copy(BitConverter.GetBytes(value), 0, _data, DataIndex + (int)Index.Minimum, 2);
             }
         }
 
@@ -151,11 +151,11 @@ namespace Daldemex.WTN.Rs485
         {
             get
             {
-                return BitConverter.ToInt16(_data, (int)DataIndex + (int)Index.InitialValue);
+                return BitConverter.ToInt16(_data, DataIndex + (int)Index.InitialValue);
             }
             set
             {
-                Array.Copy(BitConverter.GetBytes(value), 0, _data, (int)DataIndex + (int)Index.InitialValue, 2);
+                Array.Copy(BitConverter.GetBytes(value), 0, _data, DataIndex + (int)Index.InitialValue, 2);
             }
         }
 
@@ -166,7 +166,7 @@ namespace Daldemex.WTN.Rs485
         {
             get
             {
-                return (byte)((_data[(int)DataIndex + (int)Index.CommaShiftTextStyle] & 0xE0) >> 5);
+                return (byte)((_data[DataIndex + (int)Index.CommaShiftTextStyle] & 0xE0) >> 5);
             }
             set
             {
@@ -174,7 +174,7 @@ namespace Daldemex.WTN.Rs485
                 // shifts 0-7 survive.
                 value &= 0x1F;
                 value <<= 5;
-                _data[(int)DataIndex + (int)Index.CommaShiftTextStyle] = (byte)((_data[(int)DataIndex + (int)Index.CommaShiftTextStyle] & ~0xE0) | ((byte)(value & 0xE0)));
+                _data[DataIndex + (int)Index.CommaShiftTextStyle] = (byte)((_data[DataIndex + (int)Index.CommaShiftTextStyle] & ~0xE0) | (value & 0xE0));
             }
         }
 
@@ -185,12 +185,12 @@ namespace Daldemex.WTN.Rs485
         {
             get
             {
-                return (byte)(_data[(int)DataIndex + (int)Index.CommaShiftTextStyle] & 0x07);
+                return (byte)(_data[DataIndex + (int)Index.CommaShiftTextStyle] & 0x07);
             }
             set
             {
                 // Text style shares the byte with comma shift in bits 5-7; bits 3-4 stay unused.
-                _data[(int)DataIndex + (int)Index.CommaShiftTextStyle] = (byte)((_data[(int)DataIndex + (int)Index.CommaShiftTextStyle] & ~0x07) | (value & 0x07));
+                _data[DataIndex + (int)Index.CommaShiftTextStyle] = (byte)((_data[DataIndex + (int)Index.CommaShiftTextStyle] & ~0x07) | (value & 0x07));
             }
         }
 
@@ -198,11 +198,11 @@ namespace Daldemex.WTN.Rs485
         {
             get
             {
-                return BitConverter.ToUInt16(_data, (int)DataIndex + (int)Index.Increment);
+                return BitConverter.ToUInt16(_data, DataIndex + (int)Index.Increment);
             }
             set
             {
-                Array.Copy(BitConverter.GetBytes(value), 0, _data, (int)DataIndex + (int)Index.Increment, 2);
+                Array.Copy(BitConverter.GetBytes(value), 0, _data, DataIndex + (int)Index.Increment, 2);
             }
         }
 
@@ -213,12 +213,12 @@ namespace Daldemex.WTN.Rs485
         {
             get
             {
-                return (byte)(_data[(int)DataIndex + (int)Index.TextLength] & 0x3F);
+                return (byte)(_data[DataIndex + (int)Index.TextLength] & 0x3F);
             }
             set
             {
                 // Six bits cap the text at 63 bytes.
-                _data[(int)DataIndex + (int)Index.TextLength] = (byte)((_data[(int)DataIndex + (int)Index.TextLength] & ~0x3F) | ((byte)(value & 0x3F)));
+                _data[DataIndex + (int)Index.TextLength] = (byte)((_data[DataIndex + (int)Index.TextLength] & ~0x3F) | (value & 0x3F));
             }
         }
 
@@ -228,14 +228,14 @@ namespace Daldemex.WTN.Rs485
             {
                 // Reads exactly TextLength bytes, so an empty length gives an empty string.
                 byte[] temp = new byte[TextLength];
-                Array.Copy(_data, (int)DataIndex + (int)Index.Text, temp, 0, TextLength);
+                Array.Copy(_data, DataIndex + (int)Index.Text, temp, 0, TextLength);
                 return Encoding.ASCII.GetString(temp);
             }
             set
             {
                 // The encoded text must be at least TextLength bytes, or the copy throws; longer
                 // text is cut.
-                Array.Copy(Encoding.ASCII.GetBytes(value), 0, _data, (int)DataIndex + (int)Index.Text, TextLength);
+                Array.Copy(Encoding.ASCII.GetBytes(value), 0, _data, DataIndex + (int)Index.Text, TextLength);
             }
         }
 
@@ -250,7 +250,7 @@ namespace Daldemex.WTN.Rs485
                 int dataSize = _data.Length - (COMMAND_ENVELOP_SIZE + 17 + TextLength);
                 byte[] temp = new byte[dataSize];
                 int i = DataIndex + 17 + TextLength;
-                Array.Copy(_data, i, temp, 0, (int)(CrcIndex - i));
+                Array.Copy(_data, i, temp, 0, CrcIndex - i);
                 return Encoding.ASCII.GetString(temp);
             }
             set
@@ -259,7 +259,7 @@ namespace Daldemex.WTN.Rs485
                 if (value != null)
                 {
                     int temp = DataIndex + 17 + TextLength;
-                    Array.Copy(Encoding.ASCII.GetBytes(value), 0, _data, temp, (int)(CrcIndex - temp));
+                    Array.Copy(Encoding.ASCII.GetBytes(value), 0, _data, temp, CrcIndex - temp);
                 }
             }
         }

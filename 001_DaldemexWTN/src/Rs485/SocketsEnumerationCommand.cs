@@ -27,11 +27,11 @@ namespace Daldemex.WTN.Rs485
             {
                 // The raw byte is cast without checking, so unknown values come back as undefined
                 // OnOff values.
-                return (OnOff)_data[(int)DataIndex + (int)Index.On];
+                return (OnOff)_data[DataIndex + (int)Index.On];
             }
             set
             {
-                _data[(int)DataIndex + (int)Index.On] = (byte)value;
+                _data[DataIndex + (int)Index.On] = (byte)value;
             }
         }
 
@@ -39,11 +39,11 @@ namespace Daldemex.WTN.Rs485
         {
             get
             {
-                return BitConverter.ToUInt32(_data, (int)DataIndex + (int)Index.DeviceCategories);
+                return BitConverter.ToUInt32(_data, DataIndex + (int)Index.DeviceCategories);
             }
             set
             {
-                Array.Copy(BitConverter.GetBytes(value), 0, _data, (int)DataIndex + (int)Index.DeviceCategories, 4);
+                Array.Copy(BitConverter.GetBytes(value), 0, _data, DataIndex + (int)Index.DeviceCategories, 4);
             }
         }
 

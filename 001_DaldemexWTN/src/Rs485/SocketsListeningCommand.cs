@@ -22,11 +22,11 @@ namespace Daldemex.WTN.Rs485
         {
             get
             {
-                return BitConverter.ToUInt32(_data, (int)DataIndex + (int)Index.SocketsMask);
+                return BitConverter.ToUInt32(_data, DataIndex + (int)Index.SocketsMask);
             }
             set
             {
-                Array.Copy(BitConverter.GetBytes(value), 0, _data, (int)DataIndex + (int)Index.SocketsMask, 4);
+                Array.Copy(BitConverter.GetBytes(value), 0, _data, DataIndex + (int)Index.SocketsMask, 4);
             }
         }
 

@@ -26,12 +26,12 @@ namespace Daldemex.WTN.Rs485
         {
             get
             {
-                return (byte)(_data[(int)DataIndex] & 0x1F);
+                return (byte)(_data[DataIndex] & 0x1F);
             }
             set
             {
                 // A five-bit channel; the upper bits are kept.
-                _data[(int)DataIndex] = (byte)((_data[(int)DataIndex] & ~0x1F) | (byte)(value & 0x1F));
+                _data[DataIndex] = (byte)((_data[DataIndex] & ~0x1F) | (value & 0x1F));
             }
         }
 
@@ -42,12 +42,12 @@ namespace Daldemex.WTN.Rs485
         {
             get
             {
-                return _data[(int)DataIndex + (int)Index.Timeout];
+                return _data[DataIndex + (int)Index.Timeout];
             }
             set
             {
                 // One byte limits the wait to 0-255 in whatever unit the device uses.
-                _data[(int)DataIndex + (int)Index.Timeout] = value;
+                _data[DataIndex + (int)Index.Timeout] = value;
             }
         }
 
@@ -58,13 +58,13 @@ namespace Daldemex.WTN.Rs485
         {
             get
             {
-                return BitConverter.ToInt64(_data, (int)DataIndex + (int)Index.DateTime);
+                return BitConverter.ToInt64(_data, DataIndex + (int)Index.DateTime);
             }
             set
             {
                 // Example: 1,000 ms after the epoch is stored as E8 03 followed by six zero bytes
                 // on a little-endian host.
-                Array.Copy(BitConverter.GetBytes(value), 0, _data, (int)DataIndex + (int)Index.DateTime, 8);
+                Array.Copy(BitConverter.GetBytes(value), 0, _data, DataIndex + (int)Index.DateTime, 8);
             }
         }
 

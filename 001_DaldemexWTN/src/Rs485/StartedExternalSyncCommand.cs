@@ -23,11 +23,11 @@ namespace Daldemex.WTN.Rs485
         {
             get
             {
-                return (byte)(_data[(int)DataIndex] & 0x1F);
+                return (byte)(_data[DataIndex] & 0x1F);
             }
             set
             {
-                _data[(int)DataIndex] = (byte)((_data[(int)DataIndex] & ~0x1F) | (byte)(value & 0x1F));
+                _data[DataIndex] = (byte)((_data[DataIndex] & ~0x1F) | (value & 0x1F));
             }
         }
 

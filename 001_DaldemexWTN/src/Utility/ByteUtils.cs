@@ -39,7 +39,7 @@ namespace Daldemex.WTN.Utility {
                               (byte)'8', (byte)'9', (byte)'A', (byte)'B',
                               (byte)'C', (byte)'D', (byte)'E', (byte)'F' };
 
-            byte[] b = { (byte)digits[(c >> 4) & 0x0F], (byte)digits[c & 0x0F] };
+            byte[] b = { digits[(c >> 4) & 0x0F], digits[c & 0x0F] };
 
             return b;
         }
