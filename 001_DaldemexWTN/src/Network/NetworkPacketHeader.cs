@@ -102,11 +102,11 @@ namespace Daldemex.WTN.Network
             {
                 //extended header is there..
                 if (data.Length - offset >=
-                    NETWORK_HEADER_STANDARD_SIZE + numOfAcks * 5)
+                    NETWORK_HEADER_STANDARD_SIZE + numOfAcks * CompressedAddress.Size)
                 {
                     // Each entry is a 5-byte compressed address, e.g. 3 entries give 16 + 15 = 31
                     // bytes.
-                    var extendedSize = numOfAcks * 5;
+                    var extendedSize = numOfAcks * CompressedAddress.Size;
                     retVal.Size = NETWORK_HEADER_STANDARD_SIZE +
                                   extendedSize;
 
@@ -142,8 +142,7 @@ namespace Daldemex.WTN.Network
         public CompressedAddress SrcNodeAddr
         {
             get { return new CompressedAddress(_data, (int) Index.SrcNodeAddr); }
-            // Copies 5 bytes, the compressed address length.
-            set { Array.Copy(value.GetDataArray(), 0, _data, (int) Index.SrcNodeAddr, 5); }
+            set { Array.Copy(value.GetDataArray(), 0, _data, (int) Index.SrcNodeAddr, CompressedAddress.Size); }
         }
 
         public byte Radius
@@ -230,7 +229,7 @@ namespace Daldemex.WTN.Network
             var naCompressedAddresses = new CompressedAddress[NumOfAcks];
             for (int i = 0; i < NumOfAcks; i++)
             {
-                naCompressedAddresses[i] = new CompressedAddress(_data, NETWORK_HEADER_STANDARD_SIZE + (i*5));
+                naCompressedAddresses[i] = new CompressedAddress(_data, NETWORK_HEADER_STANDARD_SIZE + (i * CompressedAddress.Size));
             }
 
             return naCompressedAddresses;

@@ -11,7 +11,7 @@ namespace Daldemex.WTN.Rs485
 	{
 		private enum Index {
 			CompressedAddress		= 0 + DataIndex,
-			SocketNumber			= CompressedAddress + 5,
+			SocketNumber			= CompressedAddress + Network.CompressedAddress.Size,
 		}
 		protected override int	PayloadSize => 9;
 		/// <summary>
@@ -43,7 +43,7 @@ namespace Daldemex.WTN.Rs485
 			this.CompressedExtAddr = new CompressedAddress(hexCompressedAddress);
 			// The five address bytes are copied once here; later changes to CompressedExtAddr are
 			// not carried into the buffer.
-			Array.Copy(this.CompressedExtAddr.GetDataArray(), 0, this._data, (int) Index.CompressedAddress, 5);
+			Array.Copy(this.CompressedExtAddr.GetDataArray(), 0, this._data, (int) Index.CompressedAddress, CompressedAddress.Size);
 		}
 	}
 }

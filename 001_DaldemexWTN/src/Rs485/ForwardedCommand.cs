@@ -12,7 +12,7 @@ namespace Daldemex.WTN.Rs485
 	{
 		private enum Index {
 			SrcNodeAddr		= 0 + DataIndex,
-			Radius 			= SrcNodeAddr + 5,
+			Radius 			= SrcNodeAddr + CompressedAddress.Size,
 			SrcSeqNr		= Radius + 1,
 			Options			= SrcSeqNr + 2,
 			GroupId			= Options + 1,

@@ -330,7 +330,7 @@ namespace Daldemex.WTN.Rs485 {
         /// 0x1234 is stored as 0x34 0x12. Call it after any change to the frame.
         /// </summary>
         public void CalculateChecksum() {
-            UInt16 crc = _crcCalculatorMsp430.CalcCRC16(_data, 0, _data.Length-2);
+            UInt16 crc = _crcCalculatorMsp430.CalcCRC16(_data, 0, CrcIndex);
             _data[CrcIndex] = (byte)(crc & 0xFF);
             _data[CrcIndex+1] = (byte)(crc >> 8);
         }
@@ -340,9 +340,9 @@ namespace Daldemex.WTN.Rs485 {
         /// first, so a frame written by CalculateChecksum matches on the swapped value.
         /// </summary>
         public bool HasValidChecksum() {
-            ushort a = _crcCalculatorDaldemex.CalcCRC16(_data, 0, _data.Length - 2);
+            ushort a = _crcCalculatorDaldemex.CalcCRC16(_data, 0, CrcIndex);
             UInt16 aswap = (ushort)(((a << 8) & 0xFF00) | ((a >> 8)) & 0xFF);
-            ushort m = _crcCalculatorMsp430.CalcCRC16(_data, 0, _data.Length - 2);
+            ushort m = _crcCalculatorMsp430.CalcCRC16(_data, 0, CrcIndex);
             UInt16 mswap  = (ushort)(((m << 8) & 0xFF00) | ((m >> 8)) & 0xFF);
             return ((a == Crc) || (aswap == Crc) || (m == Crc) || (mswap == Crc));
         }

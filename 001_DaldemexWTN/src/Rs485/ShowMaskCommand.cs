@@ -247,9 +247,9 @@ namespace Daldemex.WTN.Rs485
             get
             {
                 // The additional data runs from after the text to the CRC position.
-                int dataSize = _data.Length - (COMMAND_ENVELOP_SIZE + 17 + TextLength);
+                int dataSize = _data.Length - (Size + TextLength);
                 byte[] temp = new byte[dataSize];
-                int i = DataIndex + 17 + TextLength;
+                int i = DataIndex + (int)Index.Text + TextLength;
                 Array.Copy(_data, i, temp, 0, CrcIndex - i);
                 return Encoding.ASCII.GetString(temp);
             }
@@ -258,7 +258,7 @@ namespace Daldemex.WTN.Rs485
                 // A null value leaves the area zero-filled instead of throwing.
                 if (value != null)
                 {
-                    int temp = DataIndex + 17 + TextLength;
+                    int temp = DataIndex + (int)Index.Text + TextLength;
                     Array.Copy(Encoding.ASCII.GetBytes(value), 0, _data, temp, CrcIndex - temp);
                 }
             }
