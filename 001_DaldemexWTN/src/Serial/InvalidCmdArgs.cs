@@ -6,7 +6,7 @@ namespace Daldemex.WTN.Serial
     /// <summary>
     /// Tells why a received command was rejected. reason normally holds one of the constants below.
     /// </summary>
-    public partial class InvalidCmdArgs : EventArgs
+    public class InvalidCmdArgs : EventArgs
     {
         public const string NO_VALID_CMD_AT_ALL = "No valid cmd at all";
         public const string CRC_NOT_CONFORM = "Crc not conform";
@@ -16,6 +16,16 @@ namespace Daldemex.WTN.Serial
         public InvalidCmdArgs(string reason)
         {
             this.reason = reason;
+        }
+
+        /// <summary>
+        /// Carries the raw bytes of a packet that could not be parsed as a command.
+        /// </summary>
+        public byte[] Data { get; set; }
+
+        public InvalidCmdArgs(byte[] data)
+        {
+            Data = data;
         }
     }
 }

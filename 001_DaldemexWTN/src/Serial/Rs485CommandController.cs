@@ -8,18 +8,6 @@ using System;
 using Daldemex.WTN.Slip;
 
 namespace Daldemex.WTN.Serial {
-  /// <summary>
-  /// Carries the raw bytes of a packet that could not be parsed as a command.
-  /// </summary>
-  public partial class InvalidCmdArgs {
-    public byte[] Data { get; set; }
-
-    public InvalidCmdArgs(byte[] data)
-    {
-      Data = data;
-    }
-  }
-
   public class Rs485CommandController {
     public Stopwatch Stopwatch { 
       get 
