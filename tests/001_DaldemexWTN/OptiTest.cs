@@ -51,14 +51,14 @@ namespace Daldemex.WTN.Rs485
 
 			// Plain ASCII line that switches the receiver into RS-485 mode; each setting is sent
 			// between this and the leave command.
-			byte[] b1 = Encoding.ASCII.GetBytes ("RS485MODE" + "\r");
-			byte[] b2 = Encoding.ASCII.GetBytes ("WTN1" + "\r");
+			byte[] rs485ModeLine = Encoding.ASCII.GetBytes ("RS485MODE" + "\r");
+			byte[] identifierLine = Encoding.ASCII.GetBytes ("WTN1" + "\r");
 
 			OptiLeaveRs485ModeCommand exitCmd = new OptiLeaveRs485ModeCommand();
 
 			// The identifier line goes first, followed by a full second of waiting before the
 			// first mode switch.
-			mystream.Write(b2, 0, b2.Length);
+			mystream.Write(identifierLine, 0, identifierLine.Length);
 			mystream.Flush();
 			Thread.Sleep(1000);
 
@@ -67,7 +67,7 @@ namespace Daldemex.WTN.Rs485
 			SetTeamCommand teamCmd = new SetTeamCommand();
 			teamCmd.Team = Team.Team9;
 
-			mystream.Write(b1, 0, b1.Length);
+			mystream.Write(rs485ModeLine, 0, rs485ModeLine.Length);
 			mystream.Flush();
 			Thread.Sleep(this.rs485_wait_time);
 
@@ -84,7 +84,7 @@ namespace Daldemex.WTN.Rs485
 
 			// From here on the mode line is written without Flush; the flush inside SendCmd pushes
 			// it out together with the command.
-			mystream.Write(b1, 0, b1.Length);
+			mystream.Write(rs485ModeLine, 0, rs485ModeLine.Length);
 			Thread.Sleep(this.rs485_wait_time);
 
 			this.SendCmd(rfPowerCmd, mystream);
@@ -98,7 +98,7 @@ namespace Daldemex.WTN.Rs485
 			EdgeModeCommand edgeModeCmd = new EdgeModeCommand();
 			edgeModeCmd.EdgeMode = EdgeMode.TwoEdgesMode;
 
-			mystream.Write(b1, 0, b1.Length);
+			mystream.Write(rs485ModeLine, 0, rs485ModeLine.Length);
 			Thread.Sleep(this.rs485_wait_time);
 
 			this.SendCmd(edgeModeCmd, mystream);
@@ -120,7 +120,7 @@ namespace Daldemex.WTN.Rs485
 
 			ChannelDelayTimeCommand cdtCmd = new ChannelDelayTimeCommand(0, 0, EdgeType.FallingEdge, 0, 100);
 
-			mystream.Write(b1, 0, b1.Length);
+			mystream.Write(rs485ModeLine, 0, rs485ModeLine.Length);
 			Thread.Sleep(this.rs485_wait_time);
 
 			this.SendCmd(cdtCmd, mystream);
@@ -131,7 +131,7 @@ namespace Daldemex.WTN.Rs485
 
 			cdtCmd = new ChannelDelayTimeCommand(0, 0, EdgeType.RisingEdge, 0, 100);
 
-			mystream.Write(b1, 0, b1.Length);
+			mystream.Write(rs485ModeLine, 0, rs485ModeLine.Length);
 			Thread.Sleep(this.rs485_wait_time);
 
 			this.SendCmd(cdtCmd, mystream);
@@ -142,7 +142,7 @@ namespace Daldemex.WTN.Rs485
 
 			cdtCmd = new ChannelDelayTimeCommand(0, 0, EdgeType.FallingEdge, 1, 200);
 
-			mystream.Write(b1, 0, b1.Length);
+			mystream.Write(rs485ModeLine, 0, rs485ModeLine.Length);
 			Thread.Sleep(this.rs485_wait_time);
 
 			this.SendCmd(cdtCmd, mystream);
@@ -153,7 +153,7 @@ namespace Daldemex.WTN.Rs485
 
 			cdtCmd = new ChannelDelayTimeCommand(0, 0, EdgeType.RisingEdge, 1, 200);
 
-			mystream.Write(b1, 0, b1.Length);
+			mystream.Write(rs485ModeLine, 0, rs485ModeLine.Length);
 			Thread.Sleep(this.rs485_wait_time);
 
 			this.SendCmd(cdtCmd, mystream);
@@ -164,7 +164,7 @@ namespace Daldemex.WTN.Rs485
 
 			cdtCmd = new ChannelDelayTimeCommand(0, 0, EdgeType.FallingEdge, 2, 300);
 
-			mystream.Write(b1, 0, b1.Length);
+			mystream.Write(rs485ModeLine, 0, rs485ModeLine.Length);
 			Thread.Sleep(this.rs485_wait_time);
 
 			this.SendCmd(cdtCmd, mystream);
@@ -175,7 +175,7 @@ namespace Daldemex.WTN.Rs485
 
 			cdtCmd = new ChannelDelayTimeCommand(0, 0, EdgeType.RisingEdge, 2, 300);
 
-			mystream.Write(b1, 0, b1.Length);
+			mystream.Write(rs485ModeLine, 0, rs485ModeLine.Length);
 			Thread.Sleep(this.rs485_wait_time);
 
 			this.SendCmd(cdtCmd, mystream);
@@ -190,7 +190,7 @@ namespace Daldemex.WTN.Rs485
 			// Five channel bits, the most the setter keeps; 31 selects all of them.
 			ptocCmd.ChannelMask = 31;
 
-			mystream.Write(b1, 0, b1.Length);
+			mystream.Write(rs485ModeLine, 0, rs485ModeLine.Length);
 			Thread.Sleep(this.rs485_wait_time);
 
 			this.SendCmd(ptocCmd, mystream);
@@ -203,7 +203,7 @@ namespace Daldemex.WTN.Rs485
 
 			PropagateSettingsCommand setingsCmd = new PropagateSettingsCommand ();
 
-			mystream.Write(b1, 0, b1.Length);
+			mystream.Write(rs485ModeLine, 0, rs485ModeLine.Length);
 			Thread.Sleep(this.rs485_wait_time);
 
 			this.SendCmd(setingsCmd, mystream);
