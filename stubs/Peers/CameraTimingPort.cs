@@ -84,7 +84,7 @@ namespace Stubs.Peers
                         if (b != DaldemexSLIPer.EOT) continue;
                         byte[] data = DaldemexSLIPer.Unslip(pending.ToArray(), pending.Count);
                         Rs485Command cmd;
-                        // ParseCommand has no typed case for some ids (0x2B); those are kept untyped.
+                        // A frame that its typed class refuses (a basic state of another length) is kept untyped.
                         try { cmd = Rs485Command.ParseCommand(data); }
                         catch (InvalidCommandPacketException) { cmd = Rs485Command.ParseCommand(data, true); }
                         pending.Clear();
