@@ -79,18 +79,17 @@ namespace PelraVik.OptiC3
         return opti.Settings.AlternateTimingPort;
       }
 
-      var doc = new TimingSettings
+      var timingsSettings = new TimingSettings
       {
         Device = Devices.OptiC3
       };
-      doc.Layer = CommunicationSettings.enumLayer.TcpClient;
-      doc.TcpClientSettings = new evdaro.Communication.Tcp.TcpClientSettings
+      timingsSettings.Layer = CommunicationSettings.enumLayer.TcpClient;
+      timingsSettings.TcpClientSettings = new evdaro.Communication.Tcp.TcpClientSettings
       {
         RemoteHost = opti.Settings.Host,
         RemotePort = 9999
       };
 
-      var timingsSettings = doc;
       // An empty Host falls back to localhost rather than failing to connect.
       if (string.IsNullOrEmpty(timingsSettings.TcpClientSettings.RemoteHost))
       {
@@ -113,7 +112,7 @@ namespace PelraVik.OptiC3
       // Setup runs on its own thread because it sleeps for more than a second and must not block
       // the connection-state callback.
       if (e.ConnectionState == enumConnectionState.Connected)
-        new Thread(Thread1_DoWork).Start();
+        new Thread(InitializeTimingAfterAWait).Start();
     }
 
     private void InitializeTiming()
@@ -251,7 +250,7 @@ namespace PelraVik.OptiC3
 
       // If there is no Power row or it fails to parse, the voltage stays 0, so the alarm is
       // raised.
-      bool hasAlarm = rowVoltage < (float)12.0;
+      bool hasAlarm = rowVoltage < 12.0f;
 
       var timingInfoEventArgs = new TimingInfoEventArgs
       {
@@ -293,7 +292,7 @@ namespace PelraVik.OptiC3
     /// Waits one second after connecting before setup, so the device is ready when the first
     /// command arrives.
     /// </summary>
-    private void Thread1_DoWork()
+    private void InitializeTimingAfterAWait()
     {
       Thread.Sleep(1000);
       InitializeTiming();

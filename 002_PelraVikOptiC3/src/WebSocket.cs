@@ -418,7 +418,7 @@ namespace PelraVik.OptiC3
 		#region SetLineOffset
 		internal void SetLineOffset(int offset)
 		{
-			var action = WsGvcpCall("WRITEREG", "LINEOFFSET", offset);
+			WsGvcpCall("WRITEREG", "LINEOFFSET", offset);
 
 			if (!_isStopped)
 				return;
@@ -517,7 +517,7 @@ namespace PelraVik.OptiC3
 		#region SetGain
 		private void SetGain(int gain)
 		{
-			var action = WsGvcpCall("WRITEREG", "GAIN", gain);
+			WsGvcpCall("WRITEREG", "GAIN", gain);
 
 			if (!_isStopped)
 				return;
@@ -529,7 +529,7 @@ namespace PelraVik.OptiC3
 		#region SetImageQuality
 		internal void SetImageQuality(int val)
 		{
-			var action = WsGvcpCall("WRITEREG", "IMAGEQUALITY", val);
+			WsGvcpCall("WRITEREG", "IMAGEQUALITY", val);
 
 			if (!_isStopped)
 				return;
@@ -541,7 +541,7 @@ namespace PelraVik.OptiC3
 		#region SetPreviewImageInterval
 		internal void SetPreviewImageInterval(int interval)
 		{
-			var action = WsGvcpCall("WRITEREG", "PREVIEWINTERVAL", interval);
+			WsGvcpCall("WRITEREG", "PREVIEWINTERVAL", interval);
 
 			if (!_isStopped)
 				return;
@@ -553,7 +553,7 @@ namespace PelraVik.OptiC3
 		#region SetSharpen
 		internal void SetSharpen(int val)
 		{
-			var action = WsGvcpCall("WRITEREG", "IMAGESHARPENING", val);
+			WsGvcpCall("WRITEREG", "IMAGESHARPENING", val);
 
 			if (!_isStopped)
 				return;
@@ -565,7 +565,7 @@ namespace PelraVik.OptiC3
 		#region SetBinning
 		internal void SetBinning(bool val)
 		{
-			var action = WsGvcpCall("WRITEREG", "BINNING", val ? 1 : 0);
+			WsGvcpCall("WRITEREG", "BINNING", val ? 1 : 0);
 
 			if (!_isStopped)
 				return;
@@ -577,7 +577,7 @@ namespace PelraVik.OptiC3
 		#region SetFlickerReduction
 		public void SetFlickerReduction(bool enabled)
 		{
-			var action = WsGvcpCall("WRITEREG", "FLICKERREDUCTION", enabled ? 1 : 0);
+			WsGvcpCall("WRITEREG", "FLICKERREDUCTION", enabled ? 1 : 0);
 
 			if (!_isStopped)
 				return;
@@ -589,7 +589,7 @@ namespace PelraVik.OptiC3
 		#region SetLinerateDoubling
 		internal void SetLinerateDoubling(bool enabled)
 		{
-			var action = WsGvcpCall("WRITEREG", "LINERATEDOUBLING", enabled ? 1 : 0);
+			WsGvcpCall("WRITEREG", "LINERATEDOUBLING", enabled ? 1 : 0);
 
 			if (!_isStopped)
 				return;
@@ -601,7 +601,7 @@ namespace PelraVik.OptiC3
 		#region SetNoiseReduction
 		public void SetNoiseReduction(bool enabled)
 		{
-			var action = WsGvcpCall("WRITEREG", "NOISEREDUCTION", enabled ? 1 : 0);
+			WsGvcpCall("WRITEREG", "NOISEREDUCTION", enabled ? 1 : 0);
 
 			if (!_isStopped)
 				return;
@@ -613,7 +613,7 @@ namespace PelraVik.OptiC3
 		#region SetBrigthness
 		internal void SetBrightness(bool on)
 		{
-			var action = WsGvcpCall("WRITEREG", "AUTOEXP", on ? "ON" : "OFF");
+			WsGvcpCall("WRITEREG", "AUTOEXP", on ? "ON" : "OFF");
 
 			if (!_isStopped)
 				return;
@@ -625,7 +625,7 @@ namespace PelraVik.OptiC3
 		#region SetFixBrigthness
 		internal void SetFixBrightness(int brightness)
 		{
-			var action = WsGvcpCall("WRITEREG", "FIXBRIGHTNESS", brightness);
+			WsGvcpCall("WRITEREG", "FIXBRIGHTNESS", brightness);
 
 			if (!_isStopped)
 				return;
@@ -637,7 +637,7 @@ namespace PelraVik.OptiC3
 		#region SetAutoExposureMode
 		internal void SetAutoExposureMode(bool on)
 		{
-			var action = WsGvcpCall("WRITEREG", "AUTOEXPOSUREMODE", on ? "ON" : "OFF");
+			WsGvcpCall("WRITEREG", "AUTOEXPOSUREMODE", on ? "ON" : "OFF");
 
 			if (!_isStopped)
 				return;
@@ -649,7 +649,7 @@ namespace PelraVik.OptiC3
 		#region ResetRegister
 		internal void ResetRegister()
 		{
-			var action = WsGvcpCall("WRITEREG", "RESET", 0);
+			WsGvcpCall("WRITEREG", "RESET", 0);
 
 			WsGvcpCall("SAVEUSERSET", "USERSET0");
 
@@ -670,7 +670,7 @@ namespace PelraVik.OptiC3
 		#region SetLinescanRate
 		public void SetLinescanRate(int rate)
 		{
-			var action = WsGvcpCall("WRITEREG", "LINESCANRATE", rate);
+			WsGvcpCall("WRITEREG", "LINESCANRATE", rate);
 
 			if (!_isStopped)
 				return;
@@ -686,7 +686,7 @@ namespace PelraVik.OptiC3
 			// skipped only when both auto exposure and auto gain are on.
 			if (_opti.Settings.AutoExposure)
 			{
-				var action = WsGvcpCall("WRITEREG", "AUTOGAIN", on ? "ON" : "OFF");
+				WsGvcpCall("WRITEREG", "AUTOGAIN", on ? "ON" : "OFF");
 
 				if (_isStopped)
 					WsGvcpCall("STARTSENDFRAMES", "AUTOGAIN");
@@ -705,7 +705,7 @@ namespace PelraVik.OptiC3
 		#region SetAutoIris
 		public void SetAutoIris(bool on)
 		{
-			var action = WsGvcpCall("WRITEREG", "AUTOIRIS", on ? "ON" : "OFF");
+			WsGvcpCall("WRITEREG", "AUTOIRIS", on ? "ON" : "OFF");
 
 			if (!_isStopped)
 				return;
