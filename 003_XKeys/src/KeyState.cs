@@ -49,8 +49,7 @@ internal class KeyState
 	/// Determines whether or not the key is down.
 	/// </summary>
 	internal Boolean IsDown { get { return this.PressedTime.HasValue; } set {
-			bool isDown = value;
-			if (isDown)
+			if (value)
 			{
 				// The first repeat waits a full timeout from now.
 				this.PressedAt = DateTime.Now;

@@ -11,7 +11,7 @@ namespace evdaro.XKeys
 	public class XKeysDevice : PIEHid32Net.PIEErrorHandler, PIEHid32Net.PIEDataHandler, PIEHid64Net.PIEErrorHandler, PIEHid64Net.PIEDataHandler
 	{
 		/// <summary>
-		/// Device reference.
+		/// The manager that raises the key events.
 		/// </summary>
 		private readonly XKeysManager manager;
 
@@ -176,12 +176,12 @@ namespace evdaro.XKeys
 
 			// Key state starts at data[3], one byte per column with one bit per row. Row 2 of
 			// column 3 is bit 1 of data[5]. The report must be at least Columns + 2 bytes long.
-			int secondByte = 3;
+			int firstColumnByte = 3;
 			for (int c = 1; c <= this.Settings.Columns; c++)
 			{
 				for (int r = 1; r <= this.Settings.Rows; r++)
 				{
-					var isDown = IsBitSet(data[c + secondByte - 1], (r - 1));
+					var isDown = IsBitSet(data[c + firstColumnByte - 1], (r - 1));
 					var key = this.keys.FirstOrDefault(x => x.Row == r && x.Column == c);
 					// Events fire only on a change, so an unchanged report raises nothing.
 					if (key != null && key.IsDown != isDown)
