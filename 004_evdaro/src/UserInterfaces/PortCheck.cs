@@ -10,8 +10,7 @@ namespace evdaro.UserInterfaces
 	public class PortCheck : Form
 	{
 		/// <summary>
-		/// This may be the caller's own list. The constructors taking a MultipleCommunication or a
-		/// List keep the reference, so the broadcast ports added in Load also appear there.
+		/// The ports shown: a copy of the caller's, to which Load adds the broadcast ports.
 		/// </summary>
 		private List<evdaro.Communication.Communication> communications;
 		private System.ComponentModel.IContainer components;

@@ -61,7 +61,7 @@ namespace evdaro.Communication.Tcp
             }
             catch (System.Net.Sockets.SocketException e)
             {
-                Console.WriteLine(q.wp(32355), (object)e.ErrorCode, (object)e);
+                Console.WriteLine(q.wp(32355), e.ErrorCode, e);
                 return;
             }
             return;
