@@ -129,30 +129,30 @@ namespace evdaro.Communication.MainBackup
             {
                 string text = Encoding.UTF8.GetString(data);
 
-                string[] array = text.Split('|');
+                string[] fields = text.Split('|');
 
-                if (array.Length >= 4 && Enum.TryParse(array[2], out MainBackupTypes type))
+                if (fields.Length >= 4 && Enum.TryParse(fields[2], out MainBackupTypes type))
                 {
                     DataReceivedEventArgs e = new DataReceivedEventArgs
                     {
-                        MachineName = array[0],
-                        InstanceName = array[1],
+                        MachineName = fields[0],
+                        InstanceName = fields[1],
                         Type = type,
-                        Timestamp = new Time(array[3], true),
+                        Timestamp = new Time(fields[3], true),
                     };
 
                     if (e.MachineName != System.Environment.MachineName)
                     {
-                        string h = $"{array[0]}|{array[1]}|{array[2]}|{array[3]}";
+                        string h = $"{fields[0]}|{fields[1]}|{fields[2]}|{fields[3]}";
 
-                        e.MessageHeader = array.Length >= 6 && array[4] != "" ? array[4] : null;
-                        if (array.Length >= 6) h += "|" + array[4];
+                        e.MessageHeader = fields.Length >= 6 && fields[4] != "" ? fields[4] : null;
+                        if (fields.Length >= 6) h += "|" + fields[4];
 
                         string line = text.Substring(Math.Min(h.Length + 1, text.Length));
-                        string[] array2 = line.Split('|');
+                        string[] lineFields = line.Split('|');
 
                         e.Line = line;
-                        e.Array = array2;
+                        e.Array = lineFields;
 
                         OnDataReceived(e);
                     }
