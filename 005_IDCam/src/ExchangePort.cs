@@ -26,8 +26,7 @@ namespace IDCam
 		{
 			// Splits on single spaces with empty entries kept, so two spaces in a row yield an
 			// empty argument and shift every later position.
-			string[] parts = e.Line.Split(new string[] { " " }, StringSplitOptions.None);
-			string[] args = parts;
+			string[] args = e.Line.Split(new string[] { " " }, StringSplitOptions.None);
 			// An empty line still yields one empty element, so args[0] exists and falls through to
 			// the default case.
 			string command = args[0].ToLower();
@@ -93,7 +92,7 @@ namespace IDCam
 			get
 			{
 				CommunicationSettings settings = new CommunicationSettings(CommunicationSettings.enumLayer.TcpServer, false);
-				(settings.TcpServerSettings as TcpServerSettings).LocalPort = 8888;
+				settings.TcpServerSettings.LocalPort = 8888;
 				settings.LineEndDelimiter = new int[1] { '\n' };
 				return settings;
 			}
@@ -111,8 +110,7 @@ namespace IDCam
 
 		void Impulse(string[] args)
 		{
-			int lenargs = args.Length;
-			if (lenargs >= 3)
+			if (args.Length >= 3)
 			{
 				// Expects "imp <channel> <time>"; the start time is set before recording starts.
 				Time t = new Time(args[2], true);
@@ -174,10 +172,8 @@ namespace IDCam
 
 		void Record_D(string[] args)
 		{
-			int lenargs = args.Length;
-			int i = 2;
-			// i is 2, so this only needs "record_d da"; a marker with no fields is still added.
-			if (lenargs >= i)
+			// This only needs "record_d da"; a marker with no fields is still added.
+			if (args.Length >= 2)
 			{
 				if (args[1].ToLower() == "da")
 				{
@@ -187,9 +183,7 @@ namespace IDCam
 					for (int j = 2; j < args.Length; j = j + 2)
 					{
 						string key = args[j].ToLower();
-						int nextj = j + 1;
-						int nextlen = args.Length;
-						string value = nextj < nextlen ? args[j + 1] : null;
+						string value = j + 1 < args.Length ? args[j + 1] : null;
 						switch (key)
 						{
 							case "comp":

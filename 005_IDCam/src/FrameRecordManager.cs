@@ -76,8 +76,6 @@ namespace IDCam
                         {
                             try
                             {
-                                var local_record = record;
-
                                 var dbFrame = new DatabaseFrame(record);
 
                                 if (cameraManager.Competition.UsesDatabaseForImages)
@@ -86,8 +84,8 @@ namespace IDCam
                                     // holding only Id and Timestamp goes to the metadata
                                     // collection under the same Id. Both collections are indexed
                                     // by camera index.
-                                    cameraManager.Competition.bytesCollections[local_record.CameraIndex].Insert(dbFrame);
-                                    cameraManager.Competition.metadataCollections[local_record.CameraIndex].Insert(new ReducedDatabaseFrame
+                                    cameraManager.Competition.bytesCollections[record.CameraIndex].Insert(dbFrame);
+                                    cameraManager.Competition.metadataCollections[record.CameraIndex].Insert(new ReducedDatabaseFrame
                                     {
                                         Id = dbFrame.Id,
                                         Timestamp = dbFrame.Timestamp
@@ -100,13 +98,13 @@ namespace IDCam
                                         // (timeout above zero) and fill-on-recording is set.
                                         Task.Run(() =>
                                         {
-                                            var cacheEntry = cameraManager.ImageCache.GetCachedEntry(local_record.CameraIndex, dbFrame.Id);
+                                            var cacheEntry = cameraManager.ImageCache.GetCachedEntry(record.CameraIndex, dbFrame.Id);
                                         
                                         // Without a created bitmap the image is decoded from the
                                         // stored bytes. OnLoad reads the whole stream during
                                         // EndInit, and Freeze lets the image be used outside this
                                         // thread-pool thread.
-                                        if (!local_record.HasBitmapCreated)
+                                        if (!record.HasBitmapCreated)
                                         {
                                                 MemoryStream stream = new MemoryStream(dbFrame.Bytes);
                                                 stream.Seek(0, System.IO.SeekOrigin.Begin);
@@ -122,7 +120,7 @@ namespace IDCam
                                             {
                                                 // Freeze is needed here too, because the image is
                                                 // built off the UI thread.
-                                                var bi = (System.Windows.Media.Imaging.BitmapImage)local_record.Bitmap.ToImageSource();
+                                                var bi = record.Bitmap.ToImageSource();
                                                 bi.Freeze();
                                                 cacheEntry.Image = bi;
                                             }
@@ -140,7 +138,7 @@ namespace IDCam
                                 // Raised once per frame, after it is stored. An exception in any
                                 // step skips only the rest of that frame; the other frames in the
                                 // batch continue.
-                                cameraManager.Competition.OnFrameRecorded(local_record.CameraIndex, dbFrame);
+                                cameraManager.Competition.OnFrameRecorded(record.CameraIndex, dbFrame);
                             }
                             catch (ThreadAbortException)
                             {
