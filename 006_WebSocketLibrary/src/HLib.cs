@@ -111,11 +111,6 @@ namespace WebSocketLibrary
             return new byte[nLength];
         }
 
-        public static byte[] SaveCreateAByteArray(int nLength)
-        {
-            return new byte[nLength];
-        }
-
         /// <summary>The command as the device reads it: ASCII, ended by CR.</summary>
         public static byte[] TransformTheUCStringToAsciiBytes(string strCommand)
         {

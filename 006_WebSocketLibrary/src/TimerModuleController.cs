@@ -2675,7 +2675,7 @@ namespace WebSocketLibrary
                 // "OPTIc3INIT" is 10 bytes; adding a return and a zero makes 12, so the message
                 // takes the 12-byte sync-state path and reaches the init check.
                 int nLen = byParaByteArray.Length + 2;
-                byte[] byRawByteArray = HLib.SaveCreateAByteArray(nLen);
+                byte[] byRawByteArray = HLib.CreateSaveByteArray(nLen);
 
                 if (byRawByteArray != null && nLen > 2)
                 {

@@ -58,7 +58,7 @@ namespace IDCam.Tests.WebSocket
         public void WebSocketControlGetsSetsAndReceivesEvents()
         {
             int port = FreePort();
-            using (var camera = new CameraWsServer9980(port))
+            using (var camera = new CameraWsServer(port))
             {
                 camera.Values["GainValue"] = 12;
                 camera.Errors["Broken"] = new KeyValuePair<int, string>(5, "Invalid value");
@@ -113,7 +113,7 @@ namespace IDCam.Tests.WebSocket
             Assert.AreEqual(1, controller.WsGvcpCall(Def.c_GetInt, "GainValue"));
 
             // A malformed address does not take the earlier link back, even once its camera is up.
-            using (new CameraWsServer9980(port))
+            using (new CameraWsServer(port))
             {
                 controller.CreateAndConnectTheClientWebSocket("not a url");
                 Thread.Sleep(500);

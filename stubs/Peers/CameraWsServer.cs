@@ -12,7 +12,7 @@ using WebSocketSharp.Server;
 
 namespace Stubs.Peers
 {
-    public class CameraWsServer9980 : IDisposable
+    public class CameraWsServer : IDisposable
     {
         private static readonly JavaScriptSerializer Json = new JavaScriptSerializer();
         private readonly WebSocketServer _server;
@@ -22,7 +22,7 @@ namespace Stubs.Peers
         public Dictionary<string, KeyValuePair<int, string>> Errors { get; } = new Dictionary<string, KeyValuePair<int, string>>();
         public HashSet<string> Silent { get; } = new HashSet<string>();
 
-        public CameraWsServer9980(int port = 9980)
+        public CameraWsServer(int port = 9980)
         {
             _server = new WebSocketServer(IPAddress.Loopback, port);
             _server.AddWebSocketService("/gige", () => new Gige(this));
@@ -60,9 +60,9 @@ namespace Stubs.Peers
 
         private class Gige : WebSocketBehavior
         {
-            private readonly CameraWsServer9980 _owner;
+            private readonly CameraWsServer _owner;
 
-            public Gige(CameraWsServer9980 owner) { _owner = owner; }
+            public Gige(CameraWsServer owner) { _owner = owner; }
 
             protected override void OnMessage(MessageEventArgs e)
             {
