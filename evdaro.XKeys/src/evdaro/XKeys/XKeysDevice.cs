@@ -189,7 +189,6 @@ namespace evdaro.XKeys
 						key.IsDown = isDown;
 						if (isDown)
 						{
-							key.PressedAt = DateTime.Now;
 							SendKeyDown(key);
 						}
 						else
